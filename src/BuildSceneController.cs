@@ -1,0 +1,13 @@
+using UnityEngine;
+
+public class BuildSceneController: MonoBehaviour {
+	/// <summary>
+	/// Hides the loading overlay once the build scene has started.
+	/// </summary>
+	void Start() {
+		MonoSingleton<UILoadingManager>.Instance.Hide();
+	}
+
+	void Update() {
+	}
+}

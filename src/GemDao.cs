@@ -1,0 +1,56 @@
+using UnityEngine;
+
+using PreviewLabs;
+
+/// <summary>
+/// Premium currency stored as a long under the key "Gem".
+/// </summary>
+public class GemDao : AbstractDao<GemDao> {
+
+    public const string MoneyKey = "Gem";
+
+    override protected void Awake() {
+        base.Awake();
+    }
+	// Use this for initialization
+	void Start () {
+
+	}
+	
+	// Update is called once per frame
+	void Update () {
+	
+	}
+
+    public long Get()
+    {
+        return PreviewLabs.PlayerPrefs.GetLong(MoneyKey, 0);
+    }
+
+    public long Increase(long value)
+    {
+        long money = PreviewLabs.PlayerPrefs.GetLong(MoneyKey, 0);
+        // No overflow or sign check; a negative value lowers the balance.
+        money += value;
+        PreviewLabs.PlayerPrefs.SetLong(MoneyKey, money);
+        PreviewLabs.PlayerPrefs.Flush();
+        return money;
+    }
+
+    public long Consume(long value)
+    {
+        long money = PreviewLabs.PlayerPrefs.GetLong(MoneyKey, 0);
+        // A balance exactly equal to value may be spent down to zero.
+        if (money >= value) {
+            money -= value;
+            PreviewLabs.PlayerPrefs.SetLong(MoneyKey, money);
+            PreviewLabs.PlayerPrefs.Flush();
+        } else {
+            // Throws instead of returning when funds are short, so callers must check Get first or
+            // catch.
+            throw new UnityException("Can't consume because of lacking of money");
+        }
+        return money;
+    }
+
+}

@@ -1,0 +1,99 @@
+using UnityEngine;
+using System.Collections.Generic;
+using System.IO;
+
+public class TestZipSaveData : MonoBehaviour
+{
+    private const string FILENAME = "savedata.zip";
+    private string PATH = string.Empty;
+
+    void Awake()
+    {
+        // The zip goes in a ZipOut folder beside Assets. WriteAllBytes throws if that folder does
+        // not exist.
+        PATH = Application.dataPath + "/../ZipOut/" + FILENAME;
+    }
+
+	// Use this for initialization
+	void Start()
+	{
+	}
+
+	// Update is called once per frame
+	void Update()
+	{
+	}
+
+	void OnGUI()
+	{
+		if(GUILayout.Button("Zip Save data"))
+		{
+			ZipSaveData();
+		}
+		if(GUILayout.Button("UnZip Save data"))
+		{
+			UnzipSaveData();
+		}
+		if(GUILayout.Button("Zip and UnZip Save data"))
+		{
+			ZipAndUnzipSaveData();
+		}
+	}
+
+	private void ZipSaveData()
+	{
+		byte[] bs = ZipUtil.ZipFromFiles(GetSaveFiles());
+		File.WriteAllBytes(PATH, bs);
+	}
+
+	private void UnzipSaveData()
+	{
+		// Always writes a fresh zip first, so the bytes read back match the current save files.
+		ZipSaveData();
+
+		byte[] bs = File.ReadAllBytes(PATH);
+		Dictionary<string, byte[]> dic = ZipUtil.UnzipFromBytes(bs);
+		foreach(var pair in dic)
+		{
+			Debug.Log(pair.Key);
+		}
+	}
+
+	private void ZipAndUnzipSaveData()
+	{
+		// In-memory round trip; no file is written.
+		byte[] bs = ZipUtil.ZipFromFiles(GetSaveFiles());
+		if(bs.Length > 0)
+		{
+			Dictionary<string, byte[]> dic = ZipUtil.UnzipFromBytes(bs);
+			string key = "pp_sbtk44_2.txt";
+			if(dic.ContainsKey(key))
+			{
+				foreach(var pair in dic)
+				{
+					Debug.Log(pair.Key);
+				}
+			}
+			else 
+			{
+				Debug.Log("No main:" + key);
+			}
+		}
+		else 
+		{
+			Debug.Log("No data");
+		}
+	}
+
+	private List<string> GetSaveFiles()
+	{
+		List<string> names = new List<string>();
+		string main = PreviewLabs.PlayerPrefs.SecureFileName;
+		List<string> dataFiles = MonoSingleton<BuildDataDataManager>.Instance.GetAllDataFileNames();
+		// The main save file comes first, then every build data file.
+		names.Add(main);
+		names.AddRange(dataFiles);
+		return names;
+	}
+
+}

@@ -1,0 +1,58 @@
+using UnityEngine;
+
+using UnityEngine.UI;
+
+/// <summary>
+/// Keeps the money label in step with MoneyDataManager.
+/// </summary>
+public class UIMoneyManager : MonoInstance<UIMoneyManager>
+{
+	// ---------- inspector ----------
+	public Text moneyLabel;
+
+	// ---------- internal ----------
+	long amount;
+
+	public long Amount
+	{
+		get
+		{
+			return amount;
+		}
+
+		protected set
+		{
+			amount = value;
+			moneyLabel.text = amount.ToString();
+		}
+	}
+
+	void OnEnable() {
+		// Subscribed on enable and removed on disable, so changes made while hidden are only
+		// picked up on the next event.
+		MoneyDataManager.Instance.AmountChanged += HandleAmountChanged;
+	}
+	
+	void OnDisable() {
+		if (MoneyDataManager.HasInstance) {
+			MoneyDataManager.Instance.AmountChanged -= HandleAmountChanged;
+		}
+	}
+	
+	// Use this for initialization
+	void Start ()
+	{
+		// Sets the starting value, since no event comes until the amount changes.
+		Amount = MoneyDataManager.Instance.Amount;
+	}
+	
+	// Update is called once per frame
+	void Update ()
+	{
+	}
+
+	void HandleAmountChanged (long value)
+	{
+		Amount = value;
+	}
+}

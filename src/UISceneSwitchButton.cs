@@ -1,0 +1,13 @@
+using UnityEngine;
+
+public class UISceneSwitchButton : MonoInstance<UISceneSwitchButton>
+{
+    /// <summary>
+    /// Opens the lighting choice panel.
+    /// </summary>
+    public void OnClick(){
+        MonoInstance<UISceneSelectPanel>.Instance.Open();
+        
+        AudioManager.Instance.Play("Click");
+    }
+}

@@ -1,0 +1,14 @@
+using UnityEngine;
+
+// Share Menu Button
+public class UIShareButton : MonoInstance<UIShareButton>
+{
+    /// <summary>
+    /// Opens the share menu.
+    /// </summary>
+    public void OpenPanel(){
+        MonoInstance<UIShareMenuPanel>.Instance.Open();
+
+        AudioManager.Instance.Play("Click");
+    }
+}
