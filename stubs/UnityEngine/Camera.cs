@@ -1,0 +1,54 @@
+// Stand-in for Unity's Camera: a plain pinhole camera over Screen.width and height; nothing is
+// rendered.
+namespace UnityEngine
+{
+    public class Camera : Behaviour
+    {
+        public float fieldOfView = 60f;
+        public float nearClipPlane = 0.3f, farClipPlane = 1000f;
+        public Color backgroundColor;
+        public int cullingMask = -1;
+        public float depth;
+
+        /// <summary>The enabled camera tagged MainCamera.</summary>
+        public static Camera main
+        {
+            get
+            {
+                foreach (var go in GameObject.FindGameObjectsWithTag("MainCamera"))
+                {
+                    var c = go.GetComponent<Camera>();
+                    if (c != null && c.enabled) return c;
+                }
+                return null;
+            }
+        }
+
+        float Focal { get { return Screen.height / 2f / Mathf.Tan(fieldOfView * Mathf.Deg2Rad / 2f); } }
+
+        public Ray ScreenPointToRay(Vector3 p)
+        {
+            var local = new Vector3(p.x - Screen.width / 2f, p.y - Screen.height / 2f, Focal);
+            return new Ray(transform.position, transform.rotation * local);
+        }
+
+        public Vector3 WorldToScreenPoint(Vector3 world)
+        {
+            var local = Quaternion.Inverse(transform.rotation) * (world - transform.position);
+            if (Mathf.Abs(local.z) < 1e-6f) return new Vector3(Screen.width / 2f, Screen.height / 2f, 0);
+            return new Vector3(Screen.width / 2f + local.x * Focal / local.z, Screen.height / 2f + local.y * Focal / local.z, local.z);
+        }
+
+        public Vector3 ScreenToWorldPoint(Vector3 p)
+        {
+            var local = new Vector3((p.x - Screen.width / 2f) * p.z / Focal, (p.y - Screen.height / 2f) * p.z / Focal, p.z);
+            return transform.position + transform.rotation * local;
+        }
+
+        public Vector3 WorldToViewportPoint(Vector3 world)
+        {
+            var s = WorldToScreenPoint(world);
+            return new Vector3(s.x / Screen.width, s.y / Screen.height, s.z);
+        }
+    }
+}
