@@ -9,6 +9,60 @@ using UnityEngine;
 /// </summary>
 public static class BlockStore
 {
+    /// <summary>
+    /// Puts a copy of each saved block's prefab under parent, in its place and colour. Ids the
+    /// catalogue lacks are left out.
+    /// </summary>
+    public static List<Transform> MakeObject(List<SerializedCar> list, Transform parent, BlockSet blockSet)
+    {
+        var made = new List<Transform>();
+        foreach (SerializedCar item in list)
+        {
+            Block prefab = blockSet.GetOneById(item.id);
+            if (prefab == null)
+            {
+                continue;
+            }
+            Transform block = Object.Instantiate(prefab.transform);
+            block.SetParent(parent, false);
+            block.localPosition = item.p;
+            block.localRotation = item.q;
+            BlockHelper.SetColor(block, item.c);
+            made.Add(block);
+        }
+        return made;
+    }
+
+    /// <summary>
+    /// The blocks under parent as a design: id, place, rotation and colour.
+    /// </summary>
+    public static List<SerializedCar> Serialize(Transform parent)
+    {
+        var list = new List<SerializedCar>();
+        foreach (Transform child in parent)
+        {
+            Block block = child.GetComponent<Block>();
+            if (block != null)
+            {
+                list.Add(new SerializedCar { id = block.id, p = child.localPosition, q = child.localRotation, c = block.color });
+            }
+        }
+        return list;
+    }
+
+    public static List<Block> GetAllBlockPrefabs()
+    {
+        return MonoInstance<BlockSet>.Instance.GetAll();
+    }
+
+    /// <summary>
+    /// Null when the catalogue has no block of that id.
+    /// </summary>
+    public static Block GetOneBlockPrefabById(int id)
+    {
+        return MonoInstance<BlockSet>.Instance.GetOneById(id);
+    }
+
     public static List<SerializedCar> DeserializeFromBinary(string base64)
     {
         return (List<SerializedCar>)BinarySerializer.DeserializeFromBase64String(base64);

@@ -664,7 +664,7 @@ public class CarAssembler
 		{
 			Block block = child.GetComponent<Block>();
 			if (block == null) { continue; }
-			if (block.type == Block.BlockType.BLOCK && block.isCube)
+			if (block.type == Block.BlockType.BODY && block.isCube)
 			{
 				foundChips.Add(child);
 			}
@@ -1596,7 +1596,7 @@ public class CarAssembler
 	/// must carry a Block.
 	/// </summary>
 	static void DeleteBlockColliders(Transform target) {
-		if (target.GetComponent<Block>().type != Block.BlockType.BLOCK) {
+		if (target.GetComponent<Block>().type != Block.BlockType.BODY) {
 			return;
 		}
 		
@@ -1629,7 +1629,7 @@ public class CarAssembler
 		}
 
 		Block.BlockType type = block.type;
-		if (type == Block.BlockType.BLOCK || type == Block.BlockType.WEAPON) {
+		if (type == Block.BlockType.BODY || type == Block.BlockType.WEAPON) {
 			Transform chipObject = target.GetComponent<Block>().model;
 			Renderer chipRenderer = chipObject.GetComponent<Renderer>();
 			

@@ -1,6 +1,6 @@
 using UnityEngine;
 
-public class ObjectUtil {
+public static class ObjectUtil {
 
     /**
      * 指定した名称ではないTransformを返す
@@ -17,7 +17,7 @@ public class ObjectUtil {
         return null;
     }
 
-    public static void SetLayerRecursive(Transform target, int layerMask, bool includeSelf = true)
+    public static void SetLayerRecursive(this Transform target, int layerMask, bool includeSelf = true)
     {
         if (includeSelf)
             target.gameObject.layer = layerMask;
@@ -42,29 +42,29 @@ public class ObjectUtil {
     }
 
     // ヨー回転
-    public void YawRight(Transform target, float angle = 90.0f)
+    public static void YawRight(Transform target, float angle = 90.0f)
     {
         target.Rotate(new Vector3(     0.0f , angle , 0.0f ) , Space.World); 
     }
-    public void YawLeft(Transform target, float angle = 90.0f)
+    public static void YawLeft(Transform target, float angle = 90.0f)
     {
         target.Rotate(new Vector3(     0.0f ,-angle , 0.0f ) , Space.World); 
     }
     // ロール回転
-    public void RollLeft(Transform target, float angle = 90.0f)
+    public static void RollLeft(Transform target, float angle = 90.0f)
     {
         target.Rotate(new Vector3( angle ,  0.0f , 0.0f ) , Space.World); 
     }
-    public void RollRight(Transform target, float angle = 90.0f)
+    public static void RollRight(Transform target, float angle = 90.0f)
     {
         target.Rotate(new Vector3(-angle ,  0.0f , 0.0f ) , Space.World); 
     }
     // ピッチ回転
-    public void PitchUp(Transform target, float angle = 90.0f)
+    public static void PitchUp(Transform target, float angle = 90.0f)
     {
         target.Rotate(new Vector3(     0.0f ,  0.0f , angle ) , Space.World); 
     }
-    public void PitchDown(Transform target, float angle = 90.0f)
+    public static void PitchDown(Transform target, float angle = 90.0f)
     {
         target.Rotate(new Vector3(     0.0f ,  0.0f ,-angle ) , Space.World); 
     }

@@ -126,7 +126,7 @@ public class UIiCloudPanel : MonoInstance<UIiCloudPanel> {
 	}
 
 	void HandleCloudSavedDataLoaded (CloudDataManager.LoadResult result) {
-		if (result == CloudDataManager.LoadResult.UPDATED) {
+		if (result == CloudDataManager.LoadResult.SUCCESS) {
 
 			UIAlertManager.Instance.__ ("CLOUD_SYNC_SUCCESS_AND_LOAD", () => {
 				UILoadingManager.Instance.Show ();

@@ -35,6 +35,7 @@ namespace UnityEngine
         public Transform transform { get { return transformValue; } }
         public GameObject gameObject { get { return this; } }
         public int layer { get; set; }
+        public bool isStatic { get; set; }
         public string tag { get; set; } = "Untagged";
         public bool activeSelf { get { return activeSelfValue; } }
         public bool activeInHierarchy
@@ -123,6 +124,16 @@ namespace UnityEngine
             foreach (Transform child in transform) child.gameObject.BroadcastMessage(method, value, options);
         }
 
+        /// <summary>A unit cube (or other shape) with a mesh, a renderer and a box collider.</summary>
+        public static GameObject CreatePrimitive(PrimitiveType type)
+        {
+            var go = new GameObject(type.ToString());
+            go.AddComponent<MeshFilter>().sharedMesh = Mesh.Cube();
+            go.AddComponent<MeshRenderer>();
+            go.AddComponent<BoxCollider>();
+            return go;
+        }
+
         public static GameObject Find(string name)
         {
             if (name.Contains("/"))
@@ -144,6 +155,8 @@ namespace UnityEngine
             return Engine.SceneObjects().Where(g => g.activeInHierarchy && g.tag == tag).ToArray();
         }
     }
+
+    public enum PrimitiveType { Sphere, Capsule, Cylinder, Cube, Plane, Quad }
 
     public enum SendMessageOptions { RequireReceiver, DontRequireReceiver }
 

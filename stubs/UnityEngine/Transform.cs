@@ -116,6 +116,17 @@ namespace UnityEngine
 
         static float Div(float a, float b) { return b == 0 ? 0 : a / b; }
 
+        public Matrix4x4 localToWorldMatrix
+        {
+            get
+            {
+                var local = Matrix4x4.TRS(localPosition, localRotation, localScale);
+                return parentValue == null ? local : parentValue.localToWorldMatrix * local;
+            }
+        }
+
+        public Matrix4x4 worldToLocalMatrix { get { return localToWorldMatrix.inverse; } }
+
         public Vector3 TransformDirection(Vector3 d) { return rotation * d; }
         public Vector3 InverseTransformDirection(Vector3 d) { return Quaternion.Inverse(rotation) * d; }
 
@@ -129,6 +140,10 @@ namespace UnityEngine
         }
         public void Rotate(float x, float y, float z) { Rotate(new Vector3(x, y, z)); }
         public void Rotate(Vector3 axis, float angle) { localRotation = localRotation * Quaternion.AngleAxis(angle, axis); }
+        public void Rotate(Vector3 axis, float angle, Space space)
+        {
+            if (space == Space.World) rotation = Quaternion.AngleAxis(angle, axis) * rotation; else Rotate(axis, angle);
+        }
 
         public void RotateAround(Vector3 point, Vector3 axis, float angle)
         {
@@ -153,5 +168,15 @@ namespace UnityEngine
         public Vector2 sizeDelta;
         public Vector2 anchorMin, anchorMax, pivot = new Vector2(0.5f, 0.5f);
         public Rect rect { get { return new Rect(-sizeDelta.x * pivot.x, -sizeDelta.y * pivot.y, sizeDelta.x, sizeDelta.y); } }
+
+        /// <summary>Bottom-left, top-left, top-right, bottom-right, around the pivot.</summary>
+        public void GetLocalCorners(Vector3[] corners)
+        {
+            var r = rect;
+            corners[0] = new Vector3(r.x, r.y, 0);
+            corners[1] = new Vector3(r.x, r.y + r.height, 0);
+            corners[2] = new Vector3(r.x + r.width, r.y + r.height, 0);
+            corners[3] = new Vector3(r.x + r.width, r.y, 0);
+        }
     }
 }

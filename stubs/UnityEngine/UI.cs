@@ -86,6 +86,9 @@ namespace UnityEngine.EventSystems
         public GameObject currentSelectedGameObject { get; private set; }
 
         public void SetSelectedGameObject(GameObject selected) { currentSelectedGameObject = selected; }
+
+        /// <summary>Whether the pointer is over a UI element; the player's taps and drags are on the scene.</summary>
+        public bool IsPointerOverGameObject() { return false; }
     }
 
     public class UIBehaviour : MonoBehaviour { }
@@ -260,6 +263,7 @@ namespace UnityEngine
         public Material(Material source) { color = source.color; mainTexture = source.mainTexture; shader = source.shader; name = source.name; }
         public Material(Shader shader) { this.shader = shader; }
         public void SetColor(string property, Color c) { if (property == "_Color") color = c; }
+        public bool HasProperty(string property) { return property == "_Color" || property == "_MainTex"; }
         public Color GetColor(string property) { return color; }
         public void SetFloat(string property, float v) { }
         public void SetTexture(string property, Texture t) { mainTexture = t; }

@@ -6,7 +6,7 @@ using UnityEngine.EventSystems;
 /// <summary>
 /// Builds the four tabbed part tables and opens or closes the inventory.
 /// </summary>
-public class UIInventoryManager2 : MonoInstance<UIInventoryManager>
+public class UIInventoryManager : MonoInstance<UIInventoryManager>
 {
 	// ----- inspector -----
 	public RectTransform inventoryItemPanelPrefab;

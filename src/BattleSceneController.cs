@@ -1,0 +1,192 @@
+using System.Collections;
+using System.Collections.Generic;
+using UnityEngine;
+
+/// <summary>
+/// Runs a battle: the player's car and the enemies assembled from their designs at the scene's
+/// start positions, the clock, the winner (the side left standing, or at time-out the side with
+/// the larger share of its hit points), and the result: stars and the campaign's reward money for
+/// a win, medals online. Then it goes back to the Menu.
+/// </summary>
+public class BattleSceneController : MonoInstance<BattleSceneController>
+{
+    public float battleTime = 180f;
+    public float resultTime = 3f;
+
+    private float remainingTime;
+    private bool isFinished;
+    private GameObject playerCar;
+    private List<GameObject> enemyCars = new List<GameObject>();
+    private string winnerPlayerId = string.Empty;
+
+    public float RemainingTime
+    {
+        get { return remainingTime; }
+    }
+
+    public bool IsFinished
+    {
+        get { return isFinished; }
+    }
+
+    public GameObject PlayerCar
+    {
+        get { return playerCar; }
+    }
+
+    public List<GameObject> EnemyCars
+    {
+        get { return enemyCars; }
+    }
+
+    protected override void Awake()
+    {
+        base.Awake();
+        remainingTime = battleTime;
+    }
+
+    void Start()
+    {
+        BattleSettings settings = MonoSingleton<BattleSettings>.Instance;
+        playerCar = MakeCar(settings.playerCarEntity.data, true, settings.isMultiplay, MonoInstance<BattleStartPositions>.Instance.positions[0]);
+        playerCar.name = settings.playerCarEntity.name;
+
+        if (!settings.isMultiplay)
+        {
+            List<Transform> positions = MonoInstance<BattleEnemyPositions>.Instance.positions;
+            for (int i = 0; i < settings.enemyTemplates.Count; i++)
+            {
+                CarTemplate template = settings.enemyTemplates[i];
+                GameObject enemy = MakeCar(template.resource.bytes, false, false, positions[i % positions.Count]);
+                enemy.name = template.displayName;
+                enemyCars.Add(enemy);
+            }
+        }
+
+        SetupCamera(playerCar.GetComponent<CarManager>());
+        GoogleAnalyticsTracker.TrackAppviewByLevelName(string.Empty);
+    }
+
+    /// <summary>
+    /// A car assembled from its saved design, standing at the given place.
+    /// </summary>
+    public GameObject MakeCar(byte[] data, bool isPlayable, bool isMultiplay, Transform position)
+    {
+        GameObject blocks = new GameObject("Blocks");
+        BlockStore.MakeObject(BlockStore.DeserializeWithDecomporessionFromByteArray(data), blocks.transform, MonoInstance<BlockSet>.Instance);
+        GameObject car = CarAssembler.Assemble(blocks, isPlayable, isMultiplay);
+        DestroyImmediate(blocks);
+        car.transform.position = position.position + Vector3.up * car.GetComponent<CarManager>().heightUnder;
+        car.transform.rotation = position.rotation;
+        return car;
+    }
+
+    void SetupCamera(CarManager manager)
+    {
+        float distance = Mathf.Clamp(manager.size.magnitude / 2f + 4f, 1f, 20f);
+        float height = Mathf.Clamp((manager.centerOfCar.position.y + manager.size.y) / 2f, 1.2f, 7f);
+        CarSmoothFollow smoothFollow = Camera.main.GetComponent<CarSmoothFollow>();
+        if (smoothFollow)
+        {
+            smoothFollow.distance = distance;
+            smoothFollow.height = height;
+            smoothFollow.target = manager.centerOfCar;
+            smoothFollow.parentRigidbody = manager.GetComponent<Rigidbody>();
+        }
+        FollowOrbit followOrbit = Camera.main.GetComponent<FollowOrbit>();
+        if (followOrbit)
+        {
+            followOrbit.target = manager.centerOfCar;
+            followOrbit.distance = distance;
+            followOrbit.distanceMin = distance / 2;
+            followOrbit.distanceMax = distance * 1.5f;
+        }
+    }
+
+    void Update()
+    {
+        if (isFinished || playerCar == null || MonoSingleton<BattleSettings>.Instance.isMultiplay)
+        {
+            return;
+        }
+        remainingTime = Mathf.Max(remainingTime - Time.deltaTime, 0f);
+
+        bool playerDead = playerCar.GetComponent<DamageManager>().IsDead;
+        bool enemiesDead = enemyCars.TrueForAll(e => e.GetComponent<DamageManager>().IsDead);
+        if (playerDead || enemiesDead || remainingTime <= 0f)
+        {
+            Finish(!playerDead && (enemiesDead || PlayerShare() > EnemyShare()));
+        }
+    }
+
+    float PlayerShare()
+    {
+        DamageManager damage = playerCar.GetComponent<DamageManager>();
+        return damage.MaxHP > 0 ? (float)damage.HP / damage.MaxHP : 0f;
+    }
+
+    float EnemyShare()
+    {
+        int hp = 0, maxHP = 0;
+        foreach (GameObject enemy in enemyCars)
+        {
+            hp += enemy.GetComponent<DamageManager>().HP;
+            maxHP += enemy.GetComponent<DamageManager>().MaxHP;
+        }
+        return maxHP > 0 ? (float)hp / maxHP : 0f;
+    }
+
+    /// <summary>
+    /// Online, at time-out: the player whose car kept the larger share of its hit points.
+    /// </summary>
+    public string GetWinnerPlayerId()
+    {
+        MultiplayBattleManager battle = MonoSingleton<MultiplayBattleManager>.Instance;
+        MultiplayBattlePlayer_Fake opponent = MonoSingleton<MultiplayManager>.Instance.Opponent;
+        DamageManager local = playerCar.GetComponent<DamageManager>();
+        DamageManager other = opponent != null && opponent.PlayerTransform != null ? opponent.PlayerTransform.GetComponent<DamageManager>() : null;
+        float otherShare = other != null && other.MaxHP > 0 ? (float)other.HP / other.MaxHP : 0f;
+        winnerPlayerId = PlayerShare() >= otherShare || opponent == null ? battle.LocalPlayerInfo.PlayerId : opponent.PlayerId;
+        return winnerPlayerId;
+    }
+
+    /// <summary>
+    /// A win gives 1 to 3 stars by the hit points left (a third or less, two thirds or less, more)
+    /// and the campaign's reward money.
+    /// </summary>
+    void Finish(bool isWin)
+    {
+        isFinished = true;
+        BattleSettings settings = MonoSingleton<BattleSettings>.Instance;
+        if (isWin)
+        {
+            int stars = Mathf.Clamp(Mathf.CeilToInt(PlayerShare() * 3f), 1, 3);
+            MonoSingleton<BattleResultDataManager>.Instance.SetStar(settings.mission, settings.tier, settings.sceneLevel, stars);
+            MonoSingleton<MoneyDataManager>.Instance.Increase(RewardMoney(settings));
+            AudioManager.Instance.Play("Win");
+        }
+        else
+        {
+            AudioManager.Instance.Play("Lose");
+        }
+        Debug.Log(isWin ? "Battle won" : "Battle lost");
+        StartCoroutine(GoToMenu());
+    }
+
+    long RewardMoney(BattleSettings settings)
+    {
+        if (!MonoSingleton<BattleCampaignSettings>.HasInstance)
+        {
+            return 0;
+        }
+        var campaigns = MonoSingleton<BattleCampaignSettings>.Instance.campaigns;
+        return settings.sceneLevel >= 0 && settings.sceneLevel < campaigns.Count ? campaigns[settings.sceneLevel].rewardMoney : 0;
+    }
+
+    IEnumerator GoToMenu()
+    {
+        yield return new WaitForSeconds(resultTime);
+        MonoSingleton<UILoadingManager>.Instance.Show();
+        Application.LoadLevel("Menu");
+    }
+}

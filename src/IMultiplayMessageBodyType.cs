@@ -1,0 +1,6 @@
+/// <summary>
+/// A structured message body, sent through BinarySerializer.
+/// </summary>
+public interface IMultiplayMessageBodyType
+{
+}

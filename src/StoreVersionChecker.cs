@@ -1,0 +1,27 @@
+using System;
+
+/// <summary>
+/// Asks the app store for its newest version of the game and opens the game's store page.
+/// </summary>
+public class StoreVersionChecker : MonoSingleton<StoreVersionChecker>
+{
+    /// <summary>
+    /// True unless the store knows a newer version than the one given.
+    /// </summary>
+    public void IsLatest(string version, Action<bool> callback)
+    {
+        string latest = AppStore.LatestVersion(CurrentBundleVersion.bundleIdentifier);
+        Version storeVersion;
+        if (string.IsNullOrEmpty(latest) || !Version.TryParse(latest, out storeVersion))
+        {
+            callback(true);
+            return;
+        }
+        callback(new Version(version).CompareTo(storeVersion) >= 0);
+    }
+
+    public void OpenStore()
+    {
+        AppStore.OpenAppPage(CurrentBundleVersion.bundleIdentifier);
+    }
+}
