@@ -13,6 +13,7 @@ namespace Player
         {
             { "Title", Title },
             { "Menu", Menu },
+            { "Build", Build },
         };
 
         public static IEnumerable<string> Names { get { return builders.Keys; } }
@@ -48,6 +49,14 @@ namespace Player
             return Ui.Canvas();
         }
 
+        /// <summary>The Build scene's objects come with part C; the scene loads.</summary>
+        static void Build()
+        {
+            Common();
+            OrbitCamera();
+            Catalogue.BlockSet();
+        }
+
         static void Title()
         {
             Common();
@@ -59,9 +68,55 @@ namespace Player
             };
         }
 
+        /// <summary>Makes a component on an inactive object, lets setup fill its inspector values, then
+        /// activates it, so Awake sees them as it would in a scene file.</summary>
+        static T Place<T>(string name, Transform parent, System.Action<T> setup = null) where T : Component
+        {
+            var go = Ui.Make(name, parent);
+            go.SetActive(false);
+            var c = Ui.Wire(go.AddComponent<T>());
+            if (setup != null) setup(c);
+            go.SetActive(true);
+            return c;
+        }
+
+        static void OrbitCamera()
+        {
+            var camera = Camera.main.gameObject;
+            camera.AddComponent<MouseOrbitImproved>();
+            camera.AddComponent<ScreenCapture>();
+        }
+
         static void Menu()
         {
-            Common();
+            var canvas = Common().transform;
+            OrbitCamera();
+            Catalogue.BlockSet();
+            Place<UIMoneyManager>("Money", canvas);
+            Place<UIGemManager>("Gem", canvas);
+            Place<UICarInfoPanel>("CarInfoPanel", canvas);
+            Place<UICarInfoButton>("CarInfoButton", canvas, b => Ui.Button("CarInfoButton", b.transform, b, "ToggleCarInfoPanel"));
+            var list = Place<UICarListPanel>("CarListPanel", canvas);
+            var menu = Place<MenuController>("MenuController", null, m =>
+            {
+                m.SelectedCar = new GameObject("SelectedCar").transform;
+                m.BuildCarTemplateSet = Catalogue.BuildTemplates();
+            });
+            list.rightButton.onClick.AddPersistentListener(menu, "HandleCarListRightButtonClicked");
+            list.leftButton.onClick.AddPersistentListener(menu, "HandleCarListLeftButtonClicked");
+            list.deleteButton.onClick.AddPersistentListener(menu, "HandleDeleteButtonClicked");
+            list.nameInputField.onEndEdit.AddPersistentListener(menu, "HandleNameInputFieldTextEdited");
+            list.purchaseSlotButton.gameObject.AddComponent<UnityEngine.UI.Button>().onClick.AddPersistentListener(menu, "HandlePurchaseSlotButtonClicked");
+            var newButton = Ui.Button("NewButton", list.editPanel.transform, menu, "HandleNewButtonClicked");
+            newButton.onClick.AddPersistentListener(list, "HandleNewButtonClicked");
+            Ui.Button("EditButton", list.editPanel.transform, menu, "HandleEditButtonClicked");
+            Ui.Button("CopyButton", list.editPanel.transform, menu, "HandleCopyButtonClicked");
+            Ui.Button("MailButton", list.editPanel.transform, menu, "HandleSendUserBuildTemplateByMailButtonClicked");
+            Ui.Button("CampaignButton", list.editPanel.transform, menu, "HandleCampaignButtonClicked");
+            Ui.Button("OnlineButton", list.editPanel.transform, menu, "HandleOnlineButtonClicked");
+            Ui.Button("BuyButton", list.newPanel.transform, menu, "HandleSelectButtonClicked");
+            var back = Ui.Button("BackButton", list.newPanel.transform, menu, "HandleBackButtonClicked");
+            back.onClick.AddPersistentListener(list, "HandleBackButtonClicked");
         }
     }
 }

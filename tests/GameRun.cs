@@ -1,5 +1,7 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
+using System.Reflection;
 using Player;
 using UnityEngine;
 using Xunit;
@@ -14,6 +16,7 @@ public sealed class GameRun : IDisposable
 {
     public readonly string DataPath = Path.Combine(Path.GetTempPath(), "game-test-" + Guid.NewGuid().ToString("N"));
     public readonly Commands Player = new Commands();
+    public readonly List<string> Log = new List<string>();
 
     public GameRun()
     {
@@ -21,12 +24,14 @@ public sealed class GameRun : IDisposable
         Environment.SetEnvironmentVariable("UNITY_DATA_PATH", DataPath);
         Engine.Reset();
         PreviewLabs.PlayerPrefs.Init();
+        Debug.Sink = Log.Add;
     }
 
     /// <summary>Starts the program anew on the same data folder, at the given scene.</summary>
     public GameRun Launch(string scene = "Title")
     {
         Engine.Reset();
+        typeof(AppUpdateChecker).GetField("isAlreadyChecked", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, false);
         PreviewLabs.PlayerPrefs.Init();
         Scenes.Start(scene);
         Player.Settle();
@@ -39,6 +44,17 @@ public sealed class GameRun : IDisposable
         Engine.Reset();
         PreviewLabs.PlayerPrefs.Init();
     }
+
+    /// <summary>A first launch, through the welcome alert to the Menu.</summary>
+    public GameRun ToMenu()
+    {
+        Launch();
+        Do("click yesButton");
+        return this;
+    }
+
+    /// <summary>The words of the shown text of that name.</summary>
+    public string Text(string name) { return Commands.Find<UnityEngine.UI.Text>(name).text; }
 
     public string Do(string command) { return Player.Execute(command); }
 

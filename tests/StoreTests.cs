@@ -111,6 +111,29 @@ public class StoreTests
     }
 
     [Fact]
+    public void PartStockIsKeptOnFlushAndAConsumeWithoutStockIsRefused()
+    {
+        using (var game = new GameRun())
+        {
+            var set = Player.Catalogue.BlockSet();
+            var plate = set.GetOneById(101);
+            var stock = InventoryItemStockDataManager.Instance;
+            Assert.False(stock.Consume(plate));
+            Assert.True(stock.Consume(set.GetOneById(100)));
+            stock.Increase(plate);
+            stock.Increase(plate);
+            Assert.True(stock.Consume(plate));
+            stock.Flush();
+
+            game.Relaunch();
+            set = Player.Catalogue.BlockSet();
+            Assert.Equal(1, InventoryItemStockDataManager.Instance.Get(set.GetOneById(101)));
+            Assert.True(InventoryItemStockDataManager.Instance.Has(set.GetOneById(101)));
+            Assert.False(InventoryItemStockDataManager.Instance.Has(set.GetOneById(102)));
+        }
+    }
+
+    [Fact]
     public void SavedStateIsEncryptedWithTheDeviceGuidAndOpensWithItAlone()
     {
         using (var game = new GameRun())

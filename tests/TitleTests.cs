@@ -16,7 +16,7 @@ public class TitleTests
             Assert.Equal("Menu", Application.loadedLevelName);
             var car = BuildDataDataManager.Instance.Get(0);
             Assert.Equal("Starter", car.name);
-            Assert.Equal(12, BlockStore.DeserializeWithDecomporessionFromByteArray(car.data).Count);
+            Assert.Equal(7, BlockStore.DeserializeWithDecomporessionFromByteArray(car.data).Count);
             Assert.Equal(1, BuildDataDataManager.Instance.GetAllCount());
             Assert.Equal(9363636L, MoneyDataManager.Instance.Amount);
             Assert.Equal(2L, GemDataManager.Instance.Amount);

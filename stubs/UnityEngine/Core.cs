@@ -123,7 +123,7 @@ namespace UnityEngine
         public static string version { get { return "1.1.1"; } }
         public static int targetFrameRate { get; set; }
         public static bool runInBackground { get; set; }
-        public static bool isQuitting { get; private set; }
+        public static bool isQuitting { get; internal set; }
 
         public static void LoadLevel(string name) { Engine.LoadLevel(name); }
 

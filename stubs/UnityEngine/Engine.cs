@@ -46,6 +46,7 @@ namespace UnityEngine
             pendingLevel = null;
             Time.time = 0; FrameCount = 0;
             Application.loadedLevelName = null;
+            Application.isQuitting = false;
             Input.Reset();
         }
 
@@ -177,6 +178,7 @@ namespace UnityEngine
         public static void Frame()
         {
             FrameCount++;
+            FlushDestroys();
             var live = SceneObjects().Where(g => g.activeInHierarchy).SelectMany(g => g.components).OfType<MonoBehaviour>()
                 .Where(m => m.awoken && m.enabled).ToList();
             foreach (var mb in live.Where(m => !m.started).ToList())
@@ -187,11 +189,7 @@ namespace UnityEngine
             RunCoroutines();
             foreach (var mb in live) if (IsLive(mb)) Send(mb, "LateUpdate", null);
             foreach (var mb in live) if (IsLive(mb)) Send(mb, "OnGUI", null);
-            foreach (var d in pendingDestroy.Where(d => d.at <= Time.time).ToList())
-            {
-                pendingDestroy.Remove(d);
-                DestroyNow(d.obj);
-            }
+            FlushDestroys();
             Time.time += Step;
             Input.EndFrame();
             if (pendingLevel != null)
@@ -199,6 +197,17 @@ namespace UnityEngine
                 var level = pendingLevel;
                 pendingLevel = null;
                 LoadScene(level);
+            }
+        }
+
+        /// <summary>Destroys what is due: at the end of a frame, and at the start of the next for
+        /// what a click between frames destroyed.</summary>
+        static void FlushDestroys()
+        {
+            foreach (var d in pendingDestroy.Where(d => d.at <= Time.time + 1e-4f).ToList())
+            {
+                pendingDestroy.Remove(d);
+                DestroyNow(d.obj);
             }
         }
 
@@ -212,7 +221,7 @@ namespace UnityEngine
 
         internal static Coroutine StartCoroutine(MonoBehaviour owner, IEnumerator routine, string name)
         {
-            var co = new Coroutine { routine = routine, owner = owner, methodName = name };
+            var co = new Coroutine { routine = routine, owner = owner, methodName = name, frame = FrameCount };
             Advance(co);
             if (!co.done) coroutines.Add(co);
             return co;
@@ -251,9 +260,10 @@ namespace UnityEngine
         {
             foreach (var co in coroutines.ToArray())
             {
-                if (co.done || !coroutines.Contains(co)) continue;
+                if (co.done || !coroutines.Contains(co) || co.frame == FrameCount) continue;
                 if (co.owner != null && !IsLive(co.owner) && co.owner.destroyed) { co.done = true; continue; }
                 if (!Ready(co)) continue;
+                co.frame = FrameCount;
                 Advance(co);
             }
             coroutines.RemoveAll(c => c.done);

@@ -53,6 +53,7 @@ namespace UnityEngine
         internal string methodName;
         internal object waiting;
         internal bool done;
+        internal int frame;
     }
 
     public class YieldInstruction { }

@@ -90,7 +90,23 @@ namespace UnityEngine
     public class MeshFilter : Component
     {
         public Mesh sharedMesh;
-        public Mesh mesh { get { return sharedMesh ?? (sharedMesh = new Mesh()); } set { sharedMesh = value; } }
+        [System.NonSerialized] bool instanced;
+
+        /// <summary>This filter's own copy of the mesh, made on first use, as in Unity.</summary>
+        public Mesh mesh
+        {
+            get
+            {
+                if (!instanced)
+                {
+                    var source = sharedMesh ?? new Mesh();
+                    sharedMesh = new Mesh { vertices = source.vertices, normals = source.normals, uv = source.uv, colors = source.colors, triangles = source.triangles, name = source.name };
+                    instanced = true;
+                }
+                return sharedMesh;
+            }
+            set { sharedMesh = value; instanced = true; }
+        }
     }
 
     public class Renderer : Component
