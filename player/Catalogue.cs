@@ -96,6 +96,23 @@ namespace Player
             return set;
         }
 
+        public static IEnumerable<string> BlockNames
+        {
+            get { Build(); foreach (var b in bodies) yield return b.name; foreach (var b in weapons) yield return b.name; foreach (var b in tyres) yield return b.name; foreach (var b in misc) yield return b.name; }
+        }
+
+        /// <summary>The paints of the palette; the first is the default.</summary>
+        public static ColorSet ColorSet()
+        {
+            var go = new GameObject("ColorSet");
+            go.SetActive(false);
+            var set = go.AddComponent<ColorSet>();
+            foreach (var c in new[] { Color.gray, new Color(0.8f, 0.2f, 0.2f), new Color(0.2f, 0.3f, 0.8f), new Color(0.9f, 0.8f, 0.2f), new Color(0.3f, 0.5f, 0.3f), Color.white })
+                set.materials.Add(new Material { color = c });
+            go.SetActive(true);
+            return set;
+        }
+
         public static CarTemplate Template(string name, long money = 0, long gem = 0)
         {
             return new CarTemplate { displayName = name, resource = Resources.Load<TextAsset>("CarTemplates/" + name), costMoney = money, costGem = gem };

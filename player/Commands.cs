@@ -8,17 +8,21 @@ using System.Text;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.UI;
+using UnityStandardAssets.CrossPlatformInput;
 
 namespace Player
 {
     public class Commands
     {
-        public const string Help = "click NAME | type NAME TEXT | slide NAME VALUE | key NAME | wait SECONDS | look | quit";
+        public const string Help = "click NAME[#N] | type NAME TEXT | slide NAME VALUE | tap X Y | drag X1 Y1 X2 Y2 | key NAME | axis NAME VALUE | press NAME | wait SECONDS | look | quit";
 
         /// <summary>Runs a command and the frames after it; returns what it has to say.</summary>
         public string Execute(string line)
         {
-            var parts = line.Trim().Split(new[] { ' ' }, 3, StringSplitOptions.RemoveEmptyEntries);
+            var trimmed = line.Trim();
+            var parts = trimmed.StartsWith("drag") || trimmed.StartsWith("tap")
+                ? trimmed.Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries)
+                : trimmed.Split(new[] { ' ' }, 3, StringSplitOptions.RemoveEmptyEntries);
             if (parts.Length == 0) return "";
             string result;
             try
@@ -43,6 +47,10 @@ namespace Player
                 case "type": Find<InputField>(args[0]).Type(args.Length > 1 ? args[1] : ""); return "";
                 case "slide": Find<Slider>(args[0]).value = Number(args[1]); return "";
                 case "key": Input.PressKey((KeyCode)Enum.Parse(typeof(KeyCode), args[0], true)); Engine.Frame(); return "";
+                case "tap": Drag(new Vector2(Number(args[0]), Number(args[1])), new Vector2(Number(args[0]), Number(args[1]))); return "";
+                case "drag": Drag(new Vector2(Number(args[0]), Number(args[1])), new Vector2(Number(args[2]), Number(args[3]))); return "";
+                case "axis": CrossPlatformInputManager.SetAxis(args[0], Number(args[1])); return "";
+                case "press": Press(args[0]); return "";
                 case "wait": Engine.Run(Number(args[0])); return "";
                 default: throw new ArgumentException("Unknown command '" + verb + "'. " + Help);
             }
@@ -56,19 +64,53 @@ namespace Player
             Engine.Run(0.5f);
         }
 
+        /// <summary>A finger on the scene from one point to another, moving a few pixels a frame; a tap
+        /// when both are the same. Touching the scene leaves any selected UI element.</summary>
+        public void Drag(Vector2 from, Vector2 to)
+        {
+            EventSystem.current.SetSelectedGameObject(null);
+            TouchScript.TouchManager.Begin(from);
+            Engine.Frame();
+            int steps = Mathf.CeilToInt(Vector2.Distance(from, to) / 8f);
+            for (int i = 1; i <= steps; i++)
+            {
+                TouchScript.TouchManager.Move(Vector2.Lerp(from, to, (float)i / steps));
+                Engine.Frame();
+            }
+            TouchScript.TouchManager.End();
+        }
+
+        /// <summary>Holds a button down for the frames that follow the command.</summary>
+        void Press(string name)
+        {
+            CrossPlatformInputManager.SetButtonDown(name);
+            Settle();
+            CrossPlatformInputManager.SetButtonUp(name);
+        }
+
         public void Click(string name)
         {
+            if (GUI.Buttons.Contains(name))
+            {
+                GUI.Press(name);
+                return;
+            }
             var button = Find<Button>(name);
             if (!button.interactable) throw new ArgumentException(name + " is not interactable");
             button.Press();
         }
 
-        /// <summary>The active element of that name (or path end) that is drawn last, as a tap would hit.</summary>
+        /// <summary>The active element of that name (or path end, or, for a button, the words on it)
+        /// that is drawn last, as a tap would hit; NAME#N takes the Nth of them.</summary>
         public static T Find<T>(string name) where T : Component
         {
-            var found = Active<T>().LastOrDefault(c => c.name == name || Path(c.transform).EndsWith("/" + name));
-            if (found == null) throw new ArgumentException("No " + typeof(T).Name + " named " + name + " on screen");
-            return found;
+            int index = 0;
+            var hash = name.LastIndexOf('#');
+            if (hash > 0 && int.TryParse(name.Substring(hash + 1), out index)) name = name.Substring(0, hash);
+            var matches = Active<T>().Where(c => Name(c) == name || Path(c.transform).EndsWith("/" + name)
+                || (c is Button && c.GetComponentsInChildren<Text>().Any(t => t.text == name))).ToList();
+            if (matches.Count == 0 || index > matches.Count) throw new ArgumentException("No " + typeof(T).Name + " named " + name + " on screen");
+            return index > 0 ? matches[index - 1] : matches[matches.Count - 1];
         }
 
         static IEnumerable<T> Active<T>() where T : Component
@@ -77,21 +119,36 @@ namespace Player
                 .SelectMany(g => g.GetComponentsInChildren<T>()).Where(c => !(c is Behaviour b) || b.enabled);
         }
 
-        static string Path(Transform t) { return t.parent == null ? t.name : Path(t.parent) + "/" + t.name; }
+        static string Path(Transform t) { return t.parent == null ? Name(t) : Path(t.parent) + "/" + Name(t); }
+
+        /// <summary>An object's name as a person reads it: copies drop Unity's "(Clone)".</summary>
+        static string Name(Component c) { return c.name.Replace("(Clone)", ""); }
 
         public string Look()
         {
             var s = new StringBuilder("Scene: " + Application.loadedLevelName + "\n");
-            foreach (var text in Active<Text>().Where(t => t.transform.parent == null || t.transform.parent.GetComponent<Button>() == null))
-                if (text.text.Length > 0) s.Append("  text ").Append(text.name).Append(": ").Append(text.text.Replace("\n", " / ")).Append('\n');
+            foreach (var text in Active<Text>().Where(t => t.GetComponentInParent<Button>() == null))
+                if (text.text.Length > 0) s.Append("  text ").Append(Name(text)).Append(": ").Append(text.text.Replace("\n", " / ")).Append('\n');
             foreach (var field in Active<InputField>()) s.Append("  input ").Append(field.name).Append(": ").Append(field.text).Append('\n');
             foreach (var slider in Active<Slider>()) s.Append("  slider ").Append(slider.name).Append(": ").Append(slider.value.ToString(CultureInfo.InvariantCulture)).Append('\n');
             var buttons = Active<Button>().Select(b =>
             {
-                var label = b.GetComponentInChildren<Text>();
-                return b.name + (label != null && label.text != b.name && label.text.Length > 0 ? " [" + label.text + "]" : "") + (b.interactable ? "" : " (off)");
-            });
+                var label = string.Join(" / ", b.GetComponentsInChildren<Text>().Select(t => t.text).Where(t => t.Length > 0 && t != Name(b)));
+                return Name(b) + (label.Length > 0 ? " [" + label + "]" : "") + (b.interactable ? "" : " (off)");
+            }).GroupBy(b => b).Select(g => g.Count() > 1 ? g.Key + " x" + g.Count() : g.Key);
             s.Append("  buttons: ").Append(string.Join(", ", buttons)).Append('\n');
+            var artifact = GameObject.Find("Artifact");
+            if (artifact != null && Camera.main != null)
+                foreach (Transform child in artifact.transform)
+                {
+                    var block = child.GetComponent<Block>();
+                    if (block == null) continue;
+                    var screen = Camera.main.WorldToScreenPoint(child.position + BlockHelper.GetCenter(child));
+                    s.Append("  block ").Append(block.displayName).Append(" at ").Append(MathUtil.FormatVector3(child.position))
+                        .Append(", on screen ").Append(Mathf.RoundToInt(screen.x)).Append(' ').Append(Mathf.RoundToInt(screen.y)).Append('\n');
+                }
+            foreach (var label in GUI.Labels) s.Append("  label: ").Append(label).Append('\n');
+            if (GUI.Buttons.Count > 0) s.Append("  gui buttons: ").Append(string.Join(", ", GUI.Buttons)).Append('\n');
             if (UIAlertManager.HasInstance && UIAlertManager.Instance.IsShown) s.Append("  an alert is open\n");
             if (UIInputPanelManager.HasInstance && UIInputPanelManager.Instance.IsShown) s.Append("  an input panel is open\n");
             return s.ToString().TrimEnd();

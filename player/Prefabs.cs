@@ -1,4 +1,5 @@
 // The prefabs the game loads by path, registered with the Resources stand-in.
+using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.UI;
 
@@ -8,10 +9,48 @@ namespace Player
     {
         static bool registered;
 
+        static GameObject inventoryItem, colorItem;
+
+        /// <summary>A row of the inventory: the block's name, price, stock, size and picture.</summary>
+        public static RectTransform InventoryItem(IEnumerable<string> blockNames)
+        {
+            if (inventoryItem == null)
+                inventoryItem = Engine.BuildAsset(() =>
+                {
+                    var row = Ui.Make("InventoryItem", null, typeof(RectTransform), typeof(Image), typeof(Button), typeof(UIInventoryItem2));
+                    var item = row.GetComponent<UIInventoryItem2>();
+                    foreach (var panel in new[] { "quantityLabel", "costMoneyLabel", "costGemLabel" })
+                        Ui.Make(panel.Replace("Label", "Panel"), row.transform, typeof(RectTransform));
+                    item.quantityLabel = Ui.Text("quantityLabel", row.transform.Find("quantityPanel"));
+                    item.costMoneyLabel = Ui.Text("costMoneyLabel", row.transform.Find("costMoneyPanel"));
+                    item.costGemLabel = Ui.Text("costGemLabel", row.transform.Find("costGemPanel"));
+                    Ui.Wire(item);
+                    row.GetComponent<Button>().onClick.AddPersistentListener(item, "OnClick");
+                    return row;
+                });
+            return (RectTransform)inventoryItem.transform;
+        }
+
+        /// <summary>A colour swatch of the palette and of the stored colours.</summary>
+        public static GameObject ColorItem()
+        {
+            if (colorItem == null)
+                colorItem = Engine.BuildAsset(() =>
+                {
+                    var swatch = Ui.Make("ColorItem", null, typeof(RectTransform), typeof(Image), typeof(Button), typeof(UIColorPaletteItem));
+                    var item = swatch.GetComponent<UIColorPaletteItem>();
+                    item.itemPanel = swatch.GetComponent<Image>();
+                    swatch.GetComponent<Button>().onClick.AddPersistentListener(item, "OnClickItem");
+                    return swatch;
+                });
+            return colorItem;
+        }
+
         public static void Register()
         {
             if (registered) return;
             registered = true;
+            Resources.Register("Materials/BlockChunk", new Material { name = "BlockChunk" });
 
             Ui.Prefab("Prefabs/UI/LoadingPanel", () =>
                 Ui.Make("LoadingPanel", null, typeof(RectTransform), typeof(Image), typeof(UILoadingPanel)));

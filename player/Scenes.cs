@@ -49,12 +49,84 @@ namespace Player
             return Ui.Canvas();
         }
 
-        /// <summary>The Build scene's objects come with part C; the scene loads.</summary>
         static void Build()
         {
-            Common();
+            var canvas = Common().transform;
             OrbitCamera();
+            Camera.main.gameObject.AddComponent<BlockWireRenderer>();
+            Camera.main.cullingMask = ~(1 << LayerMask.NameToLayer("GUI"));
             Catalogue.BlockSet();
+            Catalogue.ColorSet();
+            Ui.Make("BuildSceneController", null, typeof(BuildSceneController));
+            var layer = Ui.Make("TouchScriptFullscreenLayer", null, typeof(TouchScript.Gestures.TapGesture), typeof(TouchScript.FullscreenLayer));
+
+            Place<UIMoneyManager>("Money", canvas);
+            Place<UIGemManager>("Gem", canvas);
+            Place<UICarInfoPanel>("CarInfoPanel", canvas);
+            Place<UICapacityPanel>("CapacityPanel", canvas);
+            Place<UICartExpensesPanel>("CartExpensesPanel", canvas);
+            var builder = Place<BlockBuilder>("BlockBuilder", null);
+            var buttons = Place<UIBuildingManager>("BuildingButtons", canvas, m =>
+            {
+                foreach (var name in new[] { "addButton", "deleteButton", "selectButton", "inventoryButton", "colorButton", "undoButton", "redoButton" })
+                {
+                    var button = (UnityEngine.UI.Button)m.GetType().GetField(name).GetValue(m);
+                    button.name = char.ToUpper(name[0]) + name.Substring(1);
+                    button.GetComponentInChildren<UnityEngine.UI.Text>().text = button.name;
+                    button.onClick.AddPersistentListener(builder, "OnClickBuildingButton");
+                }
+                m.colorButtonSprite.transform.SetParent(m.colorButton.transform, false);
+            });
+            Ui.Button("SaveButton", buttons.transform, builder, "OnClickSaveButton");
+            Ui.Button("BackButton", buttons.transform, builder, "OnClickBackButton");
+            Ui.Button("TryRunButton", buttons.transform, builder, "OnClickTryRunButton");
+
+            var guiCamera = Ui.Make("GUICamera", null, typeof(Camera));
+            guiCamera.GetComponent<Camera>().cullingMask = 1 << LayerMask.NameToLayer("GUI");
+            guiCamera.GetComponent<Camera>().rect = new Rect(0.8f, 0f, 0.2f, 0.3f);
+            guiCamera.GetComponent<Camera>().depth = 1;
+            Place<BlockHolder>("BlockHolder", null, h =>
+            {
+                h.GUICamera = guiCamera;
+                h.blockNameText.transform.SetParent(canvas, false);
+                h.blockUnitSizeText.transform.SetParent(canvas, false);
+                h.gameObject.layer = LayerMask.NameToLayer("GUI");
+                h.gameObject.AddComponent<BoxCollider>().size = Vector3.one * 10f;
+                h.gameObject.AddComponent<TouchScript.Gestures.PanGesture>();
+                h.gameObject.AddComponent<TouchScript.Gestures.PressGesture>();
+                h.gameObject.AddComponent<TouchScript.Gestures.ReleaseGesture>();
+            });
+
+            var inventory = Place<UIInventoryManager>("InventoryPanel", canvas, m =>
+            {
+                m.inventoryItemPanelPrefab = Prefabs.InventoryItem(Catalogue.BlockNames);
+                m.closeButton.onClick.AddPersistentListener(m, "OnClickCancelInventoryButton");
+                foreach (var tab in new[] { m.bodyTab, m.weaponTab, m.tireTab, m.miscTab })
+                    tab.onClick.AddPersistentListener(m, "OnClickTabButton");
+                m.bodyTab.name = "BodyButton"; m.weaponTab.name = "WeaponButton"; m.tireTab.name = "TireButton"; m.miscTab.name = "MiscButton";
+                foreach (var panel in new[] { m.bodyPanel, m.weaponPanel, m.tirePanel, m.miscPanel })
+                {
+                    var list = Ui.Make(panel.name + "List", m.transform, typeof(RectTransform), typeof(UnityEngine.UI.ScrollRect), typeof(UIInventoryItemTableViewController));
+                    panel.SetParent(list.transform, false);
+                    list.GetComponent<UnityEngine.UI.ScrollRect>().content = panel;
+                }
+            });
+
+            var palette = Place<UIColorPaletteManager>("ColorPalette", canvas, m =>
+            {
+                m.colorItemPanelPrefab = Prefabs.ColorItem().GetComponent<UnityEngine.UI.Image>();
+                m.cancelButton.onClick.AddPersistentListener(m, "OnClickCancelButton");
+                m.paletteTab.name = "PaletteButton"; m.pickerTab.name = "PickerButton";
+                m.paletteTab.onClick.AddPersistentListener(m, "OnClickTabButton");
+                m.pickerTab.onClick.AddPersistentListener(m, "OnClickTabButton");
+            });
+            Place<UIColorPickerManager>("ColorPicker", palette.pickerPanel.transform, m =>
+            {
+                foreach (var slider in new[] { m.RSlider, m.GSlider, m.BSlider })
+                    slider.onValueChanged.AddPersistentListener(m, "HandleSliderValueChanged");
+                m.previewImage.gameObject.AddComponent<UnityEngine.UI.Button>().onClick.AddPersistentListener(m, "HandleClickPreviewImage");
+            });
+            Place<UIColorStorePanel>("ColorStore", palette.pickerPanel.transform, m => m.colorItemPrefab = Prefabs.ColorItem());
         }
 
         static void Title()

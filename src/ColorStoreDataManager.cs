@@ -112,6 +112,8 @@ public class ColorStoreDataManager : MonoSingleton<ColorStoreDataManager>
         var color = colorArray[index];
         colorArray.RemoveAt(index);
         colorArray.Insert(0, color);
+
+        ColorStoreDao.Instance.SetArray( colorArray );
     }
     
 }

@@ -1,12 +1,13 @@
 using UnityEngine;
 
 /// <summary>
-/// The building grid: cells of gridLength (one block cell, BlockHelper.ATOMICITY) inside a
-/// building area of WorldSize.
+/// The building grid: a unit is one block cell (BlockHelper.ATOMICITY); positions snap to whole
+/// cells. gridLength is the grid's fine step, a quarter cell: a point moved by it stays in its
+/// cell. The building area is WorldSize.
 /// </summary>
 public class GridManager : MonoSingleton<GridManager>
 {
-    public static float gridLength = 0.25f;
+    public static float gridLength = 0.0625f;
 
     public Vector3 WorldSize = new Vector3(6f, 4f, 10f);
 
@@ -15,7 +16,8 @@ public class GridManager : MonoSingleton<GridManager>
     /// </summary>
     public Vector3 WorldToUnit(Vector3 position)
     {
-        return new Vector3(Mathf.Round(position.x / gridLength), Mathf.Round(position.y / gridLength), Mathf.Round(position.z / gridLength));
+        float cell = BlockHelper.ATOMICITY;
+        return new Vector3(Mathf.Round(position.x / cell), Mathf.Round(position.y / cell), Mathf.Round(position.z / cell));
     }
 
     /// <summary>
@@ -23,6 +25,6 @@ public class GridManager : MonoSingleton<GridManager>
     /// </summary>
     public Vector3 WorldToGrid(Vector3 position)
     {
-        return WorldToUnit(position) * gridLength;
+        return WorldToUnit(position) * BlockHelper.ATOMICITY;
     }
 }

@@ -1,6 +1,7 @@
 // Stand-in for the TouchScript library: the touch manager's events and the tap, pan, press and
 // release gestures, fed by the player's tap and drag commands. A touch goes to the gestures of
-// the object under it (a ray from the main camera), else to those of the fullscreen layer.
+// the object under it (a ray from the camera that shows that point), else to those of the
+// fullscreen layer.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -49,41 +50,62 @@ namespace TouchScript
         public IList<ITouch> ActiveTouches { get { return active; } }
         public int NumberOfTouches { get { return active.Count; } }
 
-        /// <summary>A finger down at p, moved through the points, and lifted.</summary>
-        public static void Touch(Vector2 p, params Vector2[] path)
+        Touch current;
+        List<Gesture> gestures;
+
+        /// <summary>A finger down at p: the gestures under it see it first, then the manager's listeners.</summary>
+        public static void Begin(Vector2 p)
         {
             var touch = new Touch { Id = instance.nextId++, Position = p, PreviousPosition = p };
-            var args = new TouchEventArgs(new List<ITouch> { touch });
-            var gestures = Target(p);
+            instance.current = touch;
+            instance.gestures = Target(p);
             instance.active.Add(touch);
-            instance.TouchesBegan?.Invoke(instance, args);
-            foreach (var g in gestures) g.Began(touch);
-            foreach (var q in path)
-            {
-                touch.PreviousPosition = touch.Position;
-                touch.Position = q;
-                instance.TouchesMoved?.Invoke(instance, args);
-                foreach (var g in gestures) g.Moved(touch);
-            }
-            instance.TouchesEnded?.Invoke(instance, args);
-            foreach (var g in gestures) g.Ended(touch, path.Length == 0);
-            instance.active.Remove(touch);
+            foreach (var g in instance.gestures) g.Began(touch);
+            instance.TouchesBegan?.Invoke(instance, Args(touch));
         }
 
+        public static void Move(Vector2 p)
+        {
+            var touch = instance.current;
+            if (touch == null) return;
+            touch.PreviousPosition = touch.Position;
+            touch.Position = p;
+            instance.moved = true;
+            foreach (var g in instance.gestures) g.Moved(touch);
+            instance.TouchesMoved?.Invoke(instance, Args(touch));
+        }
+
+        public static void End()
+        {
+            var touch = instance.current;
+            if (touch == null) return;
+            foreach (var g in instance.gestures) g.Ended(touch, !instance.moved);
+            instance.TouchesEnded?.Invoke(instance, Args(touch));
+            instance.active.Remove(touch);
+            instance.current = null;
+            instance.moved = false;
+        }
+
+        bool moved;
+
+        static TouchEventArgs Args(ITouch touch) { return new TouchEventArgs(new List<ITouch> { touch }); }
+
+        /// <summary>The gestures of the first object a camera sees under the point, nearest camera
+        /// (highest depth) first, else those of the fullscreen layer.</summary>
         static List<Gesture> Target(Vector2 p)
         {
-            var camera = Camera.main;
-            RaycastHit hit;
-            Transform t = null;
-            if (camera != null && Physics.Raycast(camera.ScreenPointToRay(p), out hit, Mathf.Infinity, Physics.DefaultRaycastLayers))
-                for (t = hit.transform; t != null && t.GetComponent<Gesture>() == null; t = t.parent) { }
-            if (t == null)
+            foreach (var camera in UnityEngine.Object.FindObjectsOfType<Camera>().Where(c => c.enabled).OrderByDescending(c => c.depth))
             {
-                var layer = UnityEngine.Object.FindObjectOfType<FullscreenLayer>();
-                t = layer == null ? null : layer.transform;
+                RaycastHit hit;
+                if (!camera.pixelRect.Contains(p) || !Physics.Raycast(camera.ScreenPointToRay(p), out hit, Mathf.Infinity, camera.cullingMask)) continue;
+                for (var t = hit.transform; t != null; t = t.parent)
+                    if (t.GetComponent<Gesture>() != null) return Enabled(t);
             }
-            return t == null ? new List<Gesture>() : t.GetComponents<Gesture>().Where(g => g.enabled).ToList();
+            var layer = UnityEngine.Object.FindObjectOfType<FullscreenLayer>();
+            return layer == null ? new List<Gesture>() : Enabled(layer.transform);
         }
+
+        static List<Gesture> Enabled(Transform t) { return t.GetComponents<Gesture>().Where(g => g.enabled).ToList(); }
     }
 
     /// <summary>Marks the object whose gestures get the touches that hit nothing else.</summary>

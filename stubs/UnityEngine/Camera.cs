@@ -9,6 +9,10 @@ namespace UnityEngine
         public Color backgroundColor;
         public int cullingMask = -1;
         public float depth;
+        /// <summary>The part of the screen the camera draws to, from 0 to 1.</summary>
+        public Rect rect = new Rect(0, 0, 1, 1);
+
+        public Rect pixelRect { get { return new Rect(rect.x * Screen.width, rect.y * Screen.height, rect.width * Screen.width, rect.height * Screen.height); } }
 
         /// <summary>The enabled camera tagged MainCamera.</summary>
         public static Camera main
@@ -24,24 +28,26 @@ namespace UnityEngine
             }
         }
 
-        float Focal { get { return Screen.height / 2f / Mathf.Tan(fieldOfView * Mathf.Deg2Rad / 2f); } }
+        float Focal { get { return pixelRect.height / 2f / Mathf.Tan(fieldOfView * Mathf.Deg2Rad / 2f); } }
+        float CenterX { get { var r = pixelRect; return r.x + r.width / 2f; } }
+        float CenterY { get { var r = pixelRect; return r.y + r.height / 2f; } }
 
         public Ray ScreenPointToRay(Vector3 p)
         {
-            var local = new Vector3(p.x - Screen.width / 2f, p.y - Screen.height / 2f, Focal);
+            var local = new Vector3(p.x - CenterX, p.y - CenterY, Focal);
             return new Ray(transform.position, transform.rotation * local);
         }
 
         public Vector3 WorldToScreenPoint(Vector3 world)
         {
             var local = Quaternion.Inverse(transform.rotation) * (world - transform.position);
-            if (Mathf.Abs(local.z) < 1e-6f) return new Vector3(Screen.width / 2f, Screen.height / 2f, 0);
-            return new Vector3(Screen.width / 2f + local.x * Focal / local.z, Screen.height / 2f + local.y * Focal / local.z, local.z);
+            if (Mathf.Abs(local.z) < 1e-6f) return new Vector3(CenterX, CenterY, 0);
+            return new Vector3(CenterX + local.x * Focal / local.z, CenterY + local.y * Focal / local.z, local.z);
         }
 
         public Vector3 ScreenToWorldPoint(Vector3 p)
         {
-            var local = new Vector3((p.x - Screen.width / 2f) * p.z / Focal, (p.y - Screen.height / 2f) * p.z / Focal, p.z);
+            var local = new Vector3((p.x - CenterX) * p.z / Focal, (p.y - CenterY) * p.z / Focal, p.z);
             return transform.position + transform.rotation * local;
         }
 
