@@ -31,6 +31,27 @@ namespace Player
             return (RectTransform)inventoryItem.transform;
         }
 
+        static GameObject shopItem;
+
+        /// <summary>A shop row: amounts and prices, each label on a panel of its own.</summary>
+        public static GameObject ShopItem()
+        {
+            if (shopItem == null)
+                shopItem = Engine.BuildAsset(() =>
+                {
+                    var row = Ui.Make("ShopItem", null, typeof(RectTransform), typeof(Image), typeof(Button), typeof(UIShopItem));
+                    var item = row.GetComponent<UIShopItem>();
+                    item.coinAmountText = Ui.Text("coinAmountText", Ui.Make("coinAmountPanel", row.transform).transform);
+                    item.gemAmountText = Ui.Text("gemAmountText", Ui.Make("gemAmountPanel", row.transform).transform);
+                    item.priceText = Ui.Text("priceText", Ui.Make("pricePanel", row.transform).transform);
+                    item.gemPriceText = Ui.Text("gemPriceText", Ui.Make("gemPricePanel", row.transform).transform);
+                    Ui.Wire(item);
+                    row.GetComponent<Button>().onClick.AddPersistentListener(item, "OnClickItem");
+                    return row;
+                });
+            return shopItem;
+        }
+
         /// <summary>A colour swatch of the palette and of the stored colours.</summary>
         public static GameObject ColorItem()
         {

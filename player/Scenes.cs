@@ -65,6 +65,7 @@ namespace Player
             Place<UICarInfoPanel>("CarInfoPanel", canvas);
             Place<UICapacityPanel>("CapacityPanel", canvas);
             Place<UICartExpensesPanel>("CartExpensesPanel", canvas);
+            Shop(canvas);
             var builder = Place<BlockBuilder>("BlockBuilder", null);
             var buttons = Place<UIBuildingManager>("BuildingButtons", canvas, m =>
             {
@@ -152,6 +153,21 @@ namespace Player
             return c;
         }
 
+        /// <summary>The shop panel, and the button that opens it.</summary>
+        static UIShopManager Shop(Transform canvas)
+        {
+            var shop = Place<UIShopManager>("ShopPanel", canvas, m =>
+            {
+                m.itemPanelPrefab = Prefabs.ShopItem();
+                m.closeButton.onClick.AddPersistentListener(m, "OnClickCancelButton");
+                m.coinTab.name = "CoinButton"; m.gemTab.name = "GemButton";
+                m.coinTab.onClick.AddPersistentListener(m, "OnClickTabButton");
+                m.gemTab.onClick.AddPersistentListener(m, "OnClickTabButton");
+            });
+            Ui.Button("ShopButton", canvas, shop, "OnClickOpenButton");
+            return shop;
+        }
+
         static void OrbitCamera()
         {
             var camera = Camera.main.gameObject;
@@ -168,6 +184,7 @@ namespace Player
             Place<UIGemManager>("Gem", canvas);
             Place<UICarInfoPanel>("CarInfoPanel", canvas);
             Place<UICarInfoButton>("CarInfoButton", canvas, b => Ui.Button("CarInfoButton", b.transform, b, "ToggleCarInfoPanel"));
+            Shop(canvas);
             var list = Place<UICarListPanel>("CarListPanel", canvas);
             var menu = Place<MenuController>("MenuController", null, m =>
             {
