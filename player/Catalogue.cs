@@ -118,6 +118,35 @@ namespace Player
             return new CarTemplate { displayName = name, resource = Resources.Load<TextAsset>("CarTemplates/" + name), costMoney = money, costGem = gem };
         }
 
+        /// <summary>The campaign: a level each, its field, its enemies and its reward.</summary>
+        public static BattleCampaignSettings Campaign()
+        {
+            var go = new GameObject("BattleCampaignSettings");
+            go.SetActive(false);
+            var settings = go.AddComponent<BattleCampaignSettings>();
+            settings.campaigns = new BattleCampaignSettings.CampaignList();
+            foreach (var level in new[] {
+                (BattleSceneConfig.Field.Desert, new[] { "Enemy1" }, 1000),
+                (BattleSceneConfig.Field.Desert, new[] { "Enemy1", "Enemy1" }, 2000),
+                (BattleSceneConfig.Field.RockField, new[] { "Enemy2" }, 5000) })
+            {
+                var campaign = new BattleCampaignSettings.Campaign { field = level.Item1, rewardMoney = level.Item3, enemies = new BattleCampaignSettings.CarTemplateList() };
+                foreach (var enemy in level.Item2) campaign.enemies.Add(Template(enemy));
+                settings.campaigns.Add(campaign);
+            }
+            go.SetActive(true);
+            return settings;
+        }
+
+        /// <summary>The design files looked up by name (the weapon test scene's cars).</summary>
+        public static BuildTemplatesMaster TemplatesMaster()
+        {
+            var master = Ui.Add<BuildTemplatesMaster>("BuildTemplatesMaster");
+            foreach (var name in new[] { "Starter", "Buggy", "Tank", "Enemy1", "Enemy2" })
+                master.templates.Add(Resources.Load<TextAsset>("CarTemplates/" + name));
+            return master;
+        }
+
         /// <summary>The cars offered under "New" in the Menu.</summary>
         public static CarTemplateSet BuildTemplates()
         {

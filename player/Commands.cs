@@ -147,6 +147,12 @@ namespace Player
                     s.Append("  block ").Append(block.displayName).Append(" at ").Append(MathUtil.FormatVector3(child.position))
                         .Append(", on screen ").Append(Mathf.RoundToInt(screen.x)).Append(' ').Append(Mathf.RoundToInt(screen.y)).Append('\n');
                 }
+            foreach (var car in UnityEngine.Object.FindObjectsOfType<CarManager>())
+            {
+                var damage = car.GetComponent<DamageManager>();
+                s.Append("  car ").Append(Name(car)).Append(car.CompareTag("Player") ? " (yours)" : "").Append(" at ").Append(MathUtil.FormatVector3(MathUtil.TruncateVector3(car.transform.position, 10)))
+                    .Append(", HP ").Append(damage.HP).Append(" / ").Append(damage.MaxHP).Append('\n');
+            }
             foreach (var label in GUI.Labels) s.Append("  label: ").Append(label).Append('\n');
             if (GUI.Buttons.Count > 0) s.Append("  gui buttons: ").Append(string.Join(", ", GUI.Buttons)).Append('\n');
             if (UIAlertManager.HasInstance && UIAlertManager.Instance.IsShown) s.Append("  an alert is open\n");

@@ -31,7 +31,15 @@ namespace Player
             return (RectTransform)inventoryItem.transform;
         }
 
-        static GameObject shopItem;
+        static GameObject shopItem, hpSlider;
+
+        /// <summary>A hit-point bar that follows a car's damage.</summary>
+        public static Slider HPSlider()
+        {
+            if (hpSlider == null)
+                hpSlider = Engine.BuildAsset(() => Ui.Make("HPSlider", null, typeof(RectTransform), typeof(Slider), typeof(UIHealthValueListener)));
+            return hpSlider.GetComponent<Slider>();
+        }
 
         /// <summary>A shop row: amounts and prices, each label on a panel of its own.</summary>
         public static GameObject ShopItem()
@@ -72,6 +80,17 @@ namespace Player
             if (registered) return;
             registered = true;
             Resources.Register("Materials/BlockChunk", new Material { name = "BlockChunk" });
+            foreach (var sky in new[] { "Daytime", "Sunset", "Night" })
+                Resources.Register("Materials/Skybox" + sky, new Material { name = "Skybox" + sky });
+            Ui.Prefab("Prefabs/General/CarAudio", () =>
+            {
+                var audio = Ui.Wire(Ui.Make("CarAudio", null, typeof(CarAudio)).GetComponent<CarAudio>());
+                audio.engineSound.clip = new AudioClip { name = "Engine" };
+                audio.crashSound.clip = new AudioClip { name = "Crash" };
+                return audio.gameObject;
+            });
+            Ui.Prefab("Prefabs/General/PlayerMarker", () => Ui.Make("PlayerMarker", null, typeof(MeshFilter), typeof(MeshRenderer)));
+            Ui.Prefab("Prefabs/General/EnemyMarker", () => Ui.Make("EnemyMarker", null, typeof(MeshFilter), typeof(MeshRenderer)));
 
             Ui.Prefab("Prefabs/UI/LoadingPanel", () =>
                 Ui.Make("LoadingPanel", null, typeof(RectTransform), typeof(Image), typeof(UILoadingPanel)));

@@ -14,6 +14,10 @@ namespace Player
             { "Title", Title },
             { "Menu", Menu },
             { "Build", Build },
+            { "SelectBattle", SelectBattle },
+            { "BattleDesert", Battle },
+            { "BattleRockField", Battle },
+            { "TryRun", TryRun },
         };
 
         public static IEnumerable<string> Names { get { return builders.Keys; } }
@@ -23,6 +27,7 @@ namespace Player
         {
             Prefabs.Register();
             Engine.SceneBuilder = Build;
+            Engine.HasScene = builders.ContainsKey;
             Engine.LoadScene(scene);
         }
 
@@ -69,6 +74,7 @@ namespace Player
             var builder = Place<BlockBuilder>("BlockBuilder", null);
             var buttons = Place<UIBuildingManager>("BuildingButtons", canvas, m =>
             {
+                Ui.Wire(m);
                 foreach (var name in new[] { "addButton", "deleteButton", "selectButton", "inventoryButton", "colorButton", "undoButton", "redoButton" })
                 {
                     var button = (UnityEngine.UI.Button)m.GetType().GetField(name).GetValue(m);
@@ -88,6 +94,7 @@ namespace Player
             guiCamera.GetComponent<Camera>().depth = 1;
             Place<BlockHolder>("BlockHolder", null, h =>
             {
+                Ui.Wire(h);
                 h.GUICamera = guiCamera;
                 h.blockNameText.transform.SetParent(canvas, false);
                 h.blockUnitSizeText.transform.SetParent(canvas, false);
@@ -100,6 +107,7 @@ namespace Player
 
             var inventory = Place<UIInventoryManager>("InventoryPanel", canvas, m =>
             {
+                Ui.Wire(m);
                 m.inventoryItemPanelPrefab = Prefabs.InventoryItem(Catalogue.BlockNames);
                 m.closeButton.onClick.AddPersistentListener(m, "OnClickCancelInventoryButton");
                 foreach (var tab in new[] { m.bodyTab, m.weaponTab, m.tireTab, m.miscTab })
@@ -115,6 +123,7 @@ namespace Player
 
             var palette = Place<UIColorPaletteManager>("ColorPalette", canvas, m =>
             {
+                Ui.Wire(m);
                 m.colorItemPanelPrefab = Prefabs.ColorItem().GetComponent<UnityEngine.UI.Image>();
                 m.cancelButton.onClick.AddPersistentListener(m, "OnClickCancelButton");
                 m.paletteTab.name = "PaletteButton"; m.pickerTab.name = "PickerButton";
@@ -123,11 +132,101 @@ namespace Player
             });
             Place<UIColorPickerManager>("ColorPicker", palette.pickerPanel.transform, m =>
             {
+                Ui.Wire(m);
                 foreach (var slider in new[] { m.RSlider, m.GSlider, m.BSlider })
                     slider.onValueChanged.AddPersistentListener(m, "HandleSliderValueChanged");
                 m.previewImage.gameObject.AddComponent<UnityEngine.UI.Button>().onClick.AddPersistentListener(m, "HandleClickPreviewImage");
             });
             Place<UIColorStorePanel>("ColorStore", palette.pickerPanel.transform, m => m.colorItemPrefab = Prefabs.ColorItem());
+        }
+
+        static void SelectBattle()
+        {
+            var canvas = Common().transform;
+            var campaign = Catalogue.Campaign();
+            var terrains = new List<GameObject>();
+            foreach (var field in BattleSceneConfig.GetAllFields())
+            {
+                var terrain = Ui.Make(field.ToString());
+                terrain.transform.position = new Vector3(terrains.Count * 1000f, 0f, 0f);
+                Ui.Make("CameraPosition", terrain.transform).transform.localPosition = new Vector3(0f, 30f, -60f);
+                terrains.Add(terrain);
+            }
+            Place<UIBattleLevelListContainer>("LevelLists", canvas, container =>
+            {
+                var list = Place<UIBattleLevelListPanel>("BasicLevels", container.transform);
+                for (int i = 0; i < campaign.campaigns.Count; i++)
+                {
+                    int level = i;
+                    var item = Place<UIBattleLevelItemPanel>("Level" + (i + 1), list.transform, it =>
+                    {
+                        it.field = campaign.campaigns[level].field;
+                        it.level = level;
+                    });
+                    Ui.Button("LevelButton" + (i + 1), item.transform, item, "HandleClicked", "Level " + (i + 1) + " " + item.field);
+                    list.items.Add(item);
+                }
+                container.levelPanels.Add(list.gameObject);
+            });
+            var controller = Place<SelectBattleController>("SelectBattleController", null, c => c.battleTerrains = terrains);
+            Ui.Button("SelectButton", canvas, controller, "HandleSelectButtonClicked");
+            Ui.Button("BackButton", canvas, controller, "HandleBackButtonClicked");
+        }
+
+        /// <summary>A field to drive on: flat ground, the light, and the cameras that follow the car.</summary>
+        static Transform Field()
+        {
+            var canvas = Common().transform;
+            var camera = Camera.main.gameObject;
+            camera.AddComponent<CarSmoothFollow>();
+            camera.AddComponent<FollowOrbit>().enabled = false;
+            camera.AddComponent<ScreenCapture>();
+            Ui.Make("Terrain", null, typeof(Terrain));
+            Ui.Make("Directional Light", null, typeof(Light));
+            Place<BattleStartPositions>("StartPositions", null, p =>
+                p.positions.Add(Ui.Make("Start", p.transform).transform));
+            Place<UICameraSwitchButton>("CameraSwitchButton", canvas, b => Ui.Button("CameraSwitchButton", b.transform, b, "OnClick"));
+            return canvas;
+        }
+
+        static void Battle()
+        {
+            var canvas = Field();
+            Catalogue.BlockSet();
+            Catalogue.Campaign();
+            Place<BattleEnemyPositions>("EnemyPositions", null, p =>
+            {
+                for (int i = 0; i < 3; i++)
+                {
+                    var position = Ui.Make("Enemy" + (i + 1), p.transform).transform;
+                    position.position = new Vector3(i * 10f, 0f, 40f);
+                    position.rotation = Quaternion.Euler(0f, 180f, 0f);
+                    p.positions.Add(position);
+                }
+            });
+            Place<UIPlayerHealthBar>("PlayerHealthBar", canvas, h =>
+            {
+                h.gameObject.AddComponent<UnityEngine.UI.Slider>();
+                h.gameObject.AddComponent<UIHealthValueListener>();
+            });
+            Place<MapCameraManager>("MapCamera", null, m => m.gameObject.AddComponent<Camera>().enabled = false);
+            Place<BattleSceneController>("BattleSceneController", null, c =>
+            {
+                c.hudCanvas = canvas.GetComponent<Canvas>();
+                c.hpSliderPrefab = Prefabs.HPSlider();
+            });
+        }
+
+        static void TryRun()
+        {
+            var canvas = Field();
+            Catalogue.BlockSet();
+            var controller = Place<BattleSceneController>("BattleSceneController", null, c =>
+            {
+                c.hudCanvas = canvas.GetComponent<Canvas>();
+                c.hpSliderPrefab = Prefabs.HPSlider();
+            });
+            Ui.Button("BackButton", canvas, controller, "HandleBackButtonClicked");
         }
 
         static void Title()
@@ -141,14 +240,16 @@ namespace Player
             };
         }
 
-        /// <summary>Makes a component on an inactive object, lets setup fill its inspector values, then
-        /// activates it, so Awake sees them as it would in a scene file.</summary>
+        /// <summary>Makes a component on an inactive object, lets setup fill its inspector values (a
+        /// setup that uses the UI references wires them first), fills the rest, then activates it, so
+        /// Awake sees them as it would in a scene file.</summary>
         static T Place<T>(string name, Transform parent, System.Action<T> setup = null) where T : Component
         {
             var go = Ui.Make(name, parent);
             go.SetActive(false);
-            var c = Ui.Wire(go.AddComponent<T>());
+            var c = go.AddComponent<T>();
             if (setup != null) setup(c);
+            Ui.Wire(c);
             go.SetActive(true);
             return c;
         }
@@ -158,6 +259,7 @@ namespace Player
         {
             var shop = Place<UIShopManager>("ShopPanel", canvas, m =>
             {
+                Ui.Wire(m);
                 m.itemPanelPrefab = Prefabs.ShopItem();
                 m.closeButton.onClick.AddPersistentListener(m, "OnClickCancelButton");
                 m.coinTab.name = "CoinButton"; m.gemTab.name = "GemButton";

@@ -1,23 +1,29 @@
 using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
+using UnityEngine.UI;
 
 /// <summary>
 /// Runs a battle: the player's car and the enemies assembled from their designs at the scene's
-/// start positions, the clock, the winner (the side left standing, or at time-out the side with
-/// the larger share of its hit points), and the result: stars and the campaign's reward money for
-/// a win, medals online. Then it goes back to the Menu.
+/// start positions, the HUD, the clock, the winner (the side left standing, or at time-out the
+/// side with the larger share of its hit points), and the result: stars and the campaign's reward
+/// money for a win. Then it goes back to the Menu. In the TryRun scene it assembles the car being
+/// built (the Artifact kept from Build) instead, with no enemies and no clock, and goes back to
+/// Build.
 /// </summary>
 public class BattleSceneController : MonoInstance<BattleSceneController>
 {
     public float battleTime = 180f;
     public float resultTime = 3f;
+    public Canvas hudCanvas;
+    public Slider hpSliderPrefab;
 
     private float remainingTime;
     private bool isFinished;
     private GameObject playerCar;
     private List<GameObject> enemyCars = new List<GameObject>();
     private string winnerPlayerId = string.Empty;
+    private GameObject artifact;
 
     public float RemainingTime
     {
@@ -45,11 +51,26 @@ public class BattleSceneController : MonoInstance<BattleSceneController>
         remainingTime = battleTime;
     }
 
+    public bool IsTryRun
+    {
+        get { return artifact != null; }
+    }
+
     void Start()
     {
         BattleSettings settings = MonoSingleton<BattleSettings>.Instance;
+        artifact = GameObject.Find("Artifact");
+        if (IsTryRun)
+        {
+            playerCar = CarAssembler.Assemble(artifact, true, false);
+            artifact.SetActive(false);
+            Place(playerCar, MonoInstance<BattleStartPositions>.Instance.positions[0]);
+            SetupCamera(playerCar.GetComponent<CarManager>());
+            return;
+        }
         playerCar = MakeCar(settings.playerCarEntity.data, true, settings.isMultiplay, MonoInstance<BattleStartPositions>.Instance.positions[0]);
         playerCar.name = settings.playerCarEntity.name;
+        AddLabel(playerCar, false);
 
         if (!settings.isMultiplay)
         {
@@ -60,10 +81,16 @@ public class BattleSceneController : MonoInstance<BattleSceneController>
                 GameObject enemy = MakeCar(template.resource.bytes, false, false, positions[i % positions.Count]);
                 enemy.name = template.displayName;
                 enemyCars.Add(enemy);
+                AddLabel(enemy, true);
             }
         }
 
         SetupCamera(playerCar.GetComponent<CarManager>());
+        MonoInstance<UIPlayerHealthBar>.Instance.GetComponent<UIHealthValueListener>().Listen(playerCar.GetComponent<DamageManager>());
+        if (MonoInstance<MapCameraManager>.HasInstance)
+        {
+            MonoInstance<MapCameraManager>.Instance.Target = playerCar.transform;
+        }
         GoogleAnalyticsTracker.TrackAppviewByLevelName(string.Empty);
     }
 
@@ -76,9 +103,47 @@ public class BattleSceneController : MonoInstance<BattleSceneController>
         BlockStore.MakeObject(BlockStore.DeserializeWithDecomporessionFromByteArray(data), blocks.transform, MonoInstance<BlockSet>.Instance);
         GameObject car = CarAssembler.Assemble(blocks, isPlayable, isMultiplay);
         DestroyImmediate(blocks);
+        Place(car, position);
+        return car;
+    }
+
+    void Place(GameObject car, Transform position)
+    {
         car.transform.position = position.position + Vector3.up * car.GetComponent<CarManager>().heightUnder;
         car.transform.rotation = position.rotation;
-        return car;
+    }
+
+    /// <summary>
+    /// The car's name over it on the HUD, with its hit points for an enemy.
+    /// </summary>
+    void AddLabel(GameObject car, bool withHP)
+    {
+        GameObject label = new GameObject(car.name + " Label", typeof(RectTransform), typeof(Text), typeof(UIFollowObject));
+        label.transform.SetParent(hudCanvas.transform, false);
+        label.GetComponent<Text>().text = car.name;
+        label.GetComponent<UIFollowObject>().objectToFollow = car.GetComponent<CarManager>().centerOfCar;
+        if (withHP)
+        {
+            Slider hp = Instantiate(hpSliderPrefab);
+            hp.name = car.name + " HP";
+            hp.transform.SetParent(label.transform, false);
+            hp.GetComponent<UIHealthValueListener>().Listen(car.GetComponent<DamageManager>());
+        }
+    }
+
+    /// <summary>
+    /// Leaves the try-run for Build, with the car being built.
+    /// </summary>
+    public void HandleBackButtonClicked()
+    {
+        if (!IsTryRun)
+        {
+            return;
+        }
+        AudioManager.Instance.Play("Click");
+        artifact.SetActive(true);
+        MonoSingleton<UILoadingManager>.Instance.Show();
+        Application.LoadLevel("Build");
     }
 
     void SetupCamera(CarManager manager)
@@ -105,7 +170,7 @@ public class BattleSceneController : MonoInstance<BattleSceneController>
 
     void Update()
     {
-        if (isFinished || playerCar == null || MonoSingleton<BattleSettings>.Instance.isMultiplay)
+        if (isFinished || playerCar == null || IsTryRun || MonoSingleton<BattleSettings>.Instance.isMultiplay)
         {
             return;
         }
@@ -175,12 +240,8 @@ public class BattleSceneController : MonoInstance<BattleSceneController>
 
     long RewardMoney(BattleSettings settings)
     {
-        if (!MonoSingleton<BattleCampaignSettings>.HasInstance)
-        {
-            return 0;
-        }
         var campaigns = MonoSingleton<BattleCampaignSettings>.Instance.campaigns;
-        return settings.sceneLevel >= 0 && settings.sceneLevel < campaigns.Count ? campaigns[settings.sceneLevel].rewardMoney : 0;
+        return campaigns != null && settings.sceneLevel >= 0 && settings.sceneLevel < campaigns.Count ? campaigns[settings.sceneLevel].rewardMoney : 0;
     }
 
     IEnumerator GoToMenu()

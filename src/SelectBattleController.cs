@@ -47,6 +47,12 @@ public class SelectBattleController : MonoBehaviour
 
     void HandleLevelItemClicked(BattleSceneConfig.Field field, BattleSceneConfig.Mission mission, BattleSceneConfig.Tier tier, int level)
     {
+        var settings = MonoSingleton<BattleSettings>.Instance;
+        settings.battleField = field;
+        settings.mission = mission;
+        settings.tier = tier;
+        settings.sceneLevel = level;
+        settings.enemyTemplates = new List<CarTemplate>(MonoSingleton<BattleCampaignSettings>.Instance.campaigns[level].enemies);
         UpdateTerrain(field, level);
     }
 

@@ -23,6 +23,9 @@ namespace UnityEngine
         /// <summary>Builds the scene of the given name; set by the player (or a test).</summary>
         public static Action<string> SceneBuilder = name => { };
 
+        /// <summary>Whether a scene of that name can be built; a load of any other is refused with an error.</summary>
+        public static Func<string, bool> HasScene = name => true;
+
         /// <summary>Fixed frame step in seconds.</summary>
         public const float Step = 1f / 30f;
 
@@ -162,7 +165,11 @@ namespace UnityEngine
             else obj.destroyed = true;
         }
 
-        internal static void LoadLevel(string name) { pendingLevel = name; }
+        internal static void LoadLevel(string name)
+        {
+            if (HasScene(name)) pendingLevel = name;
+            else Debug.LogError("Level '" + name + "' couldn't be loaded because it is not in the build");
+        }
 
         /// <summary>Loads a scene at once: what LoadLevel does at the end of a frame.</summary>
         public static void LoadScene(string name)
