@@ -31,7 +31,24 @@ namespace Player
             return (RectTransform)inventoryItem.transform;
         }
 
-        static GameObject shopItem, hpSlider;
+        static GameObject shopItem, hpSlider, galleryItem;
+
+        /// <summary>A gallery row: a posted car's title, picture, stats and prices, and its buttons.</summary>
+        public static GameObject GalleryItem()
+        {
+            if (galleryItem == null)
+                galleryItem = Engine.BuildAsset(() =>
+                {
+                    var row = Ui.Make("GalleryItem", null, typeof(RectTransform), typeof(UIGalleryItemPanel));
+                    var item = Ui.Wire(row.GetComponent<UIGalleryItemPanel>());
+                    item.downloadButton.onClick.AddPersistentListener(item, "OnClickDownloadButton");
+                    item.bookmarkButton.onClick.AddPersistentListener(item, "OnClickBookmarkButton");
+                    Ui.Button("shareButton", row.transform, item, "OnClickShareButton");
+                    Ui.Button("openButton", row.transform, item, "OnClickOpenButton");
+                    return row;
+                });
+            return galleryItem;
+        }
 
         /// <summary>A hit-point bar that follows a car's damage.</summary>
         public static Slider HPSlider()

@@ -9,6 +9,15 @@ namespace Player
     {
         public static int Main(string[] args)
         {
+            GalleryServer gallery = null;
+            try
+            {
+                gallery = GalleryServer.Start();
+            }
+            catch (Exception e)
+            {
+                Console.WriteLine("The gallery server could not start: " + e.GetBaseException().Message);
+            }
             Scenes.Start(args.Length > 0 ? args[0] : "Title");
             var commands = new Commands();
             commands.Settle();
@@ -20,6 +29,7 @@ namespace Player
                 var output = commands.Execute(line);
                 if (output.Length > 0) Console.WriteLine(output);
             }
+            if (gallery != null) gallery.DisposeAsync().AsTask().Wait();
             return 0;
         }
     }

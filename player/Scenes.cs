@@ -2,6 +2,7 @@
 // scripts look up or bind. Scene files are not written.
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using UnityEngine;
 using UnityEngine.EventSystems;
 
@@ -308,6 +309,56 @@ namespace Player
             Ui.Button("BuyButton", list.newPanel.transform, menu, "HandleSelectButtonClicked");
             var back = Ui.Button("BackButton", list.newPanel.transform, menu, "HandleBackButtonClicked");
             back.onClick.AddPersistentListener(list, "HandleBackButtonClicked");
+            Gallery(canvas);
+            Options(canvas);
+        }
+
+        /// <summary>The share menu, the posting form and the gallery.</summary>
+        static void Gallery(Transform canvas)
+        {
+            var shareMenu = Place<UIShareMenuPanel>("ShareMenuPanel", canvas, m =>
+            {
+                Ui.Button("PostButton", m.transform, m, "OnClickPostButton");
+                Ui.Button("GalleryButton", m.transform, m, "OnClickGalleryButton");
+                Ui.Button("WebGalleryButton", m.transform, m, "OnClickWebGalleryButton");
+                Ui.Button("DownloadButton", m.transform, m, "OnClickDownloadButton");
+                Ui.Button("CancelButton", m.transform, m, "OnClickCancelButton");
+            });
+            Place<UIShareButton>("ShareButton", canvas, b => Ui.Button("ShareButton", b.transform, b, "OpenPanel"));
+            Place<UISharePanel>("SharePanel", canvas, p =>
+            {
+                Ui.Wire(p);
+                Ui.Button("CameraButton", p.formPanel, p, "OnClickHideAndShowCamera");
+                Ui.Button("SubmitButton", p.formPanel, p, "OnClickSubmit");
+                Ui.Button("CloseButton", p.formPanel, p, "OnClickClose");
+                Ui.Button("TakeButton", p.screenshotPanel, p, "OnClickTakeThumbnail");
+                Ui.Button("CancelTakeButton", p.screenshotPanel, p, "OnClickCancelTakeThumbnail");
+            });
+            Place<UIGalleryPanel>("GalleryPanel", canvas, g =>
+            {
+                Ui.Wire(g);
+                var list = g.listPanel.gameObject;
+                list.GetComponent<UnityEngine.UI.ScrollRect>().content = Ui.Make("Content", list.transform, typeof(RectTransform)).GetComponent<RectTransform>();
+                g.listPanel.cellBase = Prefabs.GalleryItem();
+                foreach (var (button, method) in new[] { (g.newButton, "OnClickNewButton"), (g.hotButton, "OnClickHotButton"),
+                    (g.bookmarkButton, "OnClickBookmarkButton"), (g.mineButton, "OnClickMineButton"), (g.leftButton, "OnClickLeftButton"), (g.rightButton, "OnClickRightButton") })
+                    button.onClick.AddPersistentListener(g, method);
+                Ui.Button("CloseButton", g.transform, g, "OnClickCancelButton");
+            });
+        }
+
+        /// <summary>The options panel and the button that opens it.</summary>
+        static void Options(Transform canvas)
+        {
+            var panel = Place<UIOptionPanel>("OptionPanel", canvas, p =>
+            {
+                foreach (var name in new[] { "Close", "Help", "Twitter", "Facebook", "GameCenter", "Review" })
+                    Ui.Button(name + "Button", p.transform, p, "Handle" + name + "ButtonClicked");
+                foreach (var name in new[] { "MoreGames", "InfoPage", "Everyplay", "Gallery", "Code" })
+                    Ui.Button(name + "Button", p.transform, p, "Handle" + name + "Clicked");
+                Ui.Button("CloudButton", p.transform, p, "HandleiCloudClicked");
+            });
+            Place<UIOptionButton>("OptionButton", canvas, b => Ui.Button("OptionButton", b.transform, b, "OpenOptionPanel"));
         }
     }
 }
