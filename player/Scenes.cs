@@ -86,6 +86,12 @@ namespace Player
                 m.colorButtonSprite.transform.SetParent(m.colorButton.transform, false);
             });
             Ui.Button("SaveButton", buttons.transform, builder, "OnClickSaveButton");
+            Place<UIVideoCameraButton>("VideoButton", canvas, v =>
+            {
+                v.gameObject.AddComponent<UnityEngine.UI.Button>().onClick.AddPersistentListener(v, "HandleClicked");
+                v.text = Ui.Text("text", v.transform, "Rec");
+                v.recText = Ui.Text("recText", v.transform, "Stop");
+            });
             Ui.Button("BackButton", buttons.transform, builder, "OnClickBackButton");
             Ui.Button("TryRunButton", buttons.transform, builder, "OnClickTryRunButton");
 
@@ -187,6 +193,18 @@ namespace Player
             Place<BattleStartPositions>("StartPositions", null, p =>
                 p.positions.Add(Ui.Make("Start", p.transform).transform));
             Place<UICameraSwitchButton>("CameraSwitchButton", canvas, b => Ui.Button("CameraSwitchButton", b.transform, b, "OnClick"));
+            Place<UISceneSelectPanel>("LightPanel", canvas, p =>
+            {
+                foreach (var name in new[] { "Daylight", "Sunset", "Night", "Close" })
+                    Ui.Button(name + "Button", p.transform, p, "OnClick" + name);
+            });
+            Place<UISceneSwitchButton>("LightButton", canvas, b => Ui.Button("LightButton", b.transform, b, "OnClick"));
+            Place<SoundController>("Ambience", null, c =>
+            {
+                c.source = c.gameObject.AddComponent<AudioSource>();
+                c.source.volume = 0f;
+            });
+            Ui.Make("AmbienceZone", null, typeof(BoxCollider), typeof(SoundToggler)).GetComponent<BoxCollider>().isTrigger = true;
             return canvas;
         }
 
@@ -359,6 +377,20 @@ namespace Player
                 Ui.Button("CloudButton", p.transform, p, "HandleiCloudClicked");
             });
             Place<UIOptionButton>("OptionButton", canvas, b => Ui.Button("OptionButton", b.transform, b, "OpenOptionPanel"));
+            Place<UIWebviewPanel>("WebviewPanel", canvas, w =>
+            {
+                foreach (var name in new[] { "Forward", "Back", "Reload", "Close" })
+                    Ui.Button(name + "PageButton", w.transform, w, "Handle" + name + "ButtonClicked");
+            });
+            Place<UIiCloudPanel>("iCloudPanel", canvas, c =>
+            {
+                Ui.Button("SaveButton", c.transform, c, "HandleSaveClicked");
+                Ui.Button("LoadButton", c.transform, c, "HandleLoadClicked");
+                Ui.Button("CloseCloudButton", c.transform, c, "Close");
+            });
+            Place<UIGooglePlusButton>("GooglePlayButton", canvas, b => Ui.Button("GooglePlayButton", b.transform, b, "OnClick"));
+            Place<UIGameCenterButton>("GameCenterButton", canvas, b => Ui.Button("LeaderboardButton", b.transform, b, "OnClicked"));
+            Place<UICameraButton>("ScreenshotButton", canvas, b => Ui.Button("ScreenshotButton", b.transform, b, "OnClick"));
         }
     }
 }

@@ -62,10 +62,26 @@ public class CloudDataManager : MonoSingleton<CloudDataManager>
 
     void OnEnable()
     {
+        iCloudManager.OnCloudInitAction += OnCloundInitAction;
+        iCloudManager.OnCloudDocumentRetrieved += HandleCloudDocumentRetrieved;
+        iCloudManager.OnCloudDocumentSaved += HandleCloudDocumentSaved;
     }
 
     void OnDisable()
     {
+        iCloudManager.OnCloudInitAction -= OnCloundInitAction;
+        iCloudManager.OnCloudDocumentRetrieved -= HandleCloudDocumentRetrieved;
+        iCloudManager.OnCloudDocumentSaved -= HandleCloudDocumentSaved;
+    }
+
+    void HandleCloudDocumentRetrieved(ISN_Result result, string content)
+    {
+        HandleCloudDocumentRetried(new iCloudDocumentResult(result.IsSucceeded, result.IsSucceeded ? new iCloudDocument(ARCHIVED_SAVEDATA_FILENAME, content) : null));
+    }
+
+    void HandleCloudDocumentSaved(ISN_Result result)
+    {
+        HandleCloudDocumentSaved(new iCloudDocumentResult(result.IsSucceeded, null));
     }
 
 	// Use this for initialization
