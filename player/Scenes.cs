@@ -19,6 +19,7 @@ namespace Player
             { "BattleDesert", Battle },
             { "BattleRockField", Battle },
             { "TryRun", TryRun },
+            { "MultiplayLobby", MultiplayLobby },
         };
 
         public static IEnumerable<string> Names { get { return builders.Keys; } }
@@ -191,7 +192,13 @@ namespace Player
             Ui.Make("Terrain", null, typeof(Terrain));
             Ui.Make("Directional Light", null, typeof(Light));
             Place<BattleStartPositions>("StartPositions", null, p =>
-                p.positions.Add(Ui.Make("Start", p.transform).transform));
+            {
+                p.positions.Add(Ui.Make("Start", p.transform).transform);
+                var second = Ui.Make("Start2", p.transform).transform;
+                second.position = new Vector3(0f, 0f, 40f);
+                second.rotation = Quaternion.Euler(0f, 180f, 0f);
+                p.positions.Add(second);
+            });
             Place<UICameraSwitchButton>("CameraSwitchButton", canvas, b => Ui.Button("CameraSwitchButton", b.transform, b, "OnClick"));
             Place<UISceneSelectPanel>("LightPanel", canvas, p =>
             {
@@ -234,6 +241,21 @@ namespace Player
                 c.hudCanvas = canvas.GetComponent<Canvas>();
                 c.hpSliderPrefab = Prefabs.HPSlider();
             });
+        }
+
+        static void MultiplayLobby()
+        {
+            var canvas = Common().transform;
+            Place<UIMedalPanel>("MedalPanel", canvas, m => Ui.Button("MedalButton", m.transform, m, "OnClick"));
+            Place<UIRoomStatusText>("RoomStatus", canvas);
+            var lobby = Place<MultiplayLobbyController>("MultiplayLobbyController", canvas);
+            lobby.multiplayButton.onClick.AddPersistentListener(lobby, "HandleConnectButtonClicked");
+            lobby.multiplayButton.name = "ConnectButton";
+            lobby.multiplayButton.GetComponentInChildren<UnityEngine.UI.Text>().text = "ConnectButton";
+            Ui.Button("OpenButton", canvas, lobby, "HandleMultiplayOpenButtonClicked");
+            Ui.Button("NoRewardButton", canvas, lobby, "HandleMultiplayNoRewardButtonClicked");
+            Ui.Button("TestButton", canvas, lobby, "HandleMultiplayTestButtonClicked");
+            Ui.Button("BackButton", canvas, lobby, "HandleBackButtonClicked");
         }
 
         static void TryRun()
@@ -329,6 +351,7 @@ namespace Player
             back.onClick.AddPersistentListener(list, "HandleBackButtonClicked");
             Gallery(canvas);
             Options(canvas);
+            Place<UIMedalPanel>("MedalPanel", canvas, m => Ui.Button("MedalButton", m.transform, m, "OnClick"));
         }
 
         /// <summary>The share menu, the posting form and the gallery.</summary>

@@ -1,5 +1,6 @@
 using System.Collections;
 using System.Collections.Generic;
+using System.Linq;
 using UnityEngine;
 using UnityEngine.UI;
 
@@ -9,7 +10,8 @@ using UnityEngine.UI;
 /// side with the larger share of its hit points), and the result: stars and the campaign's reward
 /// money for a win. Then it goes back to the Menu. In the TryRun scene it assembles the car being
 /// built (the Artifact kept from Build) instead, with no enemies and no clock, and goes back to
-/// Build.
+/// Build. Online, the opponent's car is built from the data it sent and moved, fired and hurt by
+/// what it sends; the match owner decides the winner, and medals change by the rating rules.
 /// </summary>
 public class BattleSceneController : MonoInstance<BattleSceneController>
 {
@@ -72,7 +74,11 @@ public class BattleSceneController : MonoInstance<BattleSceneController>
         playerCar.name = settings.playerCarEntity.name;
         AddLabel(playerCar, false);
 
-        if (!settings.isMultiplay)
+        if (settings.isMultiplay)
+        {
+            StartMultiplay();
+        }
+        else
         {
             List<Transform> positions = MonoInstance<BattleEnemyPositions>.Instance.positions;
             for (int i = 0; i < settings.enemyTemplates.Count; i++)
@@ -92,6 +98,135 @@ public class BattleSceneController : MonoInstance<BattleSceneController>
             MonoInstance<MapCameraManager>.Instance.Target = playerCar.transform;
         }
         GoogleAnalyticsTracker.TrackAppviewByLevelName(string.Empty);
+    }
+
+    void OnEnable()
+    {
+        MultiplayBattleManager.OnPlayerTransformReceived += HandlePlayerTransformReceived;
+        MultiplayBattleManager.OnFinish += HandleFinish;
+        MultiplayBattleManager.OnParticipantLeft += HandleParticipantLeft;
+    }
+
+    void OnDisable()
+    {
+        MultiplayBattleManager.OnPlayerTransformReceived -= HandlePlayerTransformReceived;
+        MultiplayBattleManager.OnFinish -= HandleFinish;
+        MultiplayBattleManager.OnParticipantLeft -= HandleParticipantLeft;
+    }
+
+    /// <summary>
+    /// The opponent's car at its start place from the coin toss, handed to the fake opponent with
+    /// ours, then ready.
+    /// </summary>
+    void StartMultiplay()
+    {
+        MultiplayBattleManager battle = MonoSingleton<MultiplayBattleManager>.Instance;
+        List<Transform> positions = MonoInstance<BattleStartPositions>.Instance.positions;
+        Dictionary<string, int> startPositions = battle.StartPositionsByCoinTossNumber;
+        Place(playerCar, positions[startPositions[battle.LocalPlayerInfo.PlayerId] % positions.Count]);
+        foreach (KeyValuePair<string, byte[]> participant in battle.AllBuildData)
+        {
+            GameObject opponent = MakeCar(participant.Value, false, true, positions[startPositions[participant.Key] % positions.Count]);
+            opponent.name = battle.AllCarNames[participant.Key];
+            opponent.GetComponent<MultiplayDamageManager>().PlayerId = participant.Key;
+            opponent.AddComponent<MultiplayTransformInterpolation>().IsActive = true;
+            opponent.AddComponent<MultiplayBattlePlayerStatusObserver>().IsActive = true;
+            enemyCars.Add(opponent);
+            AddLabel(opponent, true);
+            MultiplayBattlePlayer_Fake fake = MonoSingleton<MultiplayManager>.Instance.Opponent;
+            if (fake != null && fake.PlayerId == participant.Key)
+            {
+                fake.PlayerTransform = opponent.transform;
+                fake.LocalPlayerTransform = playerCar.transform;
+            }
+        }
+        battle.SendReady();
+    }
+
+    GameObject Opponent(string playerId)
+    {
+        return enemyCars.Find(e => e.GetComponent<MultiplayDamageManager>().PlayerId == playerId);
+    }
+
+    void HandlePlayerTransformReceived(string playerId, MultiplayBattleManager.PlayerTransform received)
+    {
+        GameObject opponent = Opponent(playerId);
+        if (opponent == null)
+        {
+            return;
+        }
+        opponent.GetComponent<MultiplayTransformInterpolation>().SetTransformValueWithInput(received.position, received.rotation, received.velocity, received.angularVelocity, received.inputAxis, received.timestamp);
+        opponent.GetComponent<MultiplayBattlePlayerStatusObserver>().NotifyStatus((MultiplayBattleManager.PlayerStatus)received.status, received.timestamp);
+        opponent.GetComponent<MultiplayDamageManager>().ChangeHP(received.hp, received.timestamp);
+    }
+
+    void UpdateMultiplay()
+    {
+        MultiplayBattleManager battle = MonoSingleton<MultiplayBattleManager>.Instance;
+        PlayerCarController controller = playerCar.GetComponent<PlayerCarController>();
+        int status = (int)MultiplayBattleManager.PlayerStatus.None;
+        if (controller.IsFiringMachinegun) status |= (int)MultiplayBattleManager.PlayerStatus.FiringMachinegun;
+        if (controller.IsFiringRocket) status |= (int)MultiplayBattleManager.PlayerStatus.FiringRocket;
+        battle.SendPlayerTransform(playerCar.transform, new Vector2(controller.steer, controller.throttle), status, playerCar.GetComponent<DamageManager>().HP);
+
+        if (!battle.IfMatchOwnerIsLocalPlayer())
+        {
+            return;
+        }
+        bool playerDead = playerCar.GetComponent<DamageManager>().IsDead;
+        bool opponentsDead = enemyCars.TrueForAll(e => e.GetComponent<DamageManager>().IsDead);
+        if (playerDead || opponentsDead || remainingTime <= 0f)
+        {
+            string winner = playerDead ? enemyCars[0].GetComponent<MultiplayDamageManager>().PlayerId
+                : opponentsDead ? battle.LocalPlayerInfo.PlayerId : GetWinnerPlayerId();
+            battle.SendFinish(winner);
+            HandleFinish(winner);
+        }
+    }
+
+    /// <summary>
+    /// The match's end: medals up or down by the rating rules (none in a no-reward room), the
+    /// totals counted, then the room is left.
+    /// </summary>
+    void HandleFinish(string winnerPlayerId)
+    {
+        if (isFinished)
+        {
+            return;
+        }
+        isFinished = true;
+        MultiplayBattleManager battle = MonoSingleton<MultiplayBattleManager>.Instance;
+        StatsDataManager stats = MonoSingleton<StatsDataManager>.Instance;
+        bool isWin = winnerPlayerId == battle.LocalPlayerInfo.PlayerId;
+        int rating = stats.GetOnlineMedal();
+        int opponentRating = battle.AllRatings.Count > 0 ? battle.AllRatings.Values.Max() : rating;
+        if (!MonoSingleton<BattleSettings>.Instance.IsFreeRoom)
+        {
+            if (isWin)
+            {
+                stats.IncreaseMedal(stats.CalculateWinRating(rating, opponentRating));
+            }
+            else
+            {
+                stats.DecreaseMedal(stats.CalculateLoseRating(rating, opponentRating));
+            }
+        }
+        stats.IncreaseTotalBattle();
+        if (isWin)
+        {
+            stats.IncreaseTotalWins();
+        }
+        AudioManager.Instance.Play(isWin ? "Win" : "Lose");
+        Debug.Log(isWin ? "Battle won" : "Battle lost");
+        StartCoroutine(GoToMenu());
+    }
+
+    void HandleParticipantLeft(string playerId)
+    {
+        if (!isFinished && Opponent(playerId) != null)
+        {
+            HandleFinish(MonoSingleton<MultiplayBattleManager>.Instance.LocalPlayerInfo.PlayerId);
+        }
     }
 
     /// <summary>
@@ -170,11 +305,16 @@ public class BattleSceneController : MonoInstance<BattleSceneController>
 
     void Update()
     {
-        if (isFinished || playerCar == null || IsTryRun || MonoSingleton<BattleSettings>.Instance.isMultiplay)
+        if (isFinished || playerCar == null || IsTryRun)
         {
             return;
         }
         remainingTime = Mathf.Max(remainingTime - Time.deltaTime, 0f);
+        if (MonoSingleton<BattleSettings>.Instance.isMultiplay)
+        {
+            UpdateMultiplay();
+            return;
+        }
 
         bool playerDead = playerCar.GetComponent<DamageManager>().IsDead;
         bool enemiesDead = enemyCars.TrueForAll(e => e.GetComponent<DamageManager>().IsDead);
@@ -247,6 +387,11 @@ public class BattleSceneController : MonoInstance<BattleSceneController>
     IEnumerator GoToMenu()
     {
         yield return new WaitForSeconds(resultTime);
+        if (MonoSingleton<BattleSettings>.Instance.isMultiplay)
+        {
+            MonoSingleton<MultiplayBattleManager>.Instance.ExitRoom();
+            MonoSingleton<MultiplayBattleManager>.DestroyInstance();
+        }
         MonoSingleton<UILoadingManager>.Instance.Show();
         Application.LoadLevel("Menu");
     }

@@ -55,7 +55,8 @@ public class CarManager : MonoBehaviour
     }
 
     /// <summary>
-    /// elapsedTime catches up shots that a synced opponent fired that long ago.
+    /// elapsedTime is how long ago a synced opponent fired; a shot finds its hit at once, so it
+    /// needs no catching up.
     /// </summary>
     public void ShootMachineguns(float elapsedTime)
     {

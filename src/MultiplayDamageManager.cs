@@ -37,6 +37,7 @@ public class MultiplayDamageManager : DamageManager {
         // Damage is worked out for every car, so callers always get the amount even when the car
         // is not tagged "Player".
         appliedDamage = base.CalculateDamageAtPoint(damage, point);
+        OnAppliedDamage(appliedDamage);
 
         if (transform.tag == "Player") {
             if (MonoSingleton<MultiplayBattleManager>.HasInstance) {

@@ -44,7 +44,7 @@ public class WeaponLauncher : MonoBehaviour
 
     public bool Shoot(float elapsedTime)
     {
-        if (!OnActive || Time.time + elapsedTime < nextShotTime)
+        if (!OnActive || Time.time < nextShotTime)
         {
             return false;
         }

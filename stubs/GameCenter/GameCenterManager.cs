@@ -16,7 +16,10 @@ public class GK_Player
 public static class GameCenterManager
 {
     public static event Action<ISN_Result> OnAuthFinished = r => { };
-    public static bool IsPlayerAuthenticated { get; private set; }
+    static string signedInFolder;
+
+    /// <summary>Signed in on this device (data folder) since the service started.</summary>
+    public static bool IsPlayerAuthenticated { get { return signedInFolder == Application.persistentDataPath; } }
     public static GK_Player Player { get; private set; }
 
     static string PlayerFile { get { return Path.Combine(Application.persistentDataPath, "gamecenter_player.txt"); } }
@@ -25,7 +28,7 @@ public static class GameCenterManager
     {
         if (!File.Exists(PlayerFile)) File.WriteAllText(PlayerFile, "G:" + Guid.NewGuid().ToString("N").Substring(0, 10));
         Player = new GK_Player(File.ReadAllText(PlayerFile).Trim(), "Player");
-        IsPlayerAuthenticated = true;
+        signedInFolder = Application.persistentDataPath;
         OnAuthFinished(new ISN_Result(true));
     }
 
