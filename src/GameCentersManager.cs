@@ -26,9 +26,20 @@ public class GameCentersManager : MonoSingleton<GameCentersManager>
 
     private PlayerInfo localPlayerInfo = new PlayerInfo();
 
+    /// <summary>
+    /// The signed-in player, whichever scene signed in.
+    /// </summary>
     public PlayerInfo LocalPlayerInfo
     {
-        get { return localPlayerInfo; }
+        get
+        {
+            if (IsAuthenticated)
+            {
+                localPlayerInfo.PlayerId = GameCenterManager.Player.Id;
+                localPlayerInfo.IsConnected = true;
+            }
+            return localPlayerInfo;
+        }
     }
 
     public bool IsAuthenticated
@@ -39,11 +50,6 @@ public class GameCentersManager : MonoSingleton<GameCentersManager>
     public void Init()
     {
         GameCenterManager.Init();
-        if (GameCenterManager.IsPlayerAuthenticated)
-        {
-            localPlayerInfo.PlayerId = GameCenterManager.Player.Id;
-            localPlayerInfo.IsConnected = true;
-        }
     }
 
     public void ShowLeaderBoards()

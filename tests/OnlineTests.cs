@@ -5,15 +5,15 @@ using Xunit;
 
 public class OnlineTests
 {
-    /// <summary>Signed in, with the Buggy (armed) as the newest car, in the lobby.</summary>
+    /// <summary>Signed in, with the Buggy (armed) as the only car, in the lobby.</summary>
     static GameRun InLobby()
     {
         var game = new GameRun().ToMenu();
-        int id;
-        BuildDataDataManager.Instance.Add(Player.Catalogue.Template("Buggy").ToEntity(), out id);
+        var buggy = Player.Catalogue.Template("Buggy").ToEntity();
+        buggy.id = 0;
+        BuildDataDataManager.Instance.Set(buggy);
         game.Launch();
         game.Do("click LeaderboardButton");
-        if (MenuController.Instance.CurrentCarEntity().name != "Buggy") game.Do("click rightButton");
         game.Do("click OnlineButton");
         return game;
     }
