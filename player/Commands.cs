@@ -49,7 +49,7 @@ namespace Player
                 case "key": Input.PressKey((KeyCode)Enum.Parse(typeof(KeyCode), args[0], true)); Engine.Frame(); return "";
                 case "tap": Drag(new Vector2(Number(args[0]), Number(args[1])), new Vector2(Number(args[0]), Number(args[1]))); return "";
                 case "drag": Drag(new Vector2(Number(args[0]), Number(args[1])), new Vector2(Number(args[2]), Number(args[3]))); return "";
-                case "axis": CrossPlatformInputManager.SetAxis(args[0], Number(args[1])); return "";
+                case "axis": CrossPlatformInputManager.SetAxis(args[0], Number(args[1])); Input.SetAxis(args[0], Number(args[1])); return "";
                 case "press": Press(args[0]); return "";
                 case "wait": Engine.Run(Number(args[0])); return "";
                 default: throw new ArgumentException("Unknown command '" + verb + "'. " + Help);

@@ -3,6 +3,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using Object = UnityEngine.Object;
 using UnityEngine;
 using UnityEngine.EventSystems;
 
@@ -20,6 +21,18 @@ namespace Player
             { "BattleRockField", Battle },
             { "TryRun", TryRun },
             { "MultiplayLobby", MultiplayLobby },
+            { "TestSQLite", () => DevScene<TestSQLite>() },
+            { "TestPosessionDAO", () => DevScene<TestPosessionDAO>() },
+            { "TestZipSaveData", TestZipSaveData },
+            { "TestSaveSerializedByteArray", () => DevScene<TestSaveSerializedByteArray>() },
+            { "TestSerializedCar", TestSerializedCar },
+            { "TestSalesHistoryRegister", () => DevScene<TestSalesHistoryRegister>() },
+            { "TestPostCraft", () => DevScene<TestPostCraft>(() => Camera.main.gameObject.AddComponent<ScreenCapture>()) },
+            { "TestStringLength", () => DevScene<TestStringLength>() },
+            { "TestRatingMedal", () => DevScene<TestRatingMedal>() },
+            { "TestRotatedChildPosition", TestRotatedChildPosition },
+            { "TestRotateWheels", TestRotateWheels },
+            { "TestWeapon", TestWeapon },
         };
 
         public static IEnumerable<string> Names { get { return builders.Keys; } }
@@ -268,6 +281,78 @@ namespace Player
                 c.hpSliderPrefab = Prefabs.HPSlider();
             });
             Ui.Button("BackButton", canvas, controller, "HandleBackButtonClicked");
+        }
+
+        /// <summary>A developer's test scene: the common objects and its one script.</summary>
+        static T DevScene<T>(Action before = null, Action<T> setup = null) where T : Component
+        {
+            Common();
+            if (before != null) before();
+            return Place<T>(typeof(T).Name, null, setup);
+        }
+
+        static void TestZipSaveData()
+        {
+            System.IO.Directory.CreateDirectory(System.IO.Path.Combine(Application.dataPath, "../ZipOut"));
+            DevScene<TestZipSaveData>();
+        }
+
+        static void TestSerializedCar()
+        {
+            var set = Catalogue.BlockSet();
+            var design = BlockStore.LoadByteArrayFromTextAsset(Catalogue.Template("Starter").resource);
+            DevScene<TestSerializedCar>(null, t =>
+            {
+                t.blockSet = set;
+                t.file = new TextAsset(BinarySerializer.SerializeToBase64String(design)) { name = "Starter" };
+            });
+        }
+
+        /// <summary>A block placed in the scene, as a prefab dragged into it.</summary>
+        static Transform Block(BlockSet set, int id, Vector3 position)
+        {
+            var block = Object.Instantiate(set.GetOneById(id).transform);
+            block.position = position;
+            return block;
+        }
+
+        static void TestRotatedChildPosition()
+        {
+            var set = Catalogue.BlockSet();
+            DevScene<TestRotatedChildPosition>(null, t =>
+            {
+                t.obj1 = Block(set, 101, Vector3.zero);
+                t.obj2 = Block(set, 200, new Vector3(3f, 0f, 0f));
+            });
+        }
+
+        static void TestRotateWheels()
+        {
+            var set = Catalogue.BlockSet();
+            DevScene<TestRotateWheels>(() => { }, t =>
+            {
+                t.gameObject.AddComponent<Rigidbody>();
+                t.COM = Ui.Make("COM", t.transform).transform;
+                var corners = new[] { new Vector3(-0.5f, 0f, 1f), new Vector3(1f, 0f, 1f), new Vector3(-0.5f, 0f, 0f), new Vector3(1f, 0f, 0f) };
+                for (int i = 0; i < 4; i++)
+                {
+                    var wheel = Block(set, 302, corners[i]);
+                    wheel.SetParent(t.transform, true);
+                    if (i < 2) t.frontWheels[i] = wheel; else t.rearWheels[i - 2] = wheel;
+                }
+            });
+        }
+
+        static void TestWeapon()
+        {
+            Common();
+            var camera = Camera.main.gameObject;
+            camera.AddComponent<CarSmoothFollow>();
+            camera.AddComponent<FollowOrbit>();
+            Ui.Make("Terrain", null, typeof(Terrain));
+            Catalogue.BlockSet();
+            Catalogue.TemplatesMaster();
+            Place<TestWeapons>("TestWeapons", null);
         }
 
         static void Title()

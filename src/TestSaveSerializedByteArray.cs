@@ -14,15 +14,15 @@ public class TestSaveSerializedByteArray : MonoBehaviour {
 
 			CarEntity car = MonoSingleton<BuildDataDataManager>.Instance.Get(0);
 		
-			// The same build is decoded twice, first from the stored text and then from the file's
+			// The same build is decoded twice, first from the stored data and then from the file's
 			// bytes, so the two counts can be compared.
-			List<SerializedCar> serializedDataList = BlockStore.DeserializeFromBinary(car.binaryBody);
+			List<SerializedCar> serializedDataList = BlockStore.DeserializeWithDecomporessionFromByteArray(car.data);
 			Debug.Log(serializedDataList.Count);
 		
 			string filename = car.name;
-			// binaryBody is Base64 text, so it is decoded to raw bytes before writing; the file
+			// The stored data is compressed, so the decoded list is written as raw bytes; the file
 			// holds binary data despite the .txt name.
-			byte[] bytes = System.Convert.FromBase64String(car.binaryBody);
+			byte[] bytes = BinarySerializer.Serialize(serializedDataList);
 
 			// The file name comes from the build's name, so characters that are not allowed in a
 			// path would make the write fail.

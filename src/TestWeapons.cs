@@ -49,6 +49,9 @@ public class TestWeapons : MonoBehaviour
 		if(instance == this)
 		{
             DontDestroyOnLoad(this);
+			CreateBlock(blockWeapons[0]);
+			CreateOpponent();
+			step = STEP.READY;
 		}
 	}
 

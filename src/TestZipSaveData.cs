@@ -66,7 +66,7 @@ public class TestZipSaveData : MonoBehaviour
 		if(bs.Length > 0)
 		{
 			Dictionary<string, byte[]> dic = ZipUtil.UnzipFromBytes(bs);
-			string key = "pp_sbtk44_2.txt";
+			string key = PreviewLabs.PlayerPrefs.SecureFileName;
 			if(dic.ContainsKey(key))
 			{
 				foreach(var pair in dic)
