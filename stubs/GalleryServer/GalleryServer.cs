@@ -19,7 +19,6 @@ public class GalleryServer : IAsyncDisposable
         public byte[] content = new byte[0], thumbnail = new byte[0];
         public string udid = "";
         public int downloads;
-        public DateTime created = DateTime.UtcNow;
     }
 
     readonly WebApplication app;
@@ -39,10 +38,10 @@ public class GalleryServer : IAsyncDisposable
         builder.Logging.ClearProviders();
         builder.WebHost.UseUrls(Address);
         app = builder.Build();
-        app.MapGet("/api/craft/data/list/new", (HttpRequest r) => List(r, crafts.OrderByDescending(c => c.created)));
-        app.MapGet("/api/craft/data/list/hot", (HttpRequest r) => List(r, crafts.OrderByDescending(c => c.downloads + Bookmarks(c))));
-        app.MapGet("/api/craft/data/list/udid", (HttpRequest r) => List(r, crafts.Where(c => c.udid == r.Query["udid"]).OrderByDescending(c => c.created)));
-        app.MapGet("/api/craft/bookmark/list", (HttpRequest r) => List(r, crafts.Where(c => bookmarks.Contains((r.Query["udid"], Id(c)))).OrderByDescending(c => c.created)));
+        app.MapGet("/api/craft/data/list/new", (HttpRequest r) => List(r, Newest()));
+        app.MapGet("/api/craft/data/list/hot", (HttpRequest r) => List(r, Newest().OrderByDescending(c => c.downloads + Bookmarks(c))));
+        app.MapGet("/api/craft/data/list/udid", (HttpRequest r) => List(r, Newest().Where(c => c.udid == r.Query["udid"])));
+        app.MapGet("/api/craft/bookmark/list", (HttpRequest r) => List(r, Newest().Where(c => bookmarks.Contains((r.Query["udid"], Id(c))))));
         app.MapGet("/api/craft/data/one", (HttpRequest r) =>
         {
             var craft = Find(r.Query["craft_id"].ToString().Length > 0 ? r.Query["craft_id"] : r.Query["id"]);
@@ -116,6 +115,9 @@ public class GalleryServer : IAsyncDisposable
     public void AddSecretReward(string code, long money, long gold) { lock (gate) codes[code] = (money, gold); }
 
     public ValueTask DisposeAsync() { return app.DisposeAsync(); }
+
+    /// <summary>The crafts, the last posted first.</summary>
+    IEnumerable<Craft> Newest() { return Enumerable.Reverse(crafts); }
 
     string Id(Craft c) { return (string)c.fields["id"]; }
 
