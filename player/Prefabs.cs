@@ -92,6 +92,55 @@ namespace Player
             return colorItem;
         }
 
+        /// <summary>A blank part: a unit cube with a renderer, at a place.</summary>
+        static GameObject Part(string name, Transform parent, Vector3 position, bool active = true)
+        {
+            var part = Ui.Make(name, parent, typeof(MeshFilter), typeof(MeshRenderer));
+            part.GetComponent<MeshFilter>().sharedMesh = Mesh.Cube();
+            part.transform.localPosition = position;
+            part.SetActive(active);
+            return part;
+        }
+
+        /// <summary>The models CarCreator dresses: a car with its tune, spoilers, exhausts and wheels,
+        /// each a blank part where the art would be.</summary>
+        static void CarModels()
+        {
+            Ui.Prefab("models/cars/subreza", () =>
+            {
+                var car = Ui.Make("subreza");
+                var tune = Ui.Make("tune00", car.transform);
+                tune.SetActive(false);
+                Ui.Make("tune01", car.transform).SetActive(false);
+                foreach (var name in new[] { "kuzov", "glass", "interior", "mirror", "optica", "nomer_f", "nomer_r" })
+                    Part(name, tune.transform, new Vector3(0f, 0.6f, 0f));
+                Ui.Make("glush", tune.transform).transform.localPosition = new Vector3(0.4f, 0.3f, -2f);
+                var corners = new[] { new Vector3(-0.8f, 0.35f, 1.3f), new Vector3(0.8f, 0.35f, 1.3f), new Vector3(-0.8f, 0.35f, -1.3f), new Vector3(0.8f, 0.35f, -1.3f) };
+                for (int i = 0; i < 4; i++) Ui.Make("wheel" + (i + 1), tune.transform).transform.localPosition = corners[i];
+                foreach (var neon in new[] { "neon_b", "neon_f", "neon_l", "neon_r" }) Part(neon, tune.transform, new Vector3(0f, 0.05f, 0f));
+                var spoilers = Ui.Make("spoilers", car.transform);
+                Part("part", Ui.Make("spoiler1", spoilers.transform).transform, Vector3.zero);
+                spoilers.transform.GetChild(0).gameObject.SetActive(false);
+                return car;
+            });
+            Ui.Prefab("models/glush/glush", () =>
+            {
+                var glush = Ui.Make("glush");
+                for (int i = 0; i < 3; i++) Part("glush" + i, glush.transform, Vector3.zero, false);
+                return glush;
+            });
+            Ui.Prefab("models/wheels/wheels", () =>
+            {
+                var wheels = Ui.Make("wheels");
+                var disk = Ui.Make("disk_0", wheels.transform);
+                disk.SetActive(false);
+                foreach (var size in new[] { 14, 15, 16 }) Part("wheel" + size, disk.transform, Vector3.zero, false);
+                Part("brake_l", disk.transform, Vector3.zero, false);
+                Part("brake_r", disk.transform, Vector3.zero, false);
+                return wheels;
+            });
+        }
+
         public static void Register()
         {
             if (registered) return;
@@ -106,6 +155,7 @@ namespace Player
                 audio.crashSound.clip = new AudioClip { name = "Crash" };
                 return audio.gameObject;
             });
+            CarModels();
             Ui.Prefab("Prefabs/General/PlayerMarker", () => Ui.Make("PlayerMarker", null, typeof(MeshFilter), typeof(MeshRenderer)));
             Ui.Prefab("Prefabs/General/EnemyMarker", () => Ui.Make("EnemyMarker", null, typeof(MeshFilter), typeof(MeshRenderer)));
 

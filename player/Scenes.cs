@@ -33,6 +33,7 @@ namespace Player
             { "TestRotatedChildPosition", TestRotatedChildPosition },
             { "TestRotateWheels", TestRotateWheels },
             { "TestWeapon", TestWeapon },
+            { "CarCreator", CarCreator },
         };
 
         public static IEnumerable<string> Names { get { return builders.Keys; } }
@@ -353,6 +354,15 @@ namespace Player
             Catalogue.BlockSet();
             Catalogue.TemplatesMaster();
             Place<TestWeapons>("TestWeapons", null);
+        }
+
+        /// <summary>A car dressed by CarCreator, on a body with a wing.</summary>
+        static void CarCreator()
+        {
+            Common();
+            Ui.Make("Light", null, typeof(Light));
+            var creator = Ui.Make("CarCreator", null, typeof(Rigidbody), typeof(CarCreator));
+            Ui.Make("Wing", creator.transform, typeof(Wing)).GetComponent<Wing>().liftCoefficient = 0.5f;
         }
 
         static void Title()

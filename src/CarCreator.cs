@@ -55,6 +55,7 @@ public class CarCreator : MonoBehaviour
 
 	void Start ()
 	{
+		setCarParams (new CarParams ());
 	}
 
 	/// <summary>

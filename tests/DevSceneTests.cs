@@ -167,3 +167,35 @@ public class DevSceneTests
         }
     }
 }
+
+public class CarCreatorTests
+{
+    [Fact]
+    public void CarCreatorDressesACarFromItsParamsAndTheWingLiftsItsBody()
+    {
+        using (var game = new GameRun().Launch("CarCreator"))
+        {
+            var creator = UnityEngine.Object.FindObjectOfType<CarCreator>();
+            var tune = creator._carModel.transform.Find("tune00");
+            Assert.True(tune.gameObject.activeSelf);
+            Assert.Null(creator._carModel.transform.Find("spoilers"));
+            Assert.Equal(new[] { "wheel_0", "wheel_1", "wheel_2", "wheel_3" }, tune.Cast<Transform>().Where(t => t.name.StartsWith("wheel_")).Select(t => t.name));
+            Assert.Equal(3, tune.Find("kuzov").GetComponent<Renderer>().materials.Length);
+            Assert.Equal("5a5955".HexToColor(), tune.Find("kuzov").GetComponent<Renderer>().materials[0].color);
+            Assert.Equal(0.12f, tune.Find("kuzov").localPosition.z, 3);
+            Assert.False(tune.Find("neon_b").gameObject.activeSelf);
+
+            creator.setCarParams(new CarParams { spo = 1, neonType = 1 });
+            game.Do("wait 0");
+            var spoiler = creator._carModel.transform.Find("spoilers/spoiler1");
+            Assert.True(spoiler.gameObject.activeSelf);
+            Assert.Equal(3, spoiler.GetChild(0).GetComponent<Renderer>().materials.Length);
+            Assert.True(creator._carModel.transform.Find("tune00/neon_b").gameObject.activeSelf);
+
+            var body = creator.GetComponent<Rigidbody>();
+            body.velocity = new Vector3(0f, 0f, 10f);
+            game.Do("wait 0");
+            Assert.True(body.velocity.y > 0f);
+        }
+    }
+}
