@@ -60,9 +60,12 @@ public sealed class GameRun : IDisposable
 
     public string Look() { return Player.Look(); }
 
+    /// <summary>Ends the run; a script that threw on the way fails the test.</summary>
     public void Dispose()
     {
         Engine.Reset();
         Directory.Delete(DataPath, true);
+        var thrown = Log.Find(l => l.StartsWith("Exception: "));
+        if (thrown != null) throw new Xunit.Sdk.XunitException("A script threw: " + thrown);
     }
 }
