@@ -38,7 +38,6 @@ public class CraftService : MonoSingleton<CraftService>
 
     public class CraftDataAddResponse : Response
     {
-        public string Id = string.Empty;
     }
 
     public class SecretRewardResponse : Response

@@ -37,11 +37,6 @@ public class WeaponLauncher : MonoBehaviour
         get { return FireRate > 0f ? FirePower / FireRate : FirePower; }
     }
 
-    public int Ammo
-    {
-        get { return ammo < 0 ? AmmoMax : ammo; }
-    }
-
     public bool Shoot(float elapsedTime)
     {
         if (!OnActive || Time.time < nextShotTime)
