@@ -218,15 +218,14 @@ namespace UnityEngine
             }
         }
 
-        /// <summary>Runs frames for the given seconds of game time.</summary>
         /// <summary>Runs frames for the given seconds of game time, and on while a coroutine waits for
-        /// a request in flight (up to 20 seconds of real time): the frame loop runs faster than real
-        /// time, the network does not.</summary>
+        /// a request, until it has resumed with the answer (up to 20 seconds of real time): the frame
+        /// loop runs faster than real time, the network does not.</summary>
         public static void Run(float seconds)
         {
             for (float t = 0; t < seconds; t += Step) Frame();
             var clock = System.Diagnostics.Stopwatch.StartNew();
-            while (coroutines.Any(c => !c.done && c.waiting is IAsync a && !a.isDone) && clock.ElapsedMilliseconds < 20000)
+            while (coroutines.Any(c => !c.done && c.waiting is IAsync) && clock.ElapsedMilliseconds < 20000)
             {
                 System.Threading.Thread.Sleep(5);
                 Frame();
