@@ -44,12 +44,18 @@ namespace Player
                 case "look": return Look();
                 case "help": return Help;
                 case "click": Click(string.Join(" ", args)); return "";
-                case "type": Find<InputField>(args[0]).Type(args.Length > 1 ? args[1] : ""); return "";
+                case "type": Type(args[0], args.Length > 1 ? args[1] : ""); return "";
                 case "slide": Find<Slider>(args[0]).value = Number(args[1]); return "";
                 case "key": Input.PressKey((KeyCode)Enum.Parse(typeof(KeyCode), args[0], true)); Engine.Frame(); return "";
                 case "tap": Drag(new Vector2(Number(args[0]), Number(args[1])), new Vector2(Number(args[0]), Number(args[1]))); return "";
                 case "drag": Drag(new Vector2(Number(args[0]), Number(args[1])), new Vector2(Number(args[2]), Number(args[3]))); return "";
-                case "axis": CrossPlatformInputManager.SetAxis(args[0], Number(args[1])); Input.SetAxis(args[0], Number(args[1])); return "";
+                case "axis":
+                    var words = string.Join(" ", args);
+                    var name = words.Substring(0, words.LastIndexOf(' '));
+                    var value = Number(words.Substring(name.Length + 1));
+                    CrossPlatformInputManager.SetAxis(name, value);
+                    Input.SetAxis(name, value);
+                    return "";
                 case "press": Press(args[0]); return "";
                 case "wait": Engine.Run(Number(args[0])); return "";
                 default: throw new ArgumentException("Unknown command '" + verb + "'. " + Help);
@@ -65,7 +71,9 @@ namespace Player
         }
 
         /// <summary>A finger on the scene from one point to another, moving a few pixels a frame; a tap
-        /// when both are the same. Touching the scene leaves any selected UI element.</summary>
+        /// when both are the same. Touching the scene leaves any selected UI element. As on a phone,
+        /// the finger's movement each frame also moves the "Mouse X" and "Mouse Y" axes (a tenth of
+        /// its pixels, Unity's default sensitivity), and they go back to 0 when it lifts.</summary>
         public void Drag(Vector2 from, Vector2 to)
         {
             EventSystem.current.SetSelectedGameObject(null);
@@ -75,8 +83,12 @@ namespace Player
             for (int i = 1; i <= steps; i++)
             {
                 TouchScript.TouchManager.Move(Vector2.Lerp(from, to, (float)i / steps));
+                Input.SetAxis("Mouse X", (to.x - from.x) / steps * 0.1f);
+                Input.SetAxis("Mouse Y", (to.y - from.y) / steps * 0.1f);
                 Engine.Frame();
             }
+            Input.SetAxis("Mouse X", 0f);
+            Input.SetAxis("Mouse Y", 0f);
             TouchScript.TouchManager.End();
         }
 
@@ -95,9 +107,25 @@ namespace Player
                 GUI.Press(name);
                 return;
             }
-            var button = Find<Button>(name);
+            var button = Uncovered(Find<Button>(name));
             if (!button.interactable) throw new ArgumentException(name + " is not interactable");
             button.Press();
+        }
+
+        void Type(string name, string text)
+        {
+            var field = Uncovered(Find<InputField>(name));
+            if (!field.interactable) throw new ArgumentException(name + " is not interactable");
+            field.Type(text);
+        }
+
+        /// <summary>An open alert or input panel covers the screen: only its own elements take input.</summary>
+        static T Uncovered<T>(T element) where T : Component
+        {
+            var panel = Active<UIAlertPanel>().Cast<Component>().Concat(Active<UIInputPanel>()).LastOrDefault();
+            if (panel != null && !element.transform.IsChildOf(panel.transform))
+                throw new ArgumentException(Name(element) + " is covered by the open " + (panel is UIAlertPanel ? "alert" : "input panel"));
+            return element;
         }
 
         /// <summary>The active element of that name (or path end, or, for a button, the words on it)
@@ -153,6 +181,20 @@ namespace Player
                 s.Append("  car ").Append(Name(car)).Append(car.CompareTag("Player") ? " (yours)" : "").Append(" at ").Append(MathUtil.FormatVector3(MathUtil.TruncateVector3(car.transform.position, 10)))
                     .Append(", HP ").Append(damage.HP).Append(" / ").Append(damage.MaxHP).Append('\n');
             }
+            if (Camera.main != null)
+            {
+                var angles = Camera.main.transform.eulerAngles;
+                s.Append("  camera at ").Append(MathUtil.FormatVector3(MathUtil.TruncateVector3(Camera.main.transform.position, 10)))
+                    .Append(", yaw ").Append(Mathf.RoundToInt(angles.y)).Append(", pitch ").Append(Mathf.RoundToInt(angles.x)).Append('\n');
+            }
+            var light = UnityEngine.Object.FindObjectOfType<Light>();
+            if (light != null)
+                s.Append("  light at angles ").Append(MathUtil.FormatVector3(MathUtil.TruncateVector3(light.transform.eulerAngles, 1)))
+                    .Append(", intensity ").Append(light.intensity.ToString(CultureInfo.InvariantCulture))
+                    .Append(", skybox ").Append(RenderSettings.skybox == null ? "none" : RenderSettings.skybox.name).Append('\n');
+            var sounds = UnityEngine.Object.FindObjectsOfType<AudioSource>().Where(a => a.isPlaying && a.loop)
+                .Select(a => (a.clip != null ? a.clip.name : Name(a)) + " " + a.volume.ToString("0.##", CultureInfo.InvariantCulture));
+            s.Append("  sounds: ").Append(sounds.Any() ? string.Join(", ", sounds) : "none").Append('\n');
             foreach (var label in GUI.Labels) s.Append("  label: ").Append(label).Append('\n');
             if (GUI.Buttons.Count > 0) s.Append("  gui buttons: ").Append(string.Join(", ", GUI.Buttons)).Append('\n');
             if (UIAlertManager.HasInstance && UIAlertManager.Instance.IsShown) s.Append("  an alert is open\n");

@@ -61,8 +61,8 @@ namespace Player
             if (AudioManager.Instance == null)
             {
                 var audio = Engine.BuildAsset(() => Ui.Make("AudioManager", null, typeof(AudioManager)));
-                foreach (var clip in new[] { "Click", "Purchase", "Cancel", "Build", "Delete", "Menu", "Battle", "Win", "Lose", "Explosion", "Crash" })
-                    audio.GetComponent<AudioManager>().sources.Add(new AudioManager.SoundSource { name = clip, clip = new AudioClip { name = clip } });
+                foreach (var clip in new[] { "BGM1", "Change", "Click", "Cancel", "DeleteBlock", "Fail", "Lose", "Purchase", "PutBlock", "Save", "Select", "Snap", "Success", "UndoBlock", "Win" })
+                    audio.GetComponent<AudioManager>().sources.Add(new AudioManager.SoundSource { name = clip, bgm = clip == "BGM1", clip = new AudioClip { name = clip } });
                 UnityEngine.Object.Instantiate(audio).name = "AudioManager";
             }
             var camera = Ui.Make("Main Camera", null, typeof(Camera));
@@ -223,6 +223,8 @@ namespace Player
             Place<SoundController>("Ambience", null, c =>
             {
                 c.source = c.gameObject.AddComponent<AudioSource>();
+                c.source.clip = new AudioClip { name = "Ambience" };
+                c.source.loop = true;
                 c.source.volume = 0f;
             });
             Ui.Make("AmbienceZone", null, typeof(BoxCollider), typeof(SoundToggler)).GetComponent<BoxCollider>().isTrigger = true;
@@ -423,7 +425,14 @@ namespace Player
             Place<UICarInfoPanel>("CarInfoPanel", canvas);
             Place<UICarInfoButton>("CarInfoButton", canvas, b => Ui.Button("CarInfoButton", b.transform, b, "ToggleCarInfoPanel"));
             Shop(canvas);
-            var list = Place<UICarListPanel>("CarListPanel", canvas);
+            var list = Place<UICarListPanel>("CarListPanel", canvas, l =>
+            {
+                l.editPanel = Ui.Add<UnityEngine.UI.Image>("editPanel", l.transform);
+                l.deleteButton = Ui.Button("deleteButton", l.editPanel.transform);
+                l.costPanel = Ui.Add<UnityEngine.UI.Image>("costPanel", l.transform);
+                l.costMoneyText = Ui.Text("costMoneyText", l.costPanel.transform);
+                l.costGemText = Ui.Text("costGemText", l.costPanel.transform);
+            });
             var menu = Place<MenuController>("MenuController", null, m =>
             {
                 m.SelectedCar = new GameObject("SelectedCar").transform;

@@ -147,7 +147,7 @@ public class BuildDataTableDao : AbstractTableDao<BuildDataTableDao>
 	{
 		// The call's result is ignored; the value is formatted as passed.
 		datetime.ToUniversalTime();
-		string format = "{0}-{1}-{2} {3}:{4}:{5}.{6}";
+		string format = "{0}-{1}-{2} {3}:{4}:{5}.{6:000}";
 		return string.Format(format, datetime.Year, datetime.Month, datetime.Day, datetime.Hour, datetime.Minute, datetime.Second, datetime.Millisecond);
 	}
 

@@ -95,9 +95,13 @@ public class UIAlertManager : MonoSingleton<UIAlertManager>
 			Debug.LogWarning("Couldn't find prefab from " + panelPrefabPath);
 		}
 
-		// Only one panel at a time; an open one is replaced and its callbacks are lost.
+		// Only one panel at a time; an open one is replaced, closed, and its callbacks are lost.
 		if ((bool)panel)
 		{
+			if (isShown)
+			{
+				OnClosed();
+			}
 			DestroyImmediate(panel.gameObject);
 		}
 

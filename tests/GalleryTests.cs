@@ -153,7 +153,8 @@ public class GalleryTests : IDisposable
             game.Do("click GalleryItem/downloadButton#3");
             game.Do("click yesButton");
             Assert.Contains("You don't have enough coins or gems. Open the shop?", game.Look());
-            game.Do("click noButton");
+            game.Do("click yesButton");
+            Assert.Equal("", game.Do("click ShopPanel/closeButton"));
 
             for (int i = 1; i < 20; i++)
             {

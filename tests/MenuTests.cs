@@ -285,16 +285,60 @@ public class MenuTests
     }
 
     [Fact]
-    public void TheOrbitCameraStopsWhileAPanelIsOpen()
+    public void TheOrbitCameraTurnsByDragAndStopsWhileAPanelIsOpenEvenWhenAnAlertReplacesAnother()
     {
         using (var game = new GameRun().ToMenu())
         {
             var orbit = Camera.main.GetComponent<MouseOrbitImproved>();
-            Assert.True(orbit.IsActivated);
+            var yaw = Camera.main.transform.eulerAngles.y;
+            game.Do("drag 500 300 700 300");
+            Assert.True(Camera.main.transform.eulerAngles.y > yaw + 10f);
+
             game.Do("click deleteButton");
             Assert.False(orbit.IsActivated);
+            game.Do("key Escape");
             game.Do("click noButton");
             Assert.True(orbit.IsActivated);
         }
+    }
+
+    [Fact]
+    public void AnOpenAlertCoversTheButtonsBehindIt()
+    {
+        using (var game = new GameRun().ToMenu())
+        {
+            game.Do("key Escape");
+            Assert.Equal("EditButton is covered by the open alert", game.Do("click EditButton"));
+            Assert.Equal("Menu", Application.loadedLevelName);
+            game.Do("click noButton");
+            game.Do("click EditButton");
+            Assert.Equal("Build", Application.loadedLevelName);
+        }
+    }
+
+    [Fact]
+    public void TheTemplateListHidesDeleteAndThePricesLeaveWithIt()
+    {
+        using (var game = new GameRun().ToMenu())
+        {
+            game.Do("click NewButton");
+            game.Do("click rightButton");
+            Assert.Equal("No Button named deleteButton on screen", game.Do("click deleteButton"));
+            Assert.Equal("nameInputField is not interactable", game.Do("type nameInputField Hacked"));
+            Assert.Equal("3000", game.Text("costMoneyText"));
+
+            game.Do("click BackButton");
+            Assert.DoesNotContain("costMoneyText", game.Look());
+            Assert.DoesNotContain("costGemText", game.Look());
+            Assert.Equal("Starter", BuildDataDataManager.Instance.Get(0).name);
+        }
+    }
+
+    [Fact]
+    public void SavedTimesKeepTheirMillisecondsSoTheNewestCarComesFirst()
+    {
+        var format = typeof(BuildDataTableDao).GetMethod("DateTimeFormat", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance);
+        var time = new DateTime(2026, 12, 13, 9, 5, 7, 50);
+        Assert.Equal(time, DateTime.Parse((string)format.Invoke(BuildDataTableDao.Instance, new object[] { time })));
     }
 }
