@@ -227,7 +227,10 @@ namespace Player
                 c.source.loop = true;
                 c.source.volume = 0f;
             });
-            Ui.Make("AmbienceZone", null, typeof(BoxCollider), typeof(SoundToggler)).GetComponent<BoxCollider>().isTrigger = true;
+            var zone = Ui.Make("AmbienceZone", null, typeof(BoxCollider), typeof(SoundToggler));
+            zone.transform.position = new Vector3(0f, 0f, 15f);
+            zone.GetComponent<BoxCollider>().size = new Vector3(20f, 10f, 20f);
+            zone.GetComponent<BoxCollider>().isTrigger = true;
             return canvas;
         }
 

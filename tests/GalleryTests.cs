@@ -60,7 +60,7 @@ public class GalleryTests : IDisposable
             game.Do("click CameraButton");
             game.Do("click TakeButton");
             game.Do("click SubmitButton");
-            Assert.Contains("Please enter a title.", game.Look());
+            Assert.Contains("Please enter a title (up to 30 letters) and your name (up to 15 letters), and take a picture.", game.Look());
             game.Do("click yesButton");
 
             game.Do("type titleField Speedy");
@@ -212,22 +212,27 @@ public class GalleryTests : IDisposable
         {
             foreach (var (code, answer) in new[] { ("GIFT", "That code is not valid."), ("sr_NOPE", "That code is not valid."),
                 ("sr_GIFT", "You received 5000 coins and 3 gems."), ("sr_GIFT", "That code is not valid.") })
-            {
-                game.Do("click OptionButton");
-                game.Do("click CodeButton");
-                game.Do("type inputField " + code);
-                game.Do("click yesButton");
-                Assert.Contains(answer, game.Look());
-                game.Do("click yesButton");
-            }
+                Assert.Contains(answer, Redeem(game, code));
             Assert.Equal(9363636L + 5000L, MoneyDataManager.Instance.Amount);
             Assert.Equal(5L, GemDataManager.Instance.Amount);
         }
     }
 
-    [Fact]
-    public void WithoutANetworkTheGalleryAndPostingSaySoAndChangeNothing()
+    static string Redeem(GameRun game, string code)
     {
+        game.Do("click OptionButton");
+        game.Do("click CodeButton");
+        game.Do("type inputField " + code);
+        game.Do("click yesButton");
+        var answer = game.Look();
+        game.Do("click yesButton");
+        return answer;
+    }
+
+    [Fact]
+    public void WithoutANetworkTheGalleryPostingAndCodesChangeNothingAndNoRequestGoesOut()
+    {
+        server.AddSecretReward("GIFT", 5000, 3);
         using (var game = new GameRun().ToMenu())
         {
             Environment.SetEnvironmentVariable("UNITY_NETWORK", "off");
@@ -240,11 +245,41 @@ public class GalleryTests : IDisposable
                 game.Do("click PostButton");
                 Assert.Contains("No internet connection.", game.Look());
                 Assert.DoesNotContain("titleField", game.Look());
+                game.Do("click yesButton");
+                game.Do("click CancelButton");
+                Assert.Contains("That code is not valid.", Redeem(game, "sr_GIFT"));
+                Assert.Equal(9363636L, MoneyDataManager.Instance.Amount);
             }
             finally
             {
                 Environment.SetEnvironmentVariable("UNITY_NETWORK", null);
             }
+            Assert.Contains("You received 5000 coins and 3 gems.", Redeem(game, "sr_GIFT"));
+        }
+    }
+
+    [Fact]
+    public void CodesFromTheSettingAreGivenOnceToEachPlayer()
+    {
+        Environment.SetEnvironmentVariable("GALLERY_SERVER", "http://127.0.0.1:18081");
+        Environment.SetEnvironmentVariable("GALLERY_CODES", "sr_WELCOME=25000:4,sr_SPRING=0:10");
+        var gallery = GalleryServer.Start();
+        CraftService.BaseUrl = gallery.Address;
+        try
+        {
+            foreach (var player in new[] { 1, 2 })
+                using (var game = new GameRun().ToMenu())
+                {
+                    Assert.Contains("You received 25000 coins and 4 gems.", Redeem(game, "sr_WELCOME"));
+                    Assert.Contains("That code is not valid.", Redeem(game, "sr_WELCOME"));
+                    Assert.Equal(9363636L + 25000L, MoneyDataManager.Instance.Amount);
+                }
+        }
+        finally
+        {
+            Environment.SetEnvironmentVariable("GALLERY_SERVER", null);
+            Environment.SetEnvironmentVariable("GALLERY_CODES", null);
+            gallery.DisposeAsync().AsTask().Wait();
         }
     }
 }

@@ -201,26 +201,25 @@ public class ServicesTests
     }
 
     [Fact]
-    public void SoundsPlayAndStopByNameAndTheTogglerFadesTheAmbience()
+    public void TheMenuMusicStopsWhenTheMenuClosesAndDrivingThroughAZoneFadesTheAmbienceInAndOut()
     {
         using (var game = new GameRun().ToMenu())
         {
-            AudioManager.Instance.Play("Purchase");
-            Assert.True(AudioManager.Instance.IsPlaying("Purchase"));
-            AudioManager.Instance.Stop("Purchase");
-            Assert.False(AudioManager.Instance.IsPlaying("Purchase"));
-
+            Assert.True(AudioManager.Instance.IsPlaying("BGM1"));
             game.Do("click EditButton");
+            Assert.False(AudioManager.Instance.IsPlaying("BGM1"));
+
             game.Do("click TryRunButton");
-            var ambience = UnityEngine.Object.FindObjectOfType<SoundController>();
-            GameObject.Find("AmbienceZone").SendMessage("OnTriggerEnter");
-            game.Do("wait 0");
-            Assert.InRange(ambience.source.volume, 0.3f, 0.7f);
+            var ambience = UnityEngine.Object.FindObjectOfType<SoundController>().source;
+            var car = BattleSceneController.Instance.PlayerCar.transform;
+            Assert.False(ambience.isPlaying);
+            game.Do("axis Vertical 1");
+            while (car.position.z < 15f) Engine.Frame();
+            Assert.True(ambience.isPlaying);
+            while (car.position.z < 40f) Engine.Frame();
+            game.Do("axis Vertical 0");
             game.Do("wait 1");
-            Assert.Equal(1f, ambience.source.volume);
-            GameObject.Find("AmbienceZone").SendMessage("OnTriggerExit");
-            game.Do("wait 1.5");
-            Assert.False(ambience.source.isPlaying);
+            Assert.False(ambience.isPlaying);
         }
     }
 

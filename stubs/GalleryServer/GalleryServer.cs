@@ -103,10 +103,18 @@ public class GalleryServer : IAsyncDisposable
 
     public Task StartAsync() { return app.StartAsync(); }
 
-    /// <summary>Starts a server on the address in GALLERY_SERVER (default http://localhost:8080).</summary>
+    /// <summary>Starts a server on the address in GALLERY_SERVER (default http://localhost:8080), with
+    /// the reward codes in GALLERY_CODES: "CODE=COINS:GEMS,..." as players type them (the game
+    /// sends a code without its "sr_" prefix).</summary>
     public static GalleryServer Start()
     {
         var server = new GalleryServer(Environment.GetEnvironmentVariable("GALLERY_SERVER") ?? "http://localhost:8080");
+        foreach (var entry in (Environment.GetEnvironmentVariable("GALLERY_CODES") ?? "").Split(',', StringSplitOptions.RemoveEmptyEntries))
+        {
+            var code = entry.Split('=');
+            var reward = code[1].Split(':');
+            server.AddSecretReward(code[0].StartsWith("sr_") ? code[0].Substring(3) : code[0], long.Parse(reward[0]), long.Parse(reward[1]));
+        }
         server.StartAsync().Wait();
         return server;
     }

@@ -191,6 +191,7 @@ namespace UnityEngine
             foreach (var mb in live.Where(m => !m.started).ToList())
                 if (IsLive(mb)) { mb.started = true; Send(mb, "Start", null); }
             foreach (var mb in live) if (IsLive(mb)) Send(mb, "FixedUpdate", null);
+            Physics.SendTriggers();
             foreach (var mb in live) if (IsLive(mb)) Send(mb, "Update", null);
             RunInvokes();
             RunCoroutines();

@@ -1,6 +1,7 @@
 // Stand-in for Unity's physics, without a simulation: rigidbodies and wheel colliders hold their
-// values, and Physics.Raycast tests a ray against the boxes of the enabled colliders, honouring
-// layer masks. That is what building by touch and hit-scan weapons need.
+// values, Physics.Raycast tests a ray against the boxes of the enabled colliders, honouring
+// layer masks, and trigger zones are told when a rigidbody's box enters or leaves theirs. That is
+// what building by touch, hit-scan weapons and the ambience zones need.
 using System.Collections.Generic;
 using System.Linq;
 
@@ -175,6 +176,29 @@ namespace UnityEngine
         {
             RaycastHit hit;
             return Raycast(new Ray(origin, direction), out hit, maxDistance, layerMask);
+        }
+
+        static Dictionary<(Rigidbody body, Collider trigger), Collider> touching = new Dictionary<(Rigidbody, Collider), Collider>();
+
+        /// <summary>Once a step: OnTriggerEnter and OnTriggerExit go to the trigger's object and the
+        /// rigidbody's when a rigidbody's collider starts or stops overlapping an enabled collider
+        /// marked isTrigger (their boxes), each given the other's collider.</summary>
+        internal static void SendTriggers()
+        {
+            var colliders = Object.FindObjectsOfType<Collider>().Where(c => c.enabled).ToList();
+            var now = new Dictionary<(Rigidbody body, Collider trigger), Collider>();
+            foreach (var trigger in colliders.Where(c => c.isTrigger))
+                foreach (var c in colliders.Where(c => !c.isTrigger && c.attachedRigidbody != null && c.attachedRigidbody != trigger.attachedRigidbody))
+                    if (!now.ContainsKey((c.attachedRigidbody, trigger)) && c.bounds.Intersects(trigger.bounds)) now[(c.attachedRigidbody, trigger)] = c;
+            foreach (var pair in now.Where(p => !touching.ContainsKey(p.Key)).ToList()) Notify(pair.Key.body, pair.Key.trigger, pair.Value, "OnTriggerEnter");
+            foreach (var pair in touching.Where(p => !now.ContainsKey(p.Key) && p.Key.body != null && p.Key.trigger != null)) Notify(pair.Key.body, pair.Key.trigger, pair.Value, "OnTriggerExit");
+            touching = now;
+        }
+
+        static void Notify(Rigidbody body, Collider trigger, Collider other, string message)
+        {
+            foreach (var mb in trigger.GetComponents<MonoBehaviour>()) Engine.Send(mb, message, other);
+            foreach (var mb in body.GetComponents<MonoBehaviour>()) Engine.Send(mb, message, trigger);
         }
 
         public static RaycastHit[] RaycastAll(Ray ray, float maxDistance = Mathf.Infinity, int layerMask = DefaultRaycastLayers)

@@ -1,5 +1,6 @@
 // Stand-in for Unity's WWW and WWWForm, over real HTTP (HttpClient). A request runs in the
-// background; a coroutine that yields it resumes once it is done.
+// background; a coroutine that yields it resumes once it is done. With the network off
+// (UNITY_NETWORK=off) a request ends with an error and sends nothing.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -65,6 +66,11 @@ namespace UnityEngine
 
         async Task Send(HttpRequestMessage request)
         {
+            if (Application.internetReachability == NetworkReachability.NotReachable)
+            {
+                error = "Cannot resolve destination host";
+                return;
+            }
             try
             {
                 using (var response = await client.SendAsync(request).ConfigureAwait(false))
