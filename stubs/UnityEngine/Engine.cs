@@ -18,6 +18,7 @@ namespace UnityEngine
         static readonly List<(MonoBehaviour mb, string method, float at, float repeat)> invokes = new List<(MonoBehaviour, string, float, float)>();
         static readonly Dictionary<(Type, string, int), MethodInfo> methods = new Dictionary<(Type, string, int), MethodInfo>();
         static string pendingLevel;
+        static int loadedAt;
         static int assetDepth;
 
         /// <summary>Builds the scene of the given name; set by the player (or a test).</summary>
@@ -176,6 +177,7 @@ namespace UnityEngine
         {
             foreach (var go in SceneObjects().Where(g => g.transform.parent == null && !g.keptOnLoad).ToArray()) DestroyNow(go);
             Application.loadedLevelName = name;
+            loadedAt = FrameCount;
             SceneBuilder(name);
             foreach (var go in SceneObjects().Where(g => g.keptOnLoad).ToArray())
                 foreach (var c in go.GetComponentsInChildren<MonoBehaviour>()) Send(c, "OnLevelWasLoaded", 0);
@@ -219,12 +221,14 @@ namespace UnityEngine
             }
         }
 
-        /// <summary>Runs frames for the given seconds of game time, and on while a coroutine waits for
-        /// a request, until it has resumed with the answer (up to 20 seconds of real time): the frame
-        /// loop runs faster than real time, the network does not.</summary>
+        /// <summary>Runs frames for the given seconds of game time, one more when the last loaded a
+        /// scene (so its scripts have started), and on while a coroutine waits for a request, until
+        /// it has resumed with the answer (up to 20 seconds of real time): the frame loop runs faster
+        /// than real time, the network does not.</summary>
         public static void Run(float seconds)
         {
             for (float t = 0; t < seconds; t += Step) Frame();
+            if (Application.loadedLevelName != null && loadedAt == FrameCount) Frame();
             var clock = System.Diagnostics.Stopwatch.StartNew();
             while (coroutines.Any(c => !c.done && c.waiting is IAsync) && clock.ElapsedMilliseconds < 20000)
             {
