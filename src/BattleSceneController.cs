@@ -10,8 +10,10 @@ using UnityEngine.UI;
 /// side with the larger share of its hit points), and the result: stars and the campaign's reward
 /// money for a win. Then it goes back to the Menu. In the TryRun scene it assembles the car being
 /// built (the Artifact kept from Build) instead, with no enemies and no clock, and goes back to
-/// Build. Online, the opponent's car is built from the data it sent and moved, fired and hurt by
-/// what it sends; the match owner decides the winner, and medals change by the rating rules.
+/// Build. Online, the cars stand at their places once the coin toss has settled them, the clock,
+/// driving and firing start at the time the match owner gives, the opponent's car is built from
+/// the data it sent and moved, fired and hurt by what it sends; the match owner decides the winner
+/// (none for equal shares at time-out), and medals change by the rating rules.
 /// </summary>
 public class BattleSceneController : MonoInstance<BattleSceneController>
 {
@@ -24,8 +26,8 @@ public class BattleSceneController : MonoInstance<BattleSceneController>
     private bool isFinished;
     private GameObject playerCar;
     private List<GameObject> enemyCars = new List<GameObject>();
-    private string winnerPlayerId = string.Empty;
     private GameObject artifact;
+    private bool isStarted;
 
     public float RemainingTime
     {
@@ -76,7 +78,8 @@ public class BattleSceneController : MonoInstance<BattleSceneController>
 
         if (settings.isMultiplay)
         {
-            StartMultiplay();
+            playerCar.GetComponent<CarController>().enabled = false;
+            StartCoroutine(StartMultiplay());
         }
         else
         {
@@ -105,6 +108,7 @@ public class BattleSceneController : MonoInstance<BattleSceneController>
         MultiplayBattleManager.OnPlayerTransformReceived += HandlePlayerTransformReceived;
         MultiplayBattleManager.OnFinish += HandleFinish;
         MultiplayBattleManager.OnParticipantLeft += HandleParticipantLeft;
+        MultiplayBattleManager.OnStartIn += HandleStartIn;
     }
 
     void OnDisable()
@@ -112,15 +116,20 @@ public class BattleSceneController : MonoInstance<BattleSceneController>
         MultiplayBattleManager.OnPlayerTransformReceived -= HandlePlayerTransformReceived;
         MultiplayBattleManager.OnFinish -= HandleFinish;
         MultiplayBattleManager.OnParticipantLeft -= HandleParticipantLeft;
+        MultiplayBattleManager.OnStartIn -= HandleStartIn;
     }
 
     /// <summary>
-    /// The opponent's car at its start place from the coin toss, handed to the fake opponent with
-    /// ours, then ready.
+    /// Once the coin toss has settled the start places: the opponent's car at its place, handed to
+    /// the fake opponent with ours, then ready.
     /// </summary>
-    void StartMultiplay()
+    IEnumerator StartMultiplay()
     {
         MultiplayBattleManager battle = MonoSingleton<MultiplayBattleManager>.Instance;
+        while (!battle.IsStartPositionsDetermined)
+        {
+            yield return null;
+        }
         List<Transform> positions = MonoInstance<BattleStartPositions>.Instance.positions;
         Dictionary<string, int> startPositions = battle.StartPositionsByCoinTossNumber;
         Place(playerCar, positions[startPositions[battle.LocalPlayerInfo.PlayerId] % positions.Count]);
@@ -141,6 +150,22 @@ public class BattleSceneController : MonoInstance<BattleSceneController>
             }
         }
         battle.SendReady();
+    }
+
+    /// <summary>
+    /// The clock, driving and firing start at the time the match owner gives, on the shared clock.
+    /// </summary>
+    void HandleStartIn(long startTimeTicks)
+    {
+        long wait = startTimeTicks - MonoSingleton<MultiplayBattleManager>.Instance.CommonDateTime.Ticks;
+        StartCoroutine(StartBattle(Mathf.Max(wait / (float)System.TimeSpan.TicksPerSecond, 0f)));
+    }
+
+    IEnumerator StartBattle(float wait)
+    {
+        yield return new WaitForSeconds(wait);
+        isStarted = true;
+        playerCar.GetComponent<CarController>().enabled = true;
     }
 
     GameObject Opponent(string playerId)
@@ -198,6 +223,7 @@ public class BattleSceneController : MonoInstance<BattleSceneController>
         MultiplayBattleManager battle = MonoSingleton<MultiplayBattleManager>.Instance;
         StatsDataManager stats = MonoSingleton<StatsDataManager>.Instance;
         bool isWin = winnerPlayerId == battle.LocalPlayerInfo.PlayerId;
+        bool isDraw = string.IsNullOrEmpty(winnerPlayerId);
         int rating = stats.GetOnlineMedal();
         int opponentRating = battle.AllRatings.Count > 0 ? battle.AllRatings.Values.Max() : rating;
         if (!MonoSingleton<BattleSettings>.Instance.IsFreeRoom)
@@ -205,6 +231,10 @@ public class BattleSceneController : MonoInstance<BattleSceneController>
             if (isWin)
             {
                 stats.IncreaseMedal(stats.CalculateWinRating(rating, opponentRating));
+            }
+            else if (isDraw)
+            {
+                stats.IncreaseMedal(stats.CalculateDrawRating(rating, opponentRating));
             }
             else
             {
@@ -217,15 +247,18 @@ public class BattleSceneController : MonoInstance<BattleSceneController>
             stats.IncreaseTotalWins();
         }
         AudioManager.Instance.Play(isWin ? "Win" : "Lose");
-        Debug.Log(isWin ? "Battle won" : "Battle lost");
+        Debug.Log(isWin ? "Battle won" : isDraw ? "Battle drawn" : "Battle lost");
         StartCoroutine(GoToMenu());
     }
 
+    /// <summary>
+    /// An opponent that leaves gives the win to our car if it still stands, else keeps it.
+    /// </summary>
     void HandleParticipantLeft(string playerId)
     {
         if (!isFinished && Opponent(playerId) != null)
         {
-            HandleFinish(MonoSingleton<MultiplayBattleManager>.Instance.LocalPlayerInfo.PlayerId);
+            HandleFinish(playerCar.GetComponent<DamageManager>().IsDead ? playerId : MonoSingleton<MultiplayBattleManager>.Instance.LocalPlayerInfo.PlayerId);
         }
     }
 
@@ -244,7 +277,7 @@ public class BattleSceneController : MonoInstance<BattleSceneController>
 
     void Place(GameObject car, Transform position)
     {
-        car.transform.position = position.position + Vector3.up * car.GetComponent<CarManager>().heightUnder;
+        car.transform.position = position.position - Vector3.up * car.GetComponent<CarManager>().heightUnder;
         car.transform.rotation = position.rotation;
     }
 
@@ -309,12 +342,16 @@ public class BattleSceneController : MonoInstance<BattleSceneController>
         {
             return;
         }
-        remainingTime = Mathf.Max(remainingTime - Time.deltaTime, 0f);
         if (MonoSingleton<BattleSettings>.Instance.isMultiplay)
         {
-            UpdateMultiplay();
+            if (isStarted)
+            {
+                remainingTime = Mathf.Max(remainingTime - Time.deltaTime, 0f);
+                UpdateMultiplay();
+            }
             return;
         }
+        remainingTime = Mathf.Max(remainingTime - Time.deltaTime, 0f);
 
         bool playerDead = playerCar.GetComponent<DamageManager>().IsDead;
         bool enemiesDead = enemyCars.TrueForAll(e => e.GetComponent<DamageManager>().IsDead);
@@ -342,17 +379,20 @@ public class BattleSceneController : MonoInstance<BattleSceneController>
     }
 
     /// <summary>
-    /// Online, at time-out: the player whose car kept the larger share of its hit points.
+    /// Online, at time-out: the player whose car kept the larger share of its hit points; no one
+    /// (an empty id) for equal shares, a draw.
     /// </summary>
     public string GetWinnerPlayerId()
     {
         MultiplayBattleManager battle = MonoSingleton<MultiplayBattleManager>.Instance;
         MultiplayBattlePlayer_Fake opponent = MonoSingleton<MultiplayManager>.Instance.Opponent;
-        DamageManager local = playerCar.GetComponent<DamageManager>();
         DamageManager other = opponent != null && opponent.PlayerTransform != null ? opponent.PlayerTransform.GetComponent<DamageManager>() : null;
         float otherShare = other != null && other.MaxHP > 0 ? (float)other.HP / other.MaxHP : 0f;
-        winnerPlayerId = PlayerShare() >= otherShare || opponent == null ? battle.LocalPlayerInfo.PlayerId : opponent.PlayerId;
-        return winnerPlayerId;
+        if (opponent == null || PlayerShare() > otherShare)
+        {
+            return battle.LocalPlayerInfo.PlayerId;
+        }
+        return PlayerShare() < otherShare ? opponent.PlayerId : string.Empty;
     }
 
     /// <summary>

@@ -22,6 +22,7 @@ public class MultiplayManager : MonoSingleton<MultiplayManager>
     private const float matchingTime = 1.0f;
     private GameCentersManager.PlayerInfo opponentInfo;
     private MultiplayBattlePlayer_Fake opponent;
+    private bool isSearching;
 
     void Awake()
     {
@@ -35,8 +36,16 @@ public class MultiplayManager : MonoSingleton<MultiplayManager>
         OnConnectionSuccess(true);
     }
 
+    /// <summary>
+    /// Starts no second search while one is running or a room is open.
+    /// </summary>
     public void JoinRTMLobby(int minPlayers, int maxPlayers, int group, int attributes)
     {
+        if (isSearching || opponentInfo != null)
+        {
+            return;
+        }
+        isSearching = true;
         roomStatusMessage = "Searching for an opponent";
         StartCoroutine(Match());
     }
@@ -44,6 +53,7 @@ public class MultiplayManager : MonoSingleton<MultiplayManager>
     IEnumerator Match()
     {
         yield return new WaitForSeconds(matchingTime);
+        isSearching = false;
         opponentInfo = new GameCentersManager.PlayerInfo();
         opponentInfo.PlayerId = "Fake:" + UnityEngine.Random.Range(1000, 9999);
         opponentInfo.IsConnected = true;

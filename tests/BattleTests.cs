@@ -111,6 +111,18 @@ public class BattleTests
     }
 
     [Fact]
+    public void EveryCarsLowestPointStandsOnItsStartPosition()
+    {
+        using (var game = InBattle(3))
+        {
+            var battle = BattleSceneController.Instance;
+            Assert.NotEqual(battle.PlayerCar.GetComponent<CarManager>().heightUnder, battle.EnemyCars.Single().GetComponent<CarManager>().heightUnder);
+            foreach (var car in battle.EnemyCars.Prepend(battle.PlayerCar))
+                Assert.Equal(0f, car.GetComponentsInChildren<MeshFilter>().Where(f => f.sharedMesh != null).Min(f => f.GetComponent<Renderer>().bounds.min.y), 3);
+        }
+    }
+
+    [Fact]
     public void DestroyingTheEnemiesWinsStarsAndTheRewardThenTheMenu()
     {
         using (var game = InBattle(2))

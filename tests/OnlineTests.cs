@@ -23,9 +23,12 @@ public class OnlineTests
         var game = InLobby();
         game.Do("click " + button);
         for (int i = 0; i < 20 && !Application.loadedLevelName.StartsWith("Battle"); i++) game.Do("wait 1");
-        game.Do("wait 1");
+        for (int i = 0; i < 10 && !Started(); i++) game.Do("wait 1");
         return game;
     }
+
+    /// <summary>Whether the battle's clock runs.</summary>
+    static bool Started() { return BattleSceneController.Instance.RemainingTime < BattleSceneController.Instance.battleTime; }
 
     [Fact]
     public void TheLobbyShowsTheCarAndRefusesWithoutNetworkSignInOrTheLatestVersion()
@@ -131,6 +134,80 @@ public class OnlineTests
             Assert.True(BattleSceneController.Instance.IsFinished);
             Assert.Equal(0, StatsDataManager.Instance.GetOnlineMedal());
             Assert.Equal(1, StatsDataManager.Instance.GetTotalWins());
+        }
+    }
+
+    [Fact]
+    public void ADoubleTapOnConnectStartsOneMatchForOneFuel()
+    {
+        using (var game = InLobby())
+        {
+            game.Do("click ConnectButton");
+            game.Do("click ConnectButton");
+            for (int i = 0; i < 20 && !Application.loadedLevelName.StartsWith("Battle"); i++) game.Do("wait 1");
+
+            Assert.Single(UnityEngine.Object.FindObjectsOfType<MultiplayBattlePlayer_Fake>());
+            Assert.Equal(14, FuelDataManager.Instance.GetFuelAmount());
+        }
+    }
+
+    [Fact]
+    public void TwoUntouchedCarsAtTimeOutDrawAndTheMedalsRiseByTheDrawRule()
+    {
+        using (var game = new GameRun().ToMenu())
+        {
+            game.Do("click LeaderboardButton");
+            game.Do("click OnlineButton");
+            game.Do("click ConnectButton");
+            for (int i = 0; i < 20 && !Application.loadedLevelName.StartsWith("Battle"); i++) game.Do("wait 1");
+            for (int i = 0; i < 10 && !Started(); i++) game.Do("wait 1");
+            game.Do("wait 181");
+
+            Assert.Contains("Battle drawn", game.Log);
+            var stats = StatsDataManager.Instance;
+            Assert.Equal(stats.CalculateDrawRating(0, MultiplayBattleManager.Instance.AllRatings.Values.Single()), stats.GetOnlineMedal());
+            Assert.Equal(1, stats.GetTotalBattle());
+            Assert.Equal(0, stats.GetTotalWins());
+        }
+    }
+
+    [Fact]
+    public void AnOpponentsCoinTossAfterItsReadyStillSettlesTheOwnerWhoseFinishIsHeard()
+    {
+        using (var game = InLobby())
+        {
+            StatsDataManager.Instance.IncreaseMedal(100);
+            var battle = MultiplayBattleManager.Instance;
+            var manager = MultiplayManager.Instance;
+            game.Do("click ConnectButton");
+            while (manager.Opponent == null) Engine.Frame();
+            UnityEngine.Object.DestroyImmediate(manager.Opponent.gameObject);
+            var opponentId = battle.CurrentParticipants.Keys.Single();
+            void Send(MultiplayMessageHeaderEvent e, MultiplayMessageProtocol.DataFormat data)
+            {
+                data.EventId = (int)e;
+                data.Timestamp = battle.CommonDateTime.Ticks;
+                manager.HandleSentDataReceived_Fake(opponentId, BinarySerializer.Serialize(data));
+            }
+            Send(MultiplayMessageHeaderEvent.SelectStage, new MultiplayMessageProtocol.DataFormat(0, (int)BattleSceneConfig.Field.Desert));
+            Send(MultiplayMessageHeaderEvent.SendPlayerRating, new MultiplayMessageProtocol.DataFormat(0, 300));
+            Send(MultiplayMessageHeaderEvent.SendCarName, new MultiplayMessageProtocol.DataFormat(0, "Rival"));
+            Send(MultiplayMessageHeaderEvent.SendPlayerData, new MultiplayMessageProtocol.DataFormat(0, BuildDataDataManager.Instance.GetAll()[0].data));
+            Send(MultiplayMessageHeaderEvent.ReadyToStart, new MultiplayMessageProtocol.DataFormat(0, true));
+            game.Do("wait 1");
+            Assert.Equal("BattleDesert", Application.loadedLevelName);
+            Assert.Empty(BattleSceneController.Instance.EnemyCars);
+
+            Send(MultiplayMessageHeaderEvent.CoinToss, new MultiplayMessageProtocol.DataFormat(0, int.MaxValue));
+            game.Do("wait 1");
+            Assert.True(battle.IfMatchOwnerIs(opponentId));
+            Assert.Single(BattleSceneController.Instance.EnemyCars);
+            Send(MultiplayMessageHeaderEvent.StartIn, new MultiplayMessageProtocol.DataFormat(0, battle.CommonDateTime.Ticks));
+            Send(MultiplayMessageHeaderEvent.Finish, new MultiplayMessageProtocol.DataFormat(0, opponentId));
+            game.Do("wait 1");
+
+            Assert.Contains("Battle lost", game.Log);
+            Assert.Equal(100 - StatsDataManager.Instance.CalculateLoseRating(100, 300), StatsDataManager.Instance.GetOnlineMedal());
         }
     }
 
