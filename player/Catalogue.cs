@@ -96,11 +96,6 @@ namespace Player
             return set;
         }
 
-        public static IEnumerable<string> BlockNames
-        {
-            get { Build(); foreach (var b in bodies) yield return b.name; foreach (var b in weapons) yield return b.name; foreach (var b in tyres) yield return b.name; foreach (var b in misc) yield return b.name; }
-        }
-
         /// <summary>The paints of the palette; the first is the default.</summary>
         public static ColorSet ColorSet()
         {

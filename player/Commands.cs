@@ -16,7 +16,8 @@ namespace Player
     {
         public const string Help = "click NAME[#N] | type NAME TEXT | slide NAME VALUE | tap X Y | drag X1 Y1 X2 Y2 | key NAME | axis NAME VALUE | press NAME | wait SECONDS | look | quit";
 
-        /// <summary>Runs a command and the frames after it; returns what it has to say.</summary>
+        /// <summary>Runs a command and the frames after it (none after a look, which changes nothing);
+        /// returns what it has to say.</summary>
         public string Execute(string line)
         {
             var trimmed = line.Trim();
@@ -33,7 +34,7 @@ namespace Player
             {
                 return e.Message;
             }
-            Settle();
+            if (parts[0] != "look") Settle();
             return result;
         }
 
@@ -152,6 +153,12 @@ namespace Player
         /// <summary>An object's name as a person reads it: copies drop Unity's "(Clone)".</summary>
         static string Name(Component c) { return c.name.Replace("(Clone)", ""); }
 
+        static string Hex(Color c)
+        {
+            Color32 c32 = c;
+            return c32.r.ToString("X2") + c32.g.ToString("X2") + c32.b.ToString("X2");
+        }
+
         public string Look()
         {
             var s = new StringBuilder("Scene: " + Application.loadedLevelName + "\n");
@@ -172,9 +179,11 @@ namespace Player
                     var block = child.GetComponent<Block>();
                     if (block == null) continue;
                     var screen = Camera.main.WorldToScreenPoint(child.position + BlockHelper.GetCenter(child));
-                    s.Append("  block ").Append(block.displayName).Append(" at ").Append(MathUtil.FormatVector3(child.position))
+                    s.Append("  block ").Append(block.displayName).Append(' ').Append(Hex(block.color)).Append(" at ").Append(MathUtil.FormatVector3(child.position))
                         .Append(", on screen ").Append(Mathf.RoundToInt(screen.x)).Append(' ').Append(Mathf.RoundToInt(screen.y)).Append('\n');
                 }
+            var swatches = Active<UIColorPaletteItem>().Select((c, i) => "#" + (i + 1) + " " + Hex(c.Color) + (c.GetComponentInParent<UIColorStorePanel>() != null ? " stored" : ""));
+            if (swatches.Any()) s.Append("  colour items: ").Append(string.Join(", ", swatches)).Append('\n');
             foreach (var car in UnityEngine.Object.FindObjectsOfType<CarManager>())
             {
                 var damage = car.GetComponent<DamageManager>();

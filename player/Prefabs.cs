@@ -1,5 +1,4 @@
 // The prefabs the game loads by path, registered with the Resources stand-in.
-using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.UI;
 
@@ -12,7 +11,7 @@ namespace Player
         static GameObject inventoryItem, colorItem;
 
         /// <summary>A row of the inventory: the block's name, price, stock, size and picture.</summary>
-        public static RectTransform InventoryItem(IEnumerable<string> blockNames)
+        public static RectTransform InventoryItem()
         {
             if (inventoryItem == null)
                 inventoryItem = Engine.BuildAsset(() =>

@@ -79,7 +79,7 @@ namespace Player
             Catalogue.BlockSet();
             Catalogue.ColorSet();
             Ui.Make("BuildSceneController", null, typeof(BuildSceneController));
-            var layer = Ui.Make("TouchScriptFullscreenLayer", null, typeof(TouchScript.Gestures.TapGesture), typeof(TouchScript.FullscreenLayer));
+            Ui.Make("TouchScriptFullscreenLayer", null, typeof(TouchScript.Gestures.TapGesture), typeof(TouchScript.FullscreenLayer));
 
             Place<UIMoneyManager>("Money", canvas);
             Place<UIGemManager>("Gem", canvas);
@@ -127,10 +127,10 @@ namespace Player
                 h.gameObject.AddComponent<TouchScript.Gestures.ReleaseGesture>();
             });
 
-            var inventory = Place<UIInventoryManager>("InventoryPanel", canvas, m =>
+            Place<UIInventoryManager>("InventoryPanel", canvas, m =>
             {
                 Ui.Wire(m);
-                m.inventoryItemPanelPrefab = Prefabs.InventoryItem(Catalogue.BlockNames);
+                m.inventoryItemPanelPrefab = Prefabs.InventoryItem();
                 m.closeButton.onClick.AddPersistentListener(m, "OnClickCancelInventoryButton");
                 foreach (var tab in new[] { m.bodyTab, m.weaponTab, m.tireTab, m.miscTab })
                     tab.onClick.AddPersistentListener(m, "OnClickTabButton");

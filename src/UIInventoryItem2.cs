@@ -142,6 +142,21 @@ public class UIInventoryItem2 : TableViewCell<UIInventoryItemData>
 		}
 	}
 
+	/// <summary>
+	/// Each row follows the stock of its part from the moment it is made, shown or not.
+	/// </summary>
+	void Awake ()
+	{
+		InventoryItemStockDataManager.Instance.StockChanged += HandleStockChanged;
+	}
+	
+	void OnDestroy ()
+	{
+		if (InventoryItemStockDataManager.HasInstance) {
+			InventoryItemStockDataManager.Instance.StockChanged -= HandleStockChanged;
+		}
+	}
+
 	// Use this for initialization
 	void Start ()
 	{

@@ -1,5 +1,4 @@
 using UnityEngine;
-using System.Collections.Generic;
 using UnityEngine.UI;
 using UnityEngine.EventSystems;
 
@@ -33,10 +32,6 @@ public class UIInventoryManager : MonoInstance<UIInventoryManager>
 	// ----- internal -----
 	bool isOpened = false;
 	Button selectedTab;
-	/// <summary>
-	/// Nothing fills this map here, so HandleStockChanged finds no entries.
-	/// </summary>
-	Dictionary<string, UIInventoryItem> inventoryItems = new Dictionary<string, UIInventoryItem>();
 
 	public bool IsOpened
 	{
@@ -58,21 +53,9 @@ public class UIInventoryManager : MonoInstance<UIInventoryManager>
 		base.Awake();
 	}
 	
-	void OnDestroy()
-	{
-		// Checking HasInstance first avoids calling Instance while the scene is being torn down.
-		if (InventoryItemStockDataManager.HasInstance)
-		{
-			InventoryItemStockDataManager.Instance.StockChanged -= HandleStockChanged;
-		}
-	}
-
 	// Use this for initialization
 	void Start()
 	{
-		// Subscribed before the tables load; OnDestroy removes it.
-		InventoryItemStockDataManager.Instance.StockChanged += HandleStockChanged;
-		
 		LoadBlockTypeList();
 		
 		Resources.UnloadUnusedAssets();
@@ -151,7 +134,7 @@ public class UIInventoryManager : MonoInstance<UIInventoryManager>
 	}
 	
 	/// <summary>
-	/// Builds one row from the part, with the stock read at load time.
+	/// Builds one row from the part, with the stock read at load time; the row follows it after.
 	/// </summary>
 	void AddBlock(Block block, RectTransform listPanel, UIInventoryItemTableViewController tableView)
 	{
@@ -270,14 +253,4 @@ public class UIInventoryManager : MonoInstance<UIInventoryManager>
 		Close();
 		AudioManager.Instance.Play("Click");
 	}	
-
-
-	/// <summary>
-	/// Only updates items already in inventoryItems; unknown ids are ignored.
-	/// </summary>
-	void HandleStockChanged(string blockId, int quantity) {
-		if (inventoryItems.ContainsKey(blockId)) {
-			inventoryItems[blockId].Quantity = quantity;
-		}
-	}
 }

@@ -229,6 +229,31 @@ public class BuildTests
     }
 
     [Fact]
+    public void AnInventoryRowFollowsItsPartsStock()
+    {
+        using (var game = StarterInBuild())
+        {
+            InventoryItemStockDao.Instance.Set("400", 1);
+            game.Launch();
+            game.Do("click EditButton");
+            Choose(game, "MiscButton", "Engine");
+            Tap(game, new Vector3(0.5f, 0.125f, 0.25f));
+            Assert.Equal(2, Blocks().Count(b => b.id == 400));
+            game.Do("click InventoryButton");
+            Assert.Contains("[0 / 800 / Engine / 2x2x2]", game.Look());
+            game.Do("click InventoryPanel/closeButton");
+
+            game.Do("click DeleteButton");
+            Tap(game, new Vector3(0.5f, 0.625f, 0f));
+            Assert.Single(Blocks().Where(b => b.id == 400));
+            game.Do("click SaveButton");
+            game.Do("click yesButton");
+            game.Do("click InventoryButton");
+            Assert.Contains("[1 / 800 / Engine / 2x2x2]", game.Look());
+        }
+    }
+
+    [Fact]
     public void PickedColoursAreStoredAndKept()
     {
         using (var game = StarterInBuild())
