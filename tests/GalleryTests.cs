@@ -197,7 +197,7 @@ public class GalleryTests : IDisposable
         using (var game = InGallery(new GameRun().ToMenu()))
         {
             game.Do("click shareButton");
-            Assert.Contains(game.Log, l => l.StartsWith("Share (Share Craft): " + Address + "/craft/" + id + " #battlecarcraft"));
+            Assert.Contains(game.Log, l => l.StartsWith("Share (Share Craft): " + Address + "/craft/" + id + " #battlecarcraft") && l.EndsWith(" [picture]"));
             game.Do("click openButton");
             game.Do("click yesButton");
             Assert.Contains("OpenURL: " + Address + "/craft/" + id, game.Log);
