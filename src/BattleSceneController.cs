@@ -342,16 +342,17 @@ public class BattleSceneController : MonoInstance<BattleSceneController>
         {
             return;
         }
-        if (MonoSingleton<BattleSettings>.Instance.isMultiplay)
+        bool isMultiplay = MonoSingleton<BattleSettings>.Instance.isMultiplay;
+        if (isMultiplay && !isStarted)
         {
-            if (isStarted)
-            {
-                remainingTime = Mathf.Max(remainingTime - Time.deltaTime, 0f);
-                UpdateMultiplay();
-            }
             return;
         }
         remainingTime = Mathf.Max(remainingTime - Time.deltaTime, 0f);
+        if (isMultiplay)
+        {
+            UpdateMultiplay();
+            return;
+        }
 
         bool playerDead = playerCar.GetComponent<DamageManager>().IsDead;
         bool enemiesDead = enemyCars.TrueForAll(e => e.GetComponent<DamageManager>().IsDead);
@@ -388,11 +389,12 @@ public class BattleSceneController : MonoInstance<BattleSceneController>
         MultiplayBattlePlayer_Fake opponent = MonoSingleton<MultiplayManager>.Instance.Opponent;
         DamageManager other = opponent != null && opponent.PlayerTransform != null ? opponent.PlayerTransform.GetComponent<DamageManager>() : null;
         float otherShare = other != null && other.MaxHP > 0 ? (float)other.HP / other.MaxHP : 0f;
-        if (opponent == null || PlayerShare() > otherShare)
+        float share = PlayerShare();
+        if (opponent == null || share > otherShare)
         {
             return battle.LocalPlayerInfo.PlayerId;
         }
-        return PlayerShare() < otherShare ? opponent.PlayerId : string.Empty;
+        return share < otherShare ? opponent.PlayerId : string.Empty;
     }
 
     /// <summary>
