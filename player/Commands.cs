@@ -46,7 +46,7 @@ namespace Player
                 case "help": return Help;
                 case "click": Click(string.Join(" ", args)); return "";
                 case "type": Type(args[0], args.Length > 1 ? args[1] : ""); return "";
-                case "slide": Find<Slider>(args[0]).value = Number(args[1]); return "";
+                case "slide": Uncovered(Find<Slider>(args[0])).value = Number(args[1]); return "";
                 case "key": Input.PressKey((KeyCode)Enum.Parse(typeof(KeyCode), args[0], true)); Engine.Frame(); return "";
                 case "tap": Drag(new Vector2(Number(args[0]), Number(args[1])), new Vector2(Number(args[0]), Number(args[1]))); return "";
                 case "drag": Drag(new Vector2(Number(args[0]), Number(args[1])), new Vector2(Number(args[2]), Number(args[3]))); return "";
@@ -120,10 +120,10 @@ namespace Player
             field.Type(text);
         }
 
-        /// <summary>An open alert or input panel covers the screen: only its own elements take input.</summary>
+        /// <summary>The open alert or input panel drawn last covers the screen: only its own elements take input.</summary>
         static T Uncovered<T>(T element) where T : Component
         {
-            var panel = Active<UIAlertPanel>().Cast<Component>().Concat(Active<UIInputPanel>()).LastOrDefault();
+            var panel = Active<MonoBehaviour>().LastOrDefault(c => c is UIAlertPanel || c is UIInputPanel);
             if (panel != null && !element.transform.IsChildOf(panel.transform))
                 throw new ArgumentException(Name(element) + " is covered by the open " + (panel is UIAlertPanel ? "alert" : "input panel"));
             return element;

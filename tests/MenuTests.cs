@@ -311,8 +311,15 @@ public class MenuTests
             Assert.Equal("EditButton is covered by the open alert", game.Do("click EditButton"));
             Assert.Equal("Menu", Application.loadedLevelName);
             game.Do("click noButton");
-            game.Do("click EditButton");
-            Assert.Equal("Build", Application.loadedLevelName);
+
+            game.Do("click CopyButton");
+            game.Do("click yesButton");
+            game.Do("key Escape");
+            Assert.Equal("inputField is covered by the open alert", game.Do("type inputField Racer"));
+            game.Do("click noButton");
+            game.Do("type inputField Racer");
+            game.Do("click yesButton");
+            Assert.Equal("Racer", BuildSettings.Instance.playerCarEntity.name);
         }
     }
 
