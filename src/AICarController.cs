@@ -2,7 +2,7 @@ using UnityEngine;
 
 /// <summary>
 /// An enemy car: it heads for the player's car, closes in to firing range and fires while the
-/// player is ahead of it; close by, it keeps driving until it faces the player again.
+/// player is ahead of it; close by, it backs up until it faces the player again.
 /// </summary>
 public class AICarController : CarController
 {
@@ -33,10 +33,13 @@ public class AICarController : CarController
         float angle = Mathf.Atan2(localDirection.x, localDirection.z) * Mathf.Rad2Deg;
         float distance = toPlayer.magnitude;
 
-        // Within its stop range it still drives while it turns to face its target, since a car
-        // turns only with speed.
-        steer = Mathf.Clamp(angle / maxSteerAngle, -1f, 1f);
-        throttle = distance > stopRange || Mathf.Abs(angle) > fireAngle ? 1f : 0f;
+        // A car turns only with speed, on a fixed circle, and the other way when it backs up. So
+        // within its stop range and not facing its target, it backs up: its nose then turns
+        // toward a target inside its forward circle. It steers for the way it rolls, and so
+        // keeps turning toward its target while it comes to a stop.
+        bool backUp = distance <= stopRange && Mathf.Abs(angle) > fireAngle;
+        steer = Mathf.Clamp(angle / maxSteerAngle, -1f, 1f) * (Speed < 0f ? -1f : 1f);
+        throttle = backUp ? -1f : distance > stopRange ? 1f : 0f;
 
         if (distance <= fireRange && Mathf.Abs(angle) <= fireAngle)
         {

@@ -111,6 +111,37 @@ public class BattleTests
     }
 
     [Fact]
+    public void AnEnemyComesToFaceATargetThatDrovePastItAndHitsItAgain()
+    {
+        using (var game = new GameRun().ToMenu())
+        {
+            game.Do("click CampaignButton");
+            game.Do("click LevelButton1");
+            game.Do("click SelectButton");
+            game.Do("wait 6");
+            var player = BattleSceneController.Instance.PlayerCar;
+            var enemy = BattleSceneController.Instance.EnemyCars.Single().transform;
+            var stop = enemy.position;
+            game.Do("wait 1");
+            Assert.Equal(stop, enemy.position);
+            Assert.True(Damage(player).HP < Damage(player).MaxHP);
+
+            // Each drive takes the Starter past the enemy and leaves it close beside or behind
+            // it, where it may lie inside the enemy's turning circle.
+            for (int drive = 0; drive < 3; drive++)
+            {
+                game.Do("axis Vertical 1");
+                game.Do("wait 0.3");
+                game.Do("axis Vertical 0");
+                game.Do("wait 0.4");
+                int hp = Damage(player).HP;
+                game.Do("wait 3");
+                Assert.True(Damage(player).HP < hp, "no hit after drive " + (drive + 1));
+            }
+        }
+    }
+
+    [Fact]
     public void EveryCarsLowestPointStandsOnItsStartPosition()
     {
         using (var game = InBattle(3))
