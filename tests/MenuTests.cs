@@ -320,6 +320,11 @@ public class MenuTests
             game.Do("type inputField Racer");
             game.Do("click yesButton");
             Assert.Equal("Racer", BuildSettings.Instance.playerCarEntity.name);
+
+            game.Do("click ColorButton");
+            game.Do("click PickerButton");
+            game.Do("key Escape");
+            Assert.Equal("RSlider is covered by the open alert", game.Do("slide RSlider 0.5"));
         }
     }
 
