@@ -335,7 +335,7 @@ namespace Player
         static void TestRotateWheels()
         {
             var set = Catalogue.BlockSet();
-            DevScene<TestRotateWheels>(() => { }, t =>
+            DevScene<TestRotateWheels>(null, t =>
             {
                 t.gameObject.AddComponent<Rigidbody>();
                 t.COM = Ui.Make("COM", t.transform).transform;

@@ -186,9 +186,10 @@ namespace UnityEngine
         internal static void SendTriggers()
         {
             var colliders = Object.FindObjectsOfType<Collider>().Where(c => c.enabled).ToList();
+            var bodies = colliders.Where(c => !c.isTrigger && c.attachedRigidbody != null).ToList();
             var now = new Dictionary<(Rigidbody body, Collider trigger), Collider>();
             foreach (var trigger in colliders.Where(c => c.isTrigger))
-                foreach (var c in colliders.Where(c => !c.isTrigger && c.attachedRigidbody != null && c.attachedRigidbody != trigger.attachedRigidbody))
+                foreach (var c in bodies.Where(c => c.attachedRigidbody != trigger.attachedRigidbody))
                     if (!now.ContainsKey((c.attachedRigidbody, trigger)) && c.bounds.Intersects(trigger.bounds)) now[(c.attachedRigidbody, trigger)] = c;
             foreach (var pair in now.Where(p => !touching.ContainsKey(p.Key)).ToList()) Notify(pair.Key.body, pair.Key.trigger, pair.Value, "OnTriggerEnter");
             foreach (var pair in touching.Where(p => !now.ContainsKey(p.Key) && p.Key.body != null && p.Key.trigger != null)) Notify(pair.Key.body, pair.Key.trigger, pair.Value, "OnTriggerExit");
