@@ -950,22 +950,22 @@ public class BlockBuilder : MonoInstance<BlockBuilder> {
             break;
           }
           if (block.type == Block.BlockType.TYRE) {
-            if (artifactParameter.NumOfTire >= MAX_TIRE_NUM) {
+            if (artifactParameter.NumOfTire + seriesCount >= MAX_TIRE_NUM) {
               ShowError("REACHED_MAX_NUM");
-              return;
+              break;
             }
-          } else if (block.type == Block.BlockType.WEAPON && artifactParameter.NumOfWeapon >= MAX_WEAPON_NUM) {
+          } else if (block.type == Block.BlockType.WEAPON && artifactParameter.NumOfWeapon + seriesCount >= MAX_WEAPON_NUM) {
             ShowError("REACHED_MAX_NUM");
-            return;
+            break;
           }
           if (!CanUseItem(block)) {
             ShowError("NO_STOCK_AND_MONEY");
             break;
           }
           // artifactParameter is only recalculated in Update, so within one move event the blocks
-          // already added in this loop are counted through seriesCount. With capacity 1400, block
-          // capacity 40 and a limit of 1500, the first and second blocks pass (1440, 1480) and the
-          // third stops at 1520.
+          // already added in this loop are counted through seriesCount, by the part caps above and
+          // here. With capacity 1400, block capacity 40 and a limit of 1500, the first and second
+          // blocks pass (1440, 1480) and the third stops at 1520.
           int totalCapacity = artifactParameter.Capacity + (block.capacity * (seriesCount + 1));
           if (totalCapacity > MaxCapacity) {
             ShowError("REACHED_MAX_CAPACITY");
@@ -1410,6 +1410,10 @@ public class BlockBuilder : MonoInstance<BlockBuilder> {
       AddBlockEntity(target, tmpPosition);
       if (IsValidSize()) {
         isSucc = true;
+      } else {
+        RemoveBlockEntity(target.GetInstanceID());
+        target.rotation = beforeRotation;
+        AddBlockEntity(target, beforePosition);
       }
     } else {
       target.position = beforePosition;

@@ -97,11 +97,10 @@ public class BlockHelper
 			minY = Mathf.Min(rotatedPosition.y, minY);
 			minZ = Mathf.Min(rotatedPosition.z, minZ);
 		}
-		// Example: cells at x = -0.25, 0 and 0.25 give 0.25 + 0.25 + 0.25 = 0.75. Abs only agrees
-		// with max - min while the maximum is not negative.
-		sizeX = ATOMICITY + Mathf.Abs(maxX) - minX;
-		sizeY = ATOMICITY + Mathf.Abs(maxY) - minY;
-		sizeZ = ATOMICITY + Mathf.Abs(maxZ) - minZ;
+		// Example: cells at x = -0.25, 0 and 0.25 give 0.25 + 0.25 + 0.25 = 0.75.
+		sizeX = ATOMICITY + maxX - minX;
+		sizeY = ATOMICITY + maxY - minY;
+		sizeZ = ATOMICITY + maxZ - minZ;
 
 		return MathUtil.TruncateVector3(new Vector3(sizeX, sizeY, sizeZ));
 	}
@@ -266,8 +265,8 @@ public class BlockHelper
 	}
 
 	/// <summary>
-	/// Collects the cells lying on one face. The extremes are rotated but cell positions are
-	/// compared unrotated, and exact float equality is needed for a cell to count.
+	/// Collects the cells lying on one face: a cell counts when its rotated position meets the
+	/// rotated extreme, both truncated alike.
 	/// </summary>
 	public static List<Vector3> GetFacePositions(Transform target, Vector3 face) 
 	{
@@ -278,44 +277,45 @@ public class BlockHelper
 		Transform colliders = target.FindChild(COLLIDER_PARENT);
 		foreach(Transform child in colliders)
 		{
+			Vector3 rotatedPosition = MathUtil.TruncateVector3(target.rotation * child.localPosition);
 			if(face == Vector3.up)
 			{
-				if(max.y == child.localPosition.y)
+				if(max.y == rotatedPosition.y)
 				{
 					hitTestList.Add(child.localPosition);
 				}
 			}
 			else if(face == Vector3.down)
 			{
-				if(min.y == child.localPosition.y)
+				if(min.y == rotatedPosition.y)
 				{
 					hitTestList.Add(child.localPosition);
 				}
 			}
 			else if(face == Vector3.forward)
 			{
-				if(max.z == child.localPosition.z)
+				if(max.z == rotatedPosition.z)
 				{
 					hitTestList.Add(child.localPosition);
 				}
 			}
 			else if(face == Vector3.back)
 			{
-				if(min.z == child.localPosition.z)
+				if(min.z == rotatedPosition.z)
 				{
 					hitTestList.Add(child.localPosition);
 				}
 			}
 			else if(face == Vector3.right)
 			{
-				if(max.x == child.localPosition.x)
+				if(max.x == rotatedPosition.x)
 				{
 					hitTestList.Add(child.localPosition);
 				}
 			}
 			else if(face == Vector3.left)
 			{
-				if(min.x == child.localPosition.x)
+				if(min.x == rotatedPosition.x)
 				{
 					hitTestList.Add(child.localPosition);
 				}

@@ -88,12 +88,10 @@ public class ColorStoreDataManager : MonoSingleton<ColorStoreDataManager>
 	{
 		List<Color> colorArray = ColorStoreDao.Instance.GetArray();
 
-		// With exactly 20 stored the insert makes 21; one is trimmed only on a later Add, so 21
-		// may be stored.
-		if( colorArray.Count > maxNum )
+		if( colorArray.Count >= maxNum )
 		{
 			// 最大数以上の場合は末尾要素を削除
-			colorArray.RemoveAt(maxNum);
+			colorArray.RemoveRange(maxNum - 1, colorArray.Count - maxNum + 1);
 			colorArray.Insert(0, color);
 		}
 		else

@@ -16,6 +16,9 @@ public class UIColorStorePanel : MonoSingleton<UIColorStorePanel> {
         foreach(UnityEngine.Transform child in this.list.transform){
             UnityEngine.Object.Destroy(child.gameObject);
         }
+        // Destroy waits for the end of the frame, so the cleared children leave the list now and
+        // do not count toward maxItemCount while the saved colours are added.
+        this.list.transform.DetachChildren();
 
         // Stored colours are added with save set to false so that loading them does not write them
         // back.

@@ -226,6 +226,7 @@ public class UIInventoryItem2 : TableViewCell<UIInventoryItemData>
 	{
 		DisplayName = itemData.displayName;
 		Description = itemData.description;
+		DisplayParameters = itemData.parameter;
 		CostMoney = itemData.costMoney;
 		CostGem = itemData.costGem;
 		RequiredMedal = itemData.requiredMedal;

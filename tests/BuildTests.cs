@@ -137,8 +137,8 @@ public class BuildTests
         var design = new List<SerializedCar>();
         foreach (var p in new[] { new Vector3(0, 0, 0), new Vector3(1, 0, 0), new Vector3(0, 0, 1), new Vector3(1, 0, 1) })
             design.Add(new SerializedCar { id = 101, p = p, q = Quaternion.identity, c = Color.gray });
-        for (int i = 0; i < 20; i++)
-            design.Add(new SerializedCar { id = 200, p = new Vector3(i % 8 * 0.25f, 0.25f, i / 8 * 0.5f), q = Quaternion.identity, c = Color.gray });
+        for (int i = 0; i < 16; i++)
+            design.Add(new SerializedCar { id = 200, p = new Vector3(i % 8 * 0.25f, 0.25f, 1f + i / 8 * 0.5f), q = Quaternion.identity, c = Color.gray });
         using (var game = new GameRun().ToMenu())
         {
             var car = new CarEntity { name = "Gunner", data = BlockStore.SerializeWithCompressionToByteArray(design) };
@@ -150,8 +150,17 @@ public class BuildTests
             game.Do("wait 0.5");
 
             Choose(game, "WeaponButton", "Machine Gun");
-            Tap(game, new Vector3(1.75f, 0.125f, 1.75f));
+            // A quick swipe: the finger crosses the whole row between two frames.
+            UnityEngine.EventSystems.EventSystem.current.SetSelectedGameObject(null);
+            TouchScript.TouchManager.Begin(Camera.main.WorldToScreenPoint(new Vector3(0f, 0.125f, 0f)));
+            Engine.Frame();
+            TouchScript.TouchManager.Move(Camera.main.WorldToScreenPoint(new Vector3(1.75f, 0.125f, 0f)));
+            Engine.Frame();
+            TouchScript.TouchManager.End();
+            game.Do("wait 0.5");
             Assert.Equal("The car can't take any more of that part.", game.Text("errorMessageText"));
+            Assert.Equal(24, Blocks().Count);
+            Tap(game, new Vector3(1.75f, 0.125f, 0.5f));
             Assert.Equal(24, Blocks().Count);
         }
     }
@@ -216,9 +225,9 @@ public class BuildTests
             game.Launch();
             game.Do("click EditButton");
             game.Do("click InventoryButton");
-            Assert.Contains("Plate / 4x1x4", game.Look());
+            Assert.Contains("Plate / 60.0kg / HP:300 / DEF:20 / Output:0 / Capacity:8 / 4x1x4", game.Look());
             game.Do("click TireButton");
-            Assert.Contains("[1 / 300 / Tyre / 2x3x3]", game.Look());
+            Assert.Contains("[1 / 300 / Tyre / 30.0kg / DEF:0 / Thrust:60 / Capacity:4 / 2x3x3]", game.Look());
             game.Do("click MiscButton");
             Assert.Contains("Engine", game.Look());
             game.Do("click Spoiler");
@@ -240,7 +249,7 @@ public class BuildTests
             Tap(game, new Vector3(0.5f, 0.125f, 0.25f));
             Assert.Equal(2, Blocks().Count(b => b.id == 400));
             game.Do("click InventoryButton");
-            Assert.Contains("[0 / 800 / Engine / 2x2x2]", game.Look());
+            Assert.Contains("[0 / 800 / Engine / 50.0kg / HP:100 / DEF:0 / Output:200 / Capacity:5 / 2x2x2]", game.Look());
             game.Do("click InventoryPanel/closeButton");
 
             game.Do("click DeleteButton");
@@ -249,7 +258,7 @@ public class BuildTests
             game.Do("click SaveButton");
             game.Do("click yesButton");
             game.Do("click InventoryButton");
-            Assert.Contains("[1 / 800 / Engine / 2x2x2]", game.Look());
+            Assert.Contains("[1 / 800 / Engine / 50.0kg / HP:100 / DEF:0 / Output:200 / Capacity:5 / 2x2x2]", game.Look());
         }
     }
 
@@ -264,7 +273,9 @@ public class BuildTests
             game.Do("slide BSlider 0.5");
             Assert.Equal("255", game.Text("RValueText"));
             game.Do("click previewImage");
-            game.Do("click ColorStore/list/ColorItem");
+            game.Do("slide RSlider 0");
+            game.Do("click previewImage");
+            game.Do("click ColorStore/list/ColorItem#2");
             Tap(game, new Vector3(0.25f, 0.125f, 1.25f));
             Assert.Equal(new Color(1f, 0f, 0.5f), BlockAt(0f, 0f, 1f).color);
 
