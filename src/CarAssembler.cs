@@ -207,10 +207,6 @@ public class CarAssembler
 		
 		foreach (Transform weaponObject in weaponObjects)
 		{
-			// Weapons stay as live objects under WeaponRoot and are not merged. Their launchers
-			// keep working and are registered with the CarManager.
-			weaponObject.SetParent(weaponRoot.transform);
-			
 			Block block = weaponObject.GetComponent<Block>();
 			Transform view = block.model;
 
@@ -240,6 +236,11 @@ public class CarAssembler
 			cube.transform.localScale = wheelSize2;			
 			cube.transform.localPosition = block.GetCenter() + weaponObject.localPosition;
 			cube.transform.localRotation = weaponObject.localRotation;
+
+			// Weapons stay as live objects under WeaponRoot and are not merged. Their launchers
+			// keep working and are registered with the CarManager. As with the tyres, this runs
+			// after the cube has copied the weapon's local pose in the body.
+			weaponObject.SetParent(weaponRoot.transform);
 			
 			weaponChips.Add(cube.transform);
 		}
@@ -358,9 +359,8 @@ public class CarAssembler
 
 		// CarのMeshChunkにCarEnvChunkを入れる
 		int blockIndex = 0;
-		// Re-parents children while enumerating the same Transform. Each move shrinks target's
-		// child list during the loop.
-		foreach (Transform block in target) {
+		// Enumerates a copy, since each move shrinks target's child list.
+		foreach (Transform block in target.Cast<Transform>().ToList()) {
 			int chunkIndex = Mathf.FloorToInt(blockIndex / 100);
 			block.SetParent(chunkList[chunkIndex].transform);
 			blockIndex++;
@@ -482,8 +482,9 @@ public class CarAssembler
 		}
 		
 		mesh.Clear();
-		mesh.triangles = triangles;
 		mesh.vertices = newVertices.ToArray();
+		mesh.triangles = triangles;
+		mesh.uv = newUVs.ToArray();
 		mesh.colors = newColors.ToArray();
 		
 		mesh.Optimize();
@@ -1100,17 +1101,23 @@ public class CarAssembler
 		List<SerializedCar> serialized = BlockStore.DeserializeFromBinary(binary);
 		foreach (SerializedCar aSerialized in serialized)
 		{
-			// Uses the prefab's own collider positions, not the serialized placement. Each id is
-			// measured where its prefab sits.
+			// Each cell is measured where the design places its block: the prefab's cell offset,
+			// turned by the stored rotation, from the stored position.
 			Block thisBlock = BlockStore.GetOneBlockPrefabById(aSerialized.id);
+			if (thisBlock == null)
+			{
+				Debug.Log(aSerialized.id + " is null");
+				continue;
+			}
 			Transform child = thisBlock.transform;
 			Transform buildingColliders = child.FindChild("BuildingColliders");
 			
 			foreach (Transform coll in buildingColliders)
 			{
-				float posX = coll.transform.position.x;
-				float posY = coll.transform.position.y;
-				float posZ = coll.transform.position.z;
+				Vector3 cellPosition = aSerialized.p + aSerialized.q * coll.localPosition;
+				float posX = cellPosition.x;
+				float posY = cellPosition.y;
+				float posZ = cellPosition.z;
 				
 				maximumX = MathUtil.Max(posX, maximumX);
 				maximumY = MathUtil.Max(posY, maximumY);
@@ -1147,14 +1154,20 @@ public class CarAssembler
 		foreach (SerializedCar aSerialized in serialized)
 		{
 			Block thisBlock = BlockStore.GetOneBlockPrefabById(aSerialized.id);
+			if (thisBlock == null)
+			{
+				Debug.Log(aSerialized.id + " is null");
+				continue;
+			}
 			Transform child = thisBlock.transform;
 			Transform buildingColliders = child.FindChild("BuildingColliders");
 			
 			foreach (Transform coll in buildingColliders)
 			{
-				float posX = coll.transform.position.x;
-				float posY = coll.transform.position.y;
-				float posZ = coll.transform.position.z;
+				Vector3 cellPosition = aSerialized.p + aSerialized.q * coll.localPosition;
+				float posX = cellPosition.x;
+				float posY = cellPosition.y;
+				float posZ = cellPosition.z;
 				
 				maximumX = MathUtil.Max(posX, maximumX);
 				maximumY = MathUtil.Max(posY, maximumY);
@@ -1201,9 +1214,10 @@ public class CarAssembler
 			
 			foreach (Transform coll in buildingColliders)
 			{
-				float posX = coll.transform.position.x;
-				float posY = coll.transform.position.y;
-				float posZ = coll.transform.position.z;
+				Vector3 cellPosition = aSerialized.p + aSerialized.q * coll.localPosition;
+				float posX = cellPosition.x;
+				float posY = cellPosition.y;
+				float posZ = cellPosition.z;
 				
 				maximumX = MathUtil.Max(posX, maximumX);
 				maximumY = MathUtil.Max(posY, maximumY);
@@ -1443,9 +1457,10 @@ public class CarAssembler
 			Transform buildingColliders = child.FindChild("BuildingColliders");
 			foreach (Transform coll in buildingColliders)
 			{
-				float posX = coll.transform.position.x;
-				float posY = coll.transform.position.y;
-				float posZ = coll.transform.position.z;
+				Vector3 cellPosition = aSerialized.p + aSerialized.q * coll.localPosition;
+				float posX = cellPosition.x;
+				float posY = cellPosition.y;
+				float posZ = cellPosition.z;
 				
 				maximumX = MathUtil.Max(posX + blockHalf, maximumX);
 				maximumY = MathUtil.Max(posY + blockHalf, maximumY);
@@ -1562,7 +1577,7 @@ public class CarAssembler
 		if (buildingColliders)
 		{
 			// size
-			Vector3 size = CalculateSize(buildingColliders);
+			Vector3 size = BlockHelper.GetSize(target);
 			
 			// center
 			Vector3 center = CalculateCenterOf(target);
@@ -1576,7 +1591,7 @@ public class CarAssembler
 	}
 
 	/// <summary>
-	/// Re-enables the Block component and destroys its BuildingColliders child at frame end.
+	/// Re-enables the Block component and destroys its BuildingColliders child at once.
 	/// </summary>
 	static void DeleteBuildingColliders(Transform target) {
 		Block block = target.GetComponent<Block>();
@@ -1587,7 +1602,7 @@ public class CarAssembler
 		Transform buildingColliders = target.FindChild("BuildingColliders");
 		if (buildingColliders)
 		{
-			Object.Destroy(buildingColliders.gameObject);
+			Object.DestroyImmediate(buildingColliders.gameObject);
 		}
 	}
 

@@ -11,7 +11,7 @@ public class CarCreator : MonoBehaviour
 	public CarParams _carParams;
 
 	public TextAsset spoilersTxt;
-	public TextAsset shockData = Resources.Load ("shock", typeof(TextAsset)) as TextAsset;
+	public TextAsset shockData;
 	public GameObject _carModel;
 	public GameObject _currGlush1;
 	private GameObject _currGlush2;
@@ -66,6 +66,9 @@ public class CarCreator : MonoBehaviour
 	{
 		if (_cubeMap == null) {
 			_cubeMap = Resources.Load<Cubemap> ("TestCubeMap");
+		}
+		if (shockData == null) {
+			shockData = Resources.Load ("shock", typeof(TextAsset)) as TextAsset;
 		}
 		
 		if (_carModel != null) {

@@ -703,7 +703,7 @@ public class MultiplayBattleManager : MonoSingleton<MultiplayBattleManager>
 
             var suspendTime = CommonDateTime.Ticks - localPlayerPausingTicks;
 
-            if(suspendTime / TimeSpan.TicksPerSecond > PAUSING_LIMIT_TIME){
+            if((float)suspendTime / TimeSpan.TicksPerSecond > PAUSING_LIMIT_TIME){
                 // quit if wait too much
                 ExitRoom();
             }

@@ -56,7 +56,9 @@ public class TestRotateWheels : MonoBehaviour {
 			}
 			
 			//ドライブ、シリンダーのように、実際の回転力は前進後進に関わらず一定に見えるが駆動輪の回転率は変化する
-			wheel.collider.motorTorque = 200 * throttle;
+			if (wheel.driveWheel) {
+				wheel.collider.motorTorque = 200 * throttle;
+			}
 			
 			UpdateWheelGraphic(wheel);
 			

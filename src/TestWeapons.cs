@@ -288,7 +288,7 @@ public class TestWeapons : MonoBehaviour
 		GameObject go = new GameObject();
 		BlockStore.MakeObject(data, go.transform, MonoInstance<BlockSet>.Instance);
 		var assembe = CarAssembler.Assemble(go, false, false);
-		assembe.name = "Opponent" + this.name;
+		assembe.name = "Opponent" + carName;
 		opponentCar = assembe;
 		Destroy(go);
 	}

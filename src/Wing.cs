@@ -19,7 +19,7 @@ public class Wing : MonoBehaviour {
 	    }
 	}
 
-    void Update() {
+    void FixedUpdate() {
         if (body) {
             // Lift grows with speed squared, so a coefficient of 0.5 at 10 m/s gives 50.
             float lift = liftCoefficient*body.velocity.sqrMagnitude;

@@ -147,8 +147,9 @@ public class DevSceneTests
             game.Do("axis Horizontal -1");
             var colliders = UnityEngine.Object.FindObjectsOfType<WheelCollider>();
             Assert.Equal(4, colliders.Length);
-            Assert.All(colliders, c => Assert.Equal(200f, c.motorTorque));
-            Assert.Equal(2, colliders.Count(c => c.steerAngle == -25f));
+            // The front wheels steer and the rear wheels drive.
+            Assert.Equal(2, colliders.Count(c => c.steerAngle == -25f && c.motorTorque == 0f));
+            Assert.Equal(2, colliders.Count(c => c.steerAngle == 0f && c.motorTorque == 200f));
             game.Do("axis Vertical 0");
             game.Do("axis Horizontal 0");
         }
