@@ -23,7 +23,7 @@ namespace Player
             { "MultiplayLobby", MultiplayLobby },
             { "TestSQLite", () => DevScene<TestSQLite>() },
             { "TestPosessionDAO", () => DevScene<TestPosessionDAO>() },
-            { "TestZipSaveData", TestZipSaveData },
+            { "TestZipSaveData", () => DevScene<TestZipSaveData>() },
             { "TestSaveSerializedByteArray", () => DevScene<TestSaveSerializedByteArray>() },
             { "TestSerializedCar", TestSerializedCar },
             { "TestSalesHistoryRegister", () => DevScene<TestSalesHistoryRegister>() },
@@ -295,12 +295,6 @@ namespace Player
             Common();
             if (before != null) before();
             return Place<T>(typeof(T).Name, null, setup);
-        }
-
-        static void TestZipSaveData()
-        {
-            System.IO.Directory.CreateDirectory(System.IO.Path.Combine(Application.dataPath, "../ZipOut"));
-            DevScene<TestZipSaveData>();
         }
 
         static void TestSerializedCar()

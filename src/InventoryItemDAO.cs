@@ -151,13 +151,19 @@ public class InventoryItemDAO : AbstractSqliteDAO<InventoryItemDAO>
 		{
 			BeginTransaction();
 			var entity = GetOneByBlockId(blockId);
+			bool isSucc;
 			if (entity == null)
 			{
-				Insert(new InventoryItemEntity(){blockId = blockId, quantity = additionalQuantity});
+				isSucc = Insert(new InventoryItemEntity(){blockId = blockId, quantity = additionalQuantity});
 			}
 			else
 			{
-				Update(new InventoryItemEntity(){blockId = blockId, quantity = (entity.quantity + additionalQuantity)});
+				isSucc = Update(new InventoryItemEntity(){blockId = blockId, quantity = (entity.quantity + additionalQuantity)});
+			}
+			if (!isSucc)
+			{
+				RollbackTransaction();
+				return false;
 			}
 			EndTransaction();
 			return true;

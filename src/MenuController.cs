@@ -388,10 +388,13 @@ public class MenuController : MonoInstance<MenuController>
 	{
 		this.Mode = SelectMode.MINE;
 		
-		MonoInstance<UICarListPanel>.Instance.ListIndex = listIndex + 1;
+		MonoInstance<UICarListPanel>.Instance.ListIndex = 0 < this.carEntities.Count ? listIndex + 1 : 0;
 		MonoInstance<UICarListPanel>.Instance.MaxListIndex = this.carEntities.Count;
 
-		SetCar(this.carEntities[listIndex]);	
+		if (0 < this.carEntities.Count)
+		{
+			SetCar(this.carEntities[listIndex]);
+		}
 	}
 	
 	public void GoToModeTemplate()

@@ -29,8 +29,9 @@ public class SlotSettingsDataManager : MonoSingleton<SlotSettingsDataManager> {
 
     public bool RaiseTier() {
       int tier = SlotSettingsDao.Instance.GetNumTier();
-      // Tier stops at maxTier; raising past it returns false and fires no event.
-      if (tier < maxTier) {
+      // Tier stops at maxTier or once the slots reach maxSlotNum; raising past it returns false and
+      // fires no event.
+      if (tier < maxTier && GetSlotNum() < maxSlotNum) {
         int newTier = tier+1;
         SlotSettingsDao.Instance.SetNumTier(newTier);
         MaxNumChanged(GetSlotNum ());
@@ -46,7 +47,7 @@ public class SlotSettingsDataManager : MonoSingleton<SlotSettingsDataManager> {
 
     public int GetSlotNum() {
       int tier = GetTier();
-      // Example: tier 3 gives 20 + 3*5 = 35; tier 18 gives 110 slots.
+      // Example: tier 3 gives 20 + 3*5 = 35; tier 16 gives the 100 slots of maxSlotNum.
       int num = minSlotNum + (tier * SLOT_TIER_UNIT);
       return num;
     }

@@ -9,8 +9,7 @@ public class TestZipSaveData : MonoBehaviour
 
     void Awake()
     {
-        // The zip goes in a ZipOut folder beside Assets. WriteAllBytes throws if that folder does
-        // not exist.
+        // The zip goes in a ZipOut folder beside Assets, made on the first save.
         PATH = Application.dataPath + "/../ZipOut/" + FILENAME;
     }
 
@@ -43,6 +42,7 @@ public class TestZipSaveData : MonoBehaviour
 	private void ZipSaveData()
 	{
 		byte[] bs = ZipUtil.ZipFromFiles(GetSaveFiles());
+		Directory.CreateDirectory(Path.GetDirectoryName(PATH));
 		File.WriteAllBytes(PATH, bs);
 	}
 

@@ -65,10 +65,13 @@ public class UIGalleryItemPanel : TableViewCell<CraftDataItem> {
 
 	void SetThumbnailImage(string url) {
 		
-		// The callback runs later, so a cell that has been reused may get an older request's
-		// texture; a null texture clears the image so an earlier design's picture is not left
-		// showing.
+		// The callback runs later: a cell whose image is gone, or that has been reused for another
+		// design meanwhile, ignores it. A null texture clears the image so an earlier design's
+		// picture is not left showing.
 		WWWManager.Instance.RequestTextureWithCache(url, (texture) => {
+			if (thumbnailImage == null || item.thumbnailUrl != url) {
+				return;
+			}
 			if (texture != null && thumbnailImage != null) {
 				thumbnailImage.texture = null;
 				thumbnailImage.texture = texture;

@@ -202,6 +202,8 @@ public class UIGalleryPanel : UIPanelInstance<UIGalleryPanel> {
 					// on page 0 with no cursors, the response cursor becomes cursors[0].
 					pageInfos[type].NextCursor = response.Cursor;
 				}
+			} else {
+				listPanel.UpdateContents();
 			}
 
 			UpdateButtons();
@@ -240,6 +242,8 @@ public class UIGalleryPanel : UIPanelInstance<UIGalleryPanel> {
 				if (response.HasNext == true) {
 					pageInfos[type].NextCursor = response.Cursor;
 				}
+			} else {
+				listPanel.UpdateContents();
 			}
 
 			UpdateButtons();
@@ -281,6 +285,8 @@ public class UIGalleryPanel : UIPanelInstance<UIGalleryPanel> {
 				if (response.HasNext == true) {
 					pageInfos[type].NextCursor = response.Cursor;
 				}
+			} else {
+				listPanel.UpdateContents();
 			}
 
 			UpdateButtons();
@@ -320,6 +326,8 @@ public class UIGalleryPanel : UIPanelInstance<UIGalleryPanel> {
 				if (response.HasNext == true) {
 					pageInfos[type].NextCursor = response.Cursor;
 				}
+			} else {
+				listPanel.UpdateContents();
 			}
 
 			UpdateButtons();

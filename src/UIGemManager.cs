@@ -17,10 +17,12 @@ public class UIGemManager : MonoInstance<UIGemManager> {
 	}
 
 	/// <summary>
-	/// Subscribes on enable and unsubscribes on disable, so a hidden label receives no updates.
+	/// Subscribes on enable and unsubscribes on disable, so a hidden label receives no updates; it
+	/// reads the amount again when it is shown.
 	/// </summary>
 	void OnEnable() {
 		GemDataManager.Instance.AmountChanged += HandleAmountChanged;
+		Amount = GemDataManager.Instance.Amount;
 	}
 
 	void OnDisable() {

@@ -28,9 +28,9 @@ public class UIMoneyManager : MonoInstance<UIMoneyManager>
 	}
 
 	void OnEnable() {
-		// Subscribed on enable and removed on disable, so changes made while hidden are only
-		// picked up on the next event.
+		// Subscribed on enable and removed on disable; changes made while hidden are read here.
 		MoneyDataManager.Instance.AmountChanged += HandleAmountChanged;
+		Amount = MoneyDataManager.Instance.Amount;
 	}
 	
 	void OnDisable() {

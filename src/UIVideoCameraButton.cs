@@ -7,7 +7,7 @@ public class UIVideoCameraButton : MonoBehaviour {
 	public Text recText;
 	public Text text;
 
-	void OnDisable() {
+	void OnDestroy() {
 		EveryplayManager.ReadyForRecording -= HandleReadyForRecording;
 		EveryplayManager.RecordingStarted -= HandleRecordingStarted;
 		EveryplayManager.RecordingStopped -= HandleRecordingStopped;

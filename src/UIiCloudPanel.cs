@@ -18,12 +18,15 @@ public class UIiCloudPanel : MonoInstance<UIiCloudPanel> {
 	// ui
 	public UnityEngine.UI.Text statusText;
 	
-	void OnEnable () {
+	// Subscribed for the panel's whole life, so an operation that ends while it is closed still
+	// clears isOperating.
+	protected override void Awake () {
+		base.Awake ();
 		CloudDataManager.OnCloudDataSaved += HandleCloudDataSaved;
 		CloudDataManager.OnCloudSavedDataLoaded += HandleCloudSavedDataLoaded;
 	}
 	
-	void OnDisable () {
+	void OnDestroy () {
 		CloudDataManager.OnCloudDataSaved -= HandleCloudDataSaved;
 		CloudDataManager.OnCloudSavedDataLoaded -= HandleCloudSavedDataLoaded;
 	}

@@ -97,6 +97,10 @@ public class GalleryTests : IDisposable
             Assert.Equal("Craft 98", UIGalleryPanel.Instance.listPanel.TableData[0].title);
             game.Do("click GalleryPanel/bookmarkButton");
             Assert.Equal(new[] { "Craft 98" }, UIGalleryPanel.Instance.listPanel.TableData.Select(i => i.title));
+            Environment.SetEnvironmentVariable("UNITY_NETWORK", "off");
+            try { game.Do("click hotButton"); }
+            finally { Environment.SetEnvironmentVariable("UNITY_NETWORK", null); }
+            Assert.DoesNotContain("downloadButton", game.Look());
             game.Do("click mineButton");
             Assert.Empty(UIGalleryPanel.Instance.listPanel.TableData);
         }

@@ -65,6 +65,13 @@ public class MenuTests
             Assert.Contains("EditButton", game.Look());
             Assert.Equal("Starter", Player.Commands.Find<UnityEngine.UI.InputField>("nameInputField").text);
         }
+        // With no car saved yet, back from the templates shows an empty list.
+        using (var game = new GameRun().Launch("Menu"))
+        {
+            game.Do("click NewButton");
+            game.Do("click BackButton");
+            Assert.Equal("0 / 0", game.Text("listIndexText"));
+        }
     }
 
     [Fact]
@@ -214,7 +221,7 @@ public class MenuTests
             Assert.Equal(5L, GemDataManager.Instance.Amount);
             game.Do("click yesButton");
 
-            for (int i = 0; i < 17; i++) SlotSettingsDataManager.Instance.RaiseTier();
+            for (int i = 0; i < 15; i++) Assert.True(SlotSettingsDataManager.Instance.RaiseTier());
             game.Do("click purchaseSlotButton");
             game.Do("click yesButton");
             Assert.Contains("Your garage can't hold any more slots.", game.Look());

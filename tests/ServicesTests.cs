@@ -115,7 +115,14 @@ public class ServicesTests
                 int id;
                 BuildDataDataManager.Instance.Add(Player.Catalogue.Template("Tank").ToEntity(), out id);
                 Cloud(first, "SaveButton");
+                // The panel is closed in the same frame, before the backup ends.
+                first.Player.Click("yesButton");
+                UIiCloudPanel.Instance.Close();
+                first.Player.Settle();
+                Assert.Contains("Your data was backed up.", first.Look());
                 first.Do("click yesButton");
+                Cloud(first, "SaveButton");
+                Assert.Contains("Back up your data to iCloud?", first.Look());
             }
             using (var second = new GameRun().ToMenu())
             {

@@ -74,13 +74,13 @@ public class StoreTests
         using (var game = new GameRun())
         {
             Assert.Equal(20, SlotSettingsDataManager.Instance.GetSlotNum());
-            for (int i = 0; i < 18; i++) Assert.True(SlotSettingsDataManager.Instance.RaiseTier());
+            for (int i = 0; i < 16; i++) Assert.True(SlotSettingsDataManager.Instance.RaiseTier());
             Assert.False(SlotSettingsDataManager.Instance.RaiseTier());
 
             game.Relaunch();
 
-            Assert.Equal(110, SlotSettingsDataManager.Instance.GetSlotNum());
-            Assert.Equal(110, BuildDataDataManager.Instance.SlotNum);
+            Assert.Equal(100, SlotSettingsDataManager.Instance.GetSlotNum());
+            Assert.Equal(100, BuildDataDataManager.Instance.SlotNum);
         }
     }
 
