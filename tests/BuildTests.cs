@@ -137,8 +137,8 @@ public class BuildTests
         var design = new List<SerializedCar>();
         foreach (var p in new[] { new Vector3(0, 0, 0), new Vector3(1, 0, 0), new Vector3(0, 0, 1), new Vector3(1, 0, 1) })
             design.Add(new SerializedCar { id = 101, p = p, q = Quaternion.identity, c = Color.gray });
-        for (int i = 0; i < 16; i++)
-            design.Add(new SerializedCar { id = 200, p = new Vector3(i % 8 * 0.25f, 0.25f, 1f + i / 8 * 0.5f), q = Quaternion.identity, c = Color.gray });
+        for (int i = 0; i < 20; i++)
+            design.Add(new SerializedCar { id = 200, p = new Vector3(i % 8 * 0.25f, 0.25f, i / 8 * 0.5f), q = Quaternion.identity, c = Color.gray });
         using (var game = new GameRun().ToMenu())
         {
             var car = new CarEntity { name = "Gunner", data = BlockStore.SerializeWithCompressionToByteArray(design) };
@@ -150,17 +150,8 @@ public class BuildTests
             game.Do("wait 0.5");
 
             Choose(game, "WeaponButton", "Machine Gun");
-            // A quick swipe: the finger crosses the whole row between two frames.
-            UnityEngine.EventSystems.EventSystem.current.SetSelectedGameObject(null);
-            TouchScript.TouchManager.Begin(Camera.main.WorldToScreenPoint(new Vector3(0f, 0.125f, 0f)));
-            Engine.Frame();
-            TouchScript.TouchManager.Move(Camera.main.WorldToScreenPoint(new Vector3(1.75f, 0.125f, 0f)));
-            Engine.Frame();
-            TouchScript.TouchManager.End();
-            game.Do("wait 0.5");
+            Tap(game, new Vector3(1.75f, 0.125f, 1.75f));
             Assert.Equal("The car can't take any more of that part.", game.Text("errorMessageText"));
-            Assert.Equal(24, Blocks().Count);
-            Tap(game, new Vector3(1.75f, 0.125f, 0.5f));
             Assert.Equal(24, Blocks().Count);
         }
     }

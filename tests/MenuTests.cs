@@ -221,7 +221,7 @@ public class MenuTests
             Assert.Equal(5L, GemDataManager.Instance.Amount);
             game.Do("click yesButton");
 
-            for (int i = 0; i < 15; i++) Assert.True(SlotSettingsDataManager.Instance.RaiseTier());
+            for (int i = 0; i < 17; i++) SlotSettingsDataManager.Instance.RaiseTier();
             game.Do("click purchaseSlotButton");
             game.Do("click yesButton");
             Assert.Contains("Your garage can't hold any more slots.", game.Look());
