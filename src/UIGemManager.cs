@@ -18,7 +18,7 @@ public class UIGemManager : MonoInstance<UIGemManager> {
 
 	/// <summary>
 	/// Subscribes on enable and unsubscribes on disable, so a hidden label receives no updates; it
-	/// reads the amount again when it is shown.
+	/// reads the amount whenever it is shown, since changes made before subscribing raise no event.
 	/// </summary>
 	void OnEnable() {
 		GemDataManager.Instance.AmountChanged += HandleAmountChanged;
@@ -34,9 +34,6 @@ public class UIGemManager : MonoInstance<UIGemManager> {
 
 	// Use this for initialization
 	void Start () {
-		// Sets the starting value on Start, because changes made before subscribing raise no
-		// event.
-		Amount = GemDataManager.Instance.Amount;
 	}
 
 	// Update is called once per frame

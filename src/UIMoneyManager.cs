@@ -28,7 +28,8 @@ public class UIMoneyManager : MonoInstance<UIMoneyManager>
 	}
 
 	void OnEnable() {
-		// Subscribed on enable and removed on disable; changes made while hidden are read here.
+		// Subscribed on enable and removed on disable; the amount, set before or while hidden, is
+		// read here, since no event comes until it changes.
 		MoneyDataManager.Instance.AmountChanged += HandleAmountChanged;
 		Amount = MoneyDataManager.Instance.Amount;
 	}
@@ -42,8 +43,6 @@ public class UIMoneyManager : MonoInstance<UIMoneyManager>
 	// Use this for initialization
 	void Start ()
 	{
-		// Sets the starting value, since no event comes until the amount changes.
-		Amount = MoneyDataManager.Instance.Amount;
 	}
 	
 	// Update is called once per frame
