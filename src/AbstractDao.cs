@@ -16,7 +16,7 @@ public class AbstractDao<T> : MonoBehaviour where T : MonoBehaviour
         {
             if (instance == null) {
                 Type klass = typeof(T);
-                instance = (T) (object) FindObjectOfType(klass);
+                instance = (T) FindObjectOfType(klass);
                 if (instance == null) {
                     string name = klass.ToString();
                     GameObject singleton = new GameObject(name, klass);

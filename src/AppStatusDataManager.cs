@@ -37,9 +37,9 @@ public class AppStatusDataManager : MonoSingleton<AppStatusDataManager>
 	/// </summary>
 	public bool IsFirstLaunch()
 	{
-		var instExeDao = AppStatusDao.Instance;
+		var dao = AppStatusDao.Instance;
 		
-		if( instExeDao.HasVersion() )
+		if( dao.HasVersion() )
 		{
 			return false;
 		}
@@ -52,9 +52,9 @@ public class AppStatusDataManager : MonoSingleton<AppStatusDataManager>
 	/// </summary>
 	public bool IsBetaUserFirstLaunch()
 	{
-		BuildDataDataManager mgrInst = BuildDataDataManager.Instance;
+		BuildDataDataManager buildDataManager = BuildDataDataManager.Instance;
 			
-		if( IsFirstLaunch() && mgrInst.GetAll().Count > 0 )
+		if( IsFirstLaunch() && buildDataManager.GetAll().Count > 0 )
 		{
 			return true;
 		}
@@ -76,10 +76,10 @@ public class AppStatusDataManager : MonoSingleton<AppStatusDataManager>
             return false;
         }
         
-        var exeVersion = new Version(GetVersion());
+        var installedVersion = new Version(GetVersion());
         var currentVersion = new Version(CurrentBundleVersion.version);
 		// バンドルバージョンがインストールバージョンより大きい => アップデートユーザ
-        if( currentVersion.CompareTo(exeVersion) > 0 )
+        if( currentVersion.CompareTo(installedVersion) > 0 )
         {
             return true;
         }

@@ -23,14 +23,12 @@ public class AppUpdateChecker : MonoSingleton<AppUpdateChecker> {
 
 		isAlreadyChecked = true;
 
-		var currentVersion = "1.0";
-		
 		// Check for Store version
-		currentVersion = CurrentBundleVersion.version;
+		var currentVersion = CurrentBundleVersion.version;
 		
 		// compare current version to app store public version
-		StoreVersionChecker.Instance.IsLatest (currentVersion, (bool obj) => {
-			if (! obj) {
+		StoreVersionChecker.Instance.IsLatest (currentVersion, (bool isLatest) => {
+			if (! isLatest) {
 				
 				string text = LocalizationHelper.__ ("NEWVERSION_AVAILABLE");
 

@@ -17,16 +17,16 @@ public static class ObjectUtil {
         return null;
     }
 
-    public static void SetLayerRecursive(this Transform target, int layerMask, bool includeSelf = true)
+    public static void SetLayerRecursive(this Transform target, int layer, bool includeSelf = true)
     {
         if (includeSelf)
-            target.gameObject.layer = layerMask;
+            target.gameObject.layer = layer;
 
         foreach (Transform child in target) {
-            child.gameObject.layer = layerMask;
+            child.gameObject.layer = layer;
             // The recursion covers the whole subtree; includeSelf false exempts only the top
             // object.
-            SetLayerRecursive(child, layerMask, true);
+            SetLayerRecursive(child, layer, true);
         }
     }
 

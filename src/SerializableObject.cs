@@ -63,7 +63,7 @@ public class BinarySerializer
 
     private static IFormatter CreateBinaryFormatter()
     {
-        IFormatter Formatter = new BinaryFormatter();
+        IFormatter formatter = new BinaryFormatter();
 
         SurrogateSelector surrogateSelector = new SurrogateSelector();
 
@@ -73,11 +73,11 @@ public class BinarySerializer
         surrogateSelector.AddSurrogate(typeof(Quaternion), surrogateContext, new QuaternionSurrogate());
         surrogateSelector.AddSurrogate(typeof(Color), surrogateContext, new ColorSurrogate());
        
-        Formatter.SurrogateSelector = surrogateSelector;
+        formatter.SurrogateSelector = surrogateSelector;
 
-        Formatter.Binder = new VersionSerializationBinder();
+        formatter.Binder = new VersionSerializationBinder();
 
-        return Formatter;
+        return formatter;
     }
 }
 

@@ -21,12 +21,12 @@ public class TitleController : MonoBehaviour
 
     void Init()
     {
-        if (MonoSingleton<AppStatusDataManager>.Instance.IsFirstLaunch())
+        if (AppStatusDataManager.Instance.IsFirstLaunch())
         {
             DoFirstLaunch();
         }
-        else if (!MonoSingleton<AppStatusDataManager>.Instance.IsMaintenanceVersion()
-            && MonoSingleton<AppStatusDataManager>.Instance.IsUpdateUser())
+        else if (!AppStatusDataManager.Instance.IsMaintenanceVersion()
+            && AppStatusDataManager.Instance.IsUpdateUser())
         {
             DoUpdateLaunch();
         }
@@ -40,9 +40,9 @@ public class TitleController : MonoBehaviour
     {
         GiveInitialData();
         var initialGem = 2;
-        MonoSingleton<GemDataManager>.Instance.GiveInitialAmount(initialGem);
+        GemDataManager.Instance.GiveInitialAmount(initialGem);
         var message = LocalizationHelper.Format("WELCOME_TEXT", initialGem);
-        MonoSingleton<UIAlertManager>.Instance.Create(message, () =>
+        UIAlertManager.Instance.Create(message, () =>
         {
             GoToMenu();
         });
@@ -51,9 +51,9 @@ public class TitleController : MonoBehaviour
     void DoUpdateLaunch()
     {
         var updateGem = 2;
-        MonoSingleton<GemDataManager>.Instance.Increase(updateGem);
+        GemDataManager.Instance.Increase(updateGem);
         var message = LocalizationHelper.Format("THANKS_UPDATE_TEXT", updateGem);
-        MonoSingleton<UIAlertManager>.Instance.Create(message, () =>
+        UIAlertManager.Instance.Create(message, () =>
         {
             GoToMenu();
         });
@@ -62,21 +62,21 @@ public class TitleController : MonoBehaviour
 
     void GiveInitialData()
     {
-        MonoSingleton<BuildDataDataManager>.Instance.GiveInitialCar(initialCarTemplate);
-        MonoSingleton<MoneyDataManager>.Instance.GiveInitialAmount(9363636L);
+        BuildDataDataManager.Instance.GiveInitialCar(initialCarTemplate);
+        MoneyDataManager.Instance.GiveInitialAmount(9363636L);
     }
 
     void GoToMenu()
     {
-        MonoSingleton<AppStatusDataManager>.Instance.SetCurrentVersion();
-        MonoSingleton<AppStatusDataManager>.Instance.IncreaseLaunchNumber();
+        AppStatusDataManager.Instance.SetCurrentVersion();
+        AppStatusDataManager.Instance.IncreaseLaunchNumber();
 
         LoadMenu();
     }
 
     void LoadMenu()
     {
-        MonoSingleton<UILoadingManager>.Instance.Show();
+        UILoadingManager.Instance.Show();
         Application.LoadLevel("Menu");
     }
 }

@@ -113,7 +113,7 @@ public class UIInputPanelManager : MonoSingleton<UIInputPanelManager>
 
 		// Only one panel at a time; an open one is destroyed immediately and its callbacks are
 		// lost.
-		if ((bool)panel)
+		if (panel != null)
 		{
 			DestroyImmediate(panel.gameObject);
 		}
@@ -128,11 +128,11 @@ public class UIInputPanelManager : MonoSingleton<UIInputPanelManager>
 		panel.transform.SetParent(canvas.transform, false);
 		panel.transform.SetAsLastSibling();
 
-		UIInputPanel panelT = panel.GetComponent<UIInputPanel>();
+		UIInputPanel inputPanel = panel.GetComponent<UIInputPanel>();
 
-		panelT.bodyText.text = body;
+		inputPanel.bodyText.text = body;
 
-		panelT.OnClicked += ClickedCallback;
+		inputPanel.OnClicked += ClickedCallback;
 	}
 
 	public void ClickedCallback(UIInputPanel.RESPONSE response)

@@ -45,7 +45,7 @@ public class UILoadingManager : MonoSingleton<UILoadingManager> {
             }
 
             // UILoadingPanel は Imageコンポーネント にもともと依存しているので実質 Image.FindObjectOfType～になる
-            panel = Instantiate((Image)panelPrefab, Vector3.zero, Quaternion.identity) as Image;
+            panel = Instantiate(panelPrefab, Vector3.zero, Quaternion.identity) as Image;
             // Uses the first Canvas found; the panel fails if the scene has none.
             var canvas = FindObjectOfType(typeof(Canvas)) as Canvas;
             // worldPositionStays false keeps the prefab's own layout under the canvas.

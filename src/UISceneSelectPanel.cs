@@ -12,15 +12,15 @@ public class UISceneSelectPanel : UIPanelInstance<UISceneSelectPanel>
     /// Each button asks the light manager for one light kind; the panel stays open.
     /// </summary>
     public void OnClickDaylight() {
-        MonoSingleton<BattleSceneLightManager>.Instance.ChangeLight(BattleSceneLightManager.LightKind.Daytime);
+        BattleSceneLightManager.Instance.ChangeLight(BattleSceneLightManager.LightKind.Daytime);
     }
 
     public void OnClickSunset() {
-        MonoSingleton<BattleSceneLightManager>.Instance.ChangeLight(BattleSceneLightManager.LightKind.Sunset);
+        BattleSceneLightManager.Instance.ChangeLight(BattleSceneLightManager.LightKind.Sunset);
     }
 
     public void OnClickNight() {
-        MonoSingleton<BattleSceneLightManager>.Instance.ChangeLight(BattleSceneLightManager.LightKind.Night);
+        BattleSceneLightManager.Instance.ChangeLight(BattleSceneLightManager.LightKind.Night);
     }
 
     public void OnClickClose() {

@@ -6,7 +6,7 @@ public class UISceneSwitchButton : MonoInstance<UISceneSwitchButton>
     /// Opens the lighting choice panel.
     /// </summary>
     public void OnClick(){
-        MonoInstance<UISceneSelectPanel>.Instance.Open();
+        UISceneSelectPanel.Instance.Open();
         
         AudioManager.Instance.Play("Click");
     }
