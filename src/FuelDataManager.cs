@@ -58,7 +58,7 @@ public class FuelDataManager : MonoSingleton<FuelDataManager>
         if( GetMaxNum() > GetFuelAmount())
         {
             // For example 500 seconds elapsed gives 1200 - 500 = 700 seconds to the next unit.
-            float retVal = 1200f - ( GetElapsedSeconds() % 1200f);
+            float retVal = REFUEL_UNIT_TIME - ( GetElapsedSeconds() % REFUEL_UNIT_TIME);
             
             return retVal;
         }
@@ -76,7 +76,7 @@ public class FuelDataManager : MonoSingleton<FuelDataManager>
         int num = maxNum - fuelNum;
         
         // For example 3 units short with 500 seconds elapsed gives 3600 - 500 = 3100.
-        float retVal = (float)REFUEL_UNIT_TIME * (float)num - ( GetElapsedSeconds() % 1200f);
+        float retVal = REFUEL_UNIT_TIME * num - ( GetElapsedSeconds() % REFUEL_UNIT_TIME);
         
         return retVal;
     }

@@ -13,7 +13,7 @@ public class MenuController : MonoInstance<MenuController>
 
 	public CarTemplateSet BuildCarTemplateSet;
 
-	public UnityEngine.Transform SelectedCar;
+	public Transform SelectedCar;
 
 	private List<CarEntity> carEntities = new List<CarEntity>();
 	private List<CarEntity> templateCarEntities = new List<CarEntity>();
@@ -67,37 +67,37 @@ public class MenuController : MonoInstance<MenuController>
 	{
 		Resources.UnloadUnusedAssets();
 
-		MonoSingleton<UILoadingManager>.Instance.Hide();
+		UILoadingManager.Instance.Hide();
 
-		this.carEntities = MonoSingleton<BuildDataDataManager>.Instance.GetAll();
+		this.carEntities = BuildDataDataManager.Instance.GetAll();
 		this.buildCarTemplates = this.BuildCarTemplateSet.GetAll();
 		
 		if (0 < this.carEntities.Count)
 		{
 			this.SetCar(this.carEntities[listIndex]);
-			MonoInstance<UICarListPanel>.Instance.ListIndex = listIndex + 1;
+			UICarListPanel.Instance.ListIndex = listIndex + 1;
 		}
 		else
 		{
-			MonoInstance<UICarListPanel>.Instance.ListIndex = 0;
+			UICarListPanel.Instance.ListIndex = 0;
 		}
 		
-		MonoInstance<UICarListPanel>.Instance.MaxListIndex = this.carEntities.Count;
+		UICarListPanel.Instance.MaxListIndex = this.carEntities.Count;
 		
-		int maxSlotNum = MonoSingleton<BuildDataDataManager>.Instance.SlotNum;
-		MonoInstance<UICarListPanel>.Instance.MaxSlotNum = maxSlotNum;
+		int maxSlotNum = BuildDataDataManager.Instance.SlotNum;
+		UICarListPanel.Instance.MaxSlotNum = maxSlotNum;
 		
 		AudioManager.Instance.Play("BGM1");
 
 		GoogleAnalyticsTracker.TrackAppviewByLevelName(String.Empty);
 		if (!AppUpdateChecker.IsAlreadyChecked) 
 		{
-			MonoSingleton<AppUpdateChecker>.Instance.Check();
+			AppUpdateChecker.Instance.Check();
 		} 
 		else 
 		{
-			int num = MonoSingleton<AppStatusDataManager>.Instance.GetLaunchNumber();
-			if (10 <= num && num % 10 == 0 && RateUsHelper.CanShow()) 
+			int launchNumber = AppStatusDataManager.Instance.GetLaunchNumber();
+			if (10 <= launchNumber && launchNumber % 10 == 0 && RateUsHelper.CanShow()) 
 			{
 				RateUsHelper.Show();
 			}
@@ -108,7 +108,7 @@ public class MenuController : MonoInstance<MenuController>
 	{
 		if (Input.GetKeyDown(KeyCode.Escape))
 		{
-			MonoSingleton<UIAlertManager>.Instance.__("CONFIRM_TO_QUIT", () =>
+			UIAlertManager.Instance.__("CONFIRM_TO_QUIT", () =>
 			{
 				Application.Quit();
 			}
@@ -183,8 +183,8 @@ public class MenuController : MonoInstance<MenuController>
 			return;
 		}
 		
-		MonoInstance<UICarListPanel>.Instance.CostMoney = template.CostMoney;
-		MonoInstance<UICarListPanel>.Instance.CostGem = template.CostGem;
+		UICarListPanel.Instance.CostMoney = template.CostMoney;
+		UICarListPanel.Instance.CostGem = template.CostGem;
 		
 		CarEntity entity = new CarEntity(template);
 		this.StartCoroutine("_SetCar", entity);
@@ -194,23 +194,23 @@ public class MenuController : MonoInstance<MenuController>
 	{
 		this.isLoading = true;
 		
-		foreach (UnityEngine.Transform t in this.SelectedCar) 
+		foreach (Transform t in this.SelectedCar) 
 		{
 			GameObject.Destroy(t.gameObject);
 		}
 		
 		List<SerializedCar> deserialized = BlockStore.DeserializeWithDecomporessionFromByteArray(entity.data);
 		
-		yield return new UnityEngine.WaitForSeconds(0f);
+		yield return new WaitForSeconds(0f);
 		
-		BlockStore.MakeObject(deserialized, this.SelectedCar, MonoInstance<BlockSet>.Instance);
+		BlockStore.MakeObject(deserialized, this.SelectedCar, BlockSet.Instance);
 		
 		this.carParameter = CarAssembler.CalculateCarParameter(this.SelectedCar);
 		this.SetupCamera(this.carParameter);
 		
-		MonoInstance<UICarInfoPanel>.Instance.CarParameter(this.carParameter);
+		UICarInfoPanel.Instance.CarParameter(this.carParameter);
 		
-		string carName = String.Empty;
+		string carName;
 		if ( this.mode == SelectMode.TEMPLATE )
 		{
 			carName = LocalizationHelper.__(entity.name);
@@ -220,7 +220,7 @@ public class MenuController : MonoInstance<MenuController>
 			carName = entity.name;
 		}
 
-		MonoInstance<UICarListPanel>.Instance.CarName = carName;
+		UICarListPanel.Instance.CarName = carName;
 			
 		deserialized = null;
 		Resources.UnloadUnusedAssets();
@@ -235,15 +235,15 @@ public class MenuController : MonoInstance<MenuController>
 			case SelectMode.MINE:
 				this.MovePrevCarEntityIndex();
 				this.MoveNextCarEntityIndex();
-				MonoInstance<UICarListPanel>.Instance.ListIndex = this.listIndex + 1;
-				MonoInstance<UICarListPanel>.Instance.MaxListIndex = this.carEntities.Count;
+				UICarListPanel.Instance.ListIndex = this.listIndex + 1;
+				UICarListPanel.Instance.MaxListIndex = this.carEntities.Count;
 				this.SetCar(this.carEntities[listIndex]);
 				break;
 			case SelectMode.TEMPLATE:
 				this.MovePrevTemplateIndex();
-				this.MoveNextTempalteIndex();
-				MonoInstance<UICarListPanel>.Instance.ListIndex = this.templateListIndex + 1;
-				MonoInstance<UICarListPanel>.Instance.MaxListIndex = this.buildCarTemplates.Count;
+				this.MoveNextTemplateIndex();
+				UICarListPanel.Instance.ListIndex = this.templateListIndex + 1;
+				UICarListPanel.Instance.MaxListIndex = this.buildCarTemplates.Count;
 				this.SetCar(this.buildCarTemplates[this.templateListIndex]);
 				break;	
 		}
@@ -260,14 +260,14 @@ public class MenuController : MonoInstance<MenuController>
 		{
 			case SelectMode.MINE:
 				this.MoveNextCarEntityIndex();
-				MonoInstance<UICarListPanel>.Instance.ListIndex = this.listIndex + 1;
-				MonoInstance<UICarListPanel>.Instance.MaxListIndex = this.carEntities.Count;
+				UICarListPanel.Instance.ListIndex = this.listIndex + 1;
+				UICarListPanel.Instance.MaxListIndex = this.carEntities.Count;
 				this.SetCar(this.carEntities[listIndex]);
 				break;
 			case SelectMode.TEMPLATE:
-				this.MoveNextTempalteIndex();
-				MonoInstance<UICarListPanel>.Instance.ListIndex = this.templateListIndex + 1;
-				MonoInstance<UICarListPanel>.Instance.MaxListIndex = this.buildCarTemplates.Count;
+				this.MoveNextTemplateIndex();
+				UICarListPanel.Instance.ListIndex = this.templateListIndex + 1;
+				UICarListPanel.Instance.MaxListIndex = this.buildCarTemplates.Count;
 				this.SetCar(this.buildCarTemplates[this.templateListIndex]);
 				break;	
 		}
@@ -286,14 +286,14 @@ public class MenuController : MonoInstance<MenuController>
 		{
 			case SelectMode.MINE:
 				this.MovePrevCarEntityIndex();
-				MonoInstance<UICarListPanel>.Instance.ListIndex = this.listIndex + 1;
-				MonoInstance<UICarListPanel>.Instance.MaxListIndex = this.carEntities.Count;
+				UICarListPanel.Instance.ListIndex = this.listIndex + 1;
+				UICarListPanel.Instance.MaxListIndex = this.carEntities.Count;
 				this.SetCar(this.carEntities[listIndex]);
 				break;
 			case SelectMode.TEMPLATE:
 				this.MovePrevTemplateIndex();
-				MonoInstance<UICarListPanel>.Instance.ListIndex = this.templateListIndex + 1;
-				MonoInstance<UICarListPanel>.Instance.MaxListIndex = this.buildCarTemplates.Count;
+				UICarListPanel.Instance.ListIndex = this.templateListIndex + 1;
+				UICarListPanel.Instance.MaxListIndex = this.buildCarTemplates.Count;
 				this.SetCar(this.buildCarTemplates[this.templateListIndex]);
 				break;	
 		}
@@ -329,7 +329,7 @@ public class MenuController : MonoInstance<MenuController>
 		}
 	}
 
-	private void MoveNextTempalteIndex()
+	private void MoveNextTemplateIndex()
 	{
 		int maxIndex = this.buildCarTemplates.Count;
 		
@@ -388,8 +388,8 @@ public class MenuController : MonoInstance<MenuController>
 	{
 		this.Mode = SelectMode.MINE;
 		
-		MonoInstance<UICarListPanel>.Instance.ListIndex = 0 < this.carEntities.Count ? listIndex + 1 : 0;
-		MonoInstance<UICarListPanel>.Instance.MaxListIndex = this.carEntities.Count;
+		UICarListPanel.Instance.ListIndex = 0 < this.carEntities.Count ? listIndex + 1 : 0;
+		UICarListPanel.Instance.MaxListIndex = this.carEntities.Count;
 
 		if (0 < this.carEntities.Count)
 		{
@@ -401,29 +401,29 @@ public class MenuController : MonoInstance<MenuController>
 	{
 		this.Mode = SelectMode.TEMPLATE;
 		
-		MonoInstance<UICarListPanel>.Instance.ListIndex = this.templateListIndex + 1;
-		MonoInstance<UICarListPanel>.Instance.MaxListIndex = this.buildCarTemplates.Count;
+		UICarListPanel.Instance.ListIndex = this.templateListIndex + 1;
+		UICarListPanel.Instance.MaxListIndex = this.buildCarTemplates.Count;
 		
 		SetCar(this.buildCarTemplates[this.templateListIndex]);
 	}
 
 	public void HandleNameInputFieldTextEdited()
 	{
-		string text = MonoInstance<UICarListPanel>.Instance.NameText;
+		string text = UICarListPanel.Instance.NameText;
 
 		this.carEntities[listIndex].name = text;
-		MonoSingleton<BuildDataDataManager>.Instance.SetName(this.carEntities[listIndex].id, text);
+		BuildDataDataManager.Instance.SetName(this.carEntities[listIndex].id, text);
 	}
 
 	public void HandleDeleteButtonClicked()
 	{
 		AudioManager.Instance.Play ("Click");
 		string message = LocalizationHelper.__("DELETE_CAR");
-		MonoSingleton<UIAlertManager>.Instance.Create(message, () => 
+		UIAlertManager.Instance.Create(message, () => 
 		{
 			if (this.carEntities.Count <= 1)
 			{
-				MonoSingleton<UIAlertManager>.Instance.Create(LocalizationHelper.__("NO_CAR_TO_DELETE"));
+				UIAlertManager.Instance.Create(LocalizationHelper.__("NO_CAR_TO_DELETE"));
 				return;
 			}
 			
@@ -433,20 +433,20 @@ public class MenuController : MonoInstance<MenuController>
 			
 			foreach (SerializedCar c in sc)
 			{
-				Block block = MonoInstance<BlockSet>.Instance.GetOneById(c.id);
+				Block block = BlockSet.Instance.GetOneById(c.id);
 				if (!block.IsFree())
 				{
-					MonoSingleton<InventoryItemStockDataManager>.Instance.Increase(block);
+					InventoryItemStockDataManager.Instance.Increase(block);
 				}
 			}
 			
-			MonoSingleton<InventoryItemStockDataManager>.Instance.Flush();
+			InventoryItemStockDataManager.Instance.Flush();
 			
-			MonoSingleton<BuildDataDataManager>.Instance.Delete(carEntity.id);
+			BuildDataDataManager.Instance.Delete(carEntity.id);
 			this.carEntities.RemoveAt(this.listIndex);
 			RefreshCarList();
 			
-			MonoSingleton<UIAlertManager>.Instance.Create(LocalizationHelper.__("DELETE_COMPLETE"));
+			UIAlertManager.Instance.Create(LocalizationHelper.__("DELETE_COMPLETE"));
 			GoogleAnalyticsTracker.LogEvent("Build", "Delete", String.Empty, 0);
 		}
 		,() => {} );
@@ -455,8 +455,8 @@ public class MenuController : MonoInstance<MenuController>
 	public void HandleEditButtonClicked()
 	{
 		AudioManager.Instance.Play ("Click");
-		MonoSingleton<BuildSettings>.Instance.isNew = false;
-		MonoSingleton<BuildSettings>.Instance.playerCarEntity = this.carEntities[this.listIndex];
+		BuildSettings.Instance.isNew = false;
+		BuildSettings.Instance.playerCarEntity = this.carEntities[this.listIndex];
 		this.GoToBuild();
 	}
 
@@ -464,36 +464,36 @@ public class MenuController : MonoInstance<MenuController>
 	{
 		AudioManager.Instance.Play ("Click");
 		
-		int maxSlot = MonoSingleton<BuildDataDataManager>.Instance.SlotNum;
+		int maxSlot = BuildDataDataManager.Instance.SlotNum;
 		
 		if (this.carEntities.Count == maxSlot)
 		{
-			MonoSingleton<UIAlertManager>.Instance.Create(LocalizationHelper.__("REACHED_MAX_SLOT"));
+			UIAlertManager.Instance.Create(LocalizationHelper.__("REACHED_MAX_SLOT"));
 			return;
 		}
 		
-		InventoryCartDataManager.Expenses expenses = MonoSingleton<InventoryCartDataManager>.Instance.GetTargetExpenses(this.SelectedCar);
+		InventoryCartDataManager.Expenses expenses = InventoryCartDataManager.Instance.GetTargetExpenses(this.SelectedCar);
 		
-		MonoSingleton<UIAlertManager>.Instance.Create(LocalizationHelper.Format("COPY_AND_BUILD_FOR", expenses.money, expenses.gem),() => {
+		UIAlertManager.Instance.Create(LocalizationHelper.Format("COPY_AND_BUILD_FOR", expenses.money, expenses.gem),() => {
 			
 			CarEntity targetCarEntity = this.carEntities[this.listIndex];
-			if (MonoSingleton<MoneyDataManager>.Instance.Has(expenses.money) 
-			    && MonoSingleton<GemDataManager>.Instance.Has(expenses.gem))
+			if (MoneyDataManager.Instance.Has(expenses.money) 
+			    && GemDataManager.Instance.Has(expenses.gem))
 			{
-				MonoSingleton<UIInputPanelManager>.Instance.Create(LocalizationHelper.__("INPUT_NAME"), (string text) =>
+				UIInputPanelManager.Instance.Create(LocalizationHelper.__("INPUT_NAME"), (string text) =>
                 {
 				
 					int id = 0;
 					CarEntity ce = new CarEntity(targetCarEntity);
 					ce.name = text;
-					MonoSingleton<BuildDataDataManager>.Instance.Add(ce, out id);
+					BuildDataDataManager.Instance.Add(ce, out id);
 					ce.id = id;
 					
-					MonoSingleton<BuildSettings>.Instance.isNew = false;
-					MonoSingleton<BuildSettings>.Instance.playerCarEntity = ce;
+					BuildSettings.Instance.isNew = false;
+					BuildSettings.Instance.playerCarEntity = ce;
 					
-					MonoSingleton<MoneyDataManager>.Instance.Consume(expenses.money);
-					MonoSingleton<GemDataManager>.Instance.Consume(expenses.gem);
+					MoneyDataManager.Instance.Consume(expenses.money);
+					GemDataManager.Instance.Consume(expenses.gem);
 					
 					AudioManager.Instance.Play ("Purchase");
 					GoogleAnalyticsTracker.LogEvent("Build", "Copy", String.Empty, 0);
@@ -505,9 +505,9 @@ public class MenuController : MonoInstance<MenuController>
 			}
 			else
 			{	
-				MonoSingleton<UIAlertManager>.Instance.Create(LocalizationHelper.__("NO_MONEY_AND_OPEN_SHOP"),() =>
+				UIAlertManager.Instance.Create(LocalizationHelper.__("NO_MONEY_AND_OPEN_SHOP"),() =>
 		        {
-					MonoInstance<UIShopManager>.Instance.Open();
+					UIShopManager.Instance.Open();
 		        });
 			}
 		}
@@ -518,11 +518,11 @@ public class MenuController : MonoInstance<MenuController>
 	{
 		AudioManager.Instance.Play ("Click");
 		
-		int maxSlot = MonoSingleton<BuildDataDataManager>.Instance.SlotNum;
+		int maxSlot = BuildDataDataManager.Instance.SlotNum;
 
 		if (this.carEntities.Count == maxSlot)
 		{
-			MonoSingleton<UIAlertManager>.Instance.Create(LocalizationHelper.__("REACHED_MAX_SLOT"));
+			UIAlertManager.Instance.Create(LocalizationHelper.__("REACHED_MAX_SLOT"));
 			return;
 		}
 		
@@ -532,25 +532,25 @@ public class MenuController : MonoInstance<MenuController>
 			return;
 		}
 
-		MonoSingleton<UIAlertManager>.Instance.Create(LocalizationHelper.__("BUY_AND_BUILD"),() => {
-			if (MonoSingleton<MoneyDataManager>.Instance.Has(template.CostMoney) 
-			    && MonoSingleton<GemDataManager>.Instance.Has(template.CostGem))
+		UIAlertManager.Instance.Create(LocalizationHelper.__("BUY_AND_BUILD"),() => {
+			if (MoneyDataManager.Instance.Has(template.CostMoney) 
+			    && GemDataManager.Instance.Has(template.CostGem))
 			{
 				
-				MonoSingleton<UIInputPanelManager>.Instance.Create(LocalizationHelper.__("INPUT_NAME"), (string text) =>
+				UIInputPanelManager.Instance.Create(LocalizationHelper.__("INPUT_NAME"), (string text) =>
 				{
 				
 					int id = 0;
 					CarEntity ce = new CarEntity(template);
 					ce.name = text;
-					MonoSingleton<BuildDataDataManager>.Instance.Add(ce, out id);
+					BuildDataDataManager.Instance.Add(ce, out id);
 					ce.id = id;
 						
-					MonoSingleton<BuildSettings>.Instance.isNew = false;
-					MonoSingleton<BuildSettings>.Instance.playerCarEntity = ce;
+					BuildSettings.Instance.isNew = false;
+					BuildSettings.Instance.playerCarEntity = ce;
 					
-					MonoSingleton<MoneyDataManager>.Instance.Consume(template.CostMoney);
-					MonoSingleton<GemDataManager>.Instance.Consume(template.CostGem);
+					MoneyDataManager.Instance.Consume(template.CostMoney);
+					GemDataManager.Instance.Consume(template.CostGem);
 					
 					AudioManager.Instance.Play ("Purchase");	
 					GoogleAnalyticsTracker.LogEvent("Build", "New", template.displayName, 0);
@@ -561,9 +561,9 @@ public class MenuController : MonoInstance<MenuController>
 			}
 			else
 			{	
-				MonoSingleton<UIAlertManager>.Instance.Create(LocalizationHelper.__("NO_MONEY_AND_OPEN_SHOP"),() =>
+				UIAlertManager.Instance.Create(LocalizationHelper.__("NO_MONEY_AND_OPEN_SHOP"),() =>
 				{
-					MonoInstance<UIShopManager>.Instance.Open();
+					UIShopManager.Instance.Open();
 				});
 			}
 		}
@@ -574,34 +574,34 @@ public class MenuController : MonoInstance<MenuController>
 	{
 		AudioManager.Instance.Play ("Click");
 
-		long goldLeft = 5L;
-		long goldRight = 5L;
+		long slotUnit = SlotSettingsDataManager.SLOT_TIER_UNIT;
+		long costGem = SlotSettingsDataManager.SLOT_PURCHASE_COST_GEM;
 		
-		string message = LocalizationHelper.Format("PURCHASE_SLOT", goldLeft, goldRight);
+		string message = LocalizationHelper.Format("PURCHASE_SLOT", slotUnit, costGem);
 		
-		MonoSingleton<UIAlertManager>.Instance.Create(message, () =>
+		UIAlertManager.Instance.Create(message, () =>
         {
-			if (MonoSingleton<GemDataManager>.Instance.Has(goldLeft)) 
+			if (GemDataManager.Instance.Has(costGem)) 
 			{
-				if (MonoSingleton<SlotSettingsDataManager>.Instance.RaiseTier()) 
+				if (SlotSettingsDataManager.Instance.RaiseTier()) 
 				{
-					MonoSingleton<GemDataManager>.Instance.Consume(goldLeft);
-					MonoSingleton<UIAlertManager>.Instance.Create(LocalizationHelper.__("RAISED_SLOT"));
+					GemDataManager.Instance.Consume(costGem);
+					UIAlertManager.Instance.Create(LocalizationHelper.__("RAISED_SLOT"));
 					
-					int maxSlotNum = MonoSingleton<BuildDataDataManager>.Instance.SlotNum;
-					MonoInstance<UICarListPanel>.Instance.MaxSlotNum = maxSlotNum;
+					int maxSlotNum = BuildDataDataManager.Instance.SlotNum;
+					UICarListPanel.Instance.MaxSlotNum = maxSlotNum;
 					
 					AudioManager.Instance.Play ("Purchase");	
 					GoogleAnalyticsTracker.LogEvent("Purchase", "Slot", "Menu", maxSlotNum);
 				}
 				else
 				{
-					MonoSingleton<UIAlertManager>.Instance.Create(LocalizationHelper.__("MAX_SLOT"));
+					UIAlertManager.Instance.Create(LocalizationHelper.__("MAX_SLOT"));
 				}
 			}
 			else
 			{
-				MonoSingleton<UIAlertManager>.Instance.Create(LocalizationHelper.__("NO_GEM"));
+				UIAlertManager.Instance.Create(LocalizationHelper.__("NO_GEM"));
 			}
         }
 		,() => {} );	
@@ -611,10 +611,10 @@ public class MenuController : MonoInstance<MenuController>
 	{
 		AudioManager.Instance.Play ("Click");
 		
-		MonoSingleton<BattleSettings>.Instance.isMultiplay = false;
-		MonoSingleton<BattleSettings>.Instance.playerCarEntity = this.carEntities[this.listIndex];
+		BattleSettings.Instance.isMultiplay = false;
+		BattleSettings.Instance.playerCarEntity = this.carEntities[this.listIndex];
 		
-		MonoSingleton<BuildDataDataManager>.Instance.SetUpdated(this.carEntities[this.listIndex].id);
+		BuildDataDataManager.Instance.SetUpdated(this.carEntities[this.listIndex].id);
 
 		this.GoToCampaign();
 	}
@@ -623,9 +623,9 @@ public class MenuController : MonoInstance<MenuController>
 	{
 		AudioManager.Instance.Play ("Click");
 		
-		MonoSingleton<BattleSettings>.Instance.isMultiplay = true;
-		MonoSingleton<BattleSettings>.Instance.playerCarEntity = this.carEntities[this.listIndex];
-		MonoSingleton<BuildDataDataManager>.Instance.SetUpdated(this.carEntities[this.listIndex].id);
+		BattleSettings.Instance.isMultiplay = true;
+		BattleSettings.Instance.playerCarEntity = this.carEntities[this.listIndex];
+		BuildDataDataManager.Instance.SetUpdated(this.carEntities[this.listIndex].id);
 		
 		this.GoToOnline();
 	}
@@ -646,9 +646,9 @@ public class MenuController : MonoInstance<MenuController>
 		
 		ScreenCapture capture = Camera.main.gameObject.GetComponent<ScreenCapture>();
 		
-		capture.Take( (Texture2D obj) => 
+		capture.Take( (Texture2D texture) => 
 		{
-            SendMail(obj);
+            SendMail(texture);
         } );
 	}
 
@@ -689,37 +689,36 @@ public class MenuController : MonoInstance<MenuController>
 
 	private void HandleBuildDataChanged()
 	{
-		this.carEntities = MonoSingleton<BuildDataDataManager>.Instance.GetAll();
+		this.carEntities = BuildDataDataManager.Instance.GetAll();
 		this.listIndex = 0;
 		this.RefreshCarList();
 	}
 
 	private void GoToBuild()
 	{
-		MonoSingleton<UILoadingManager>.Instance.Show();
+		UILoadingManager.Instance.Show();
 		Application.LoadLevel("Build");
 	}
 
 	private void GoToCampaign()
 	{
-		MonoSingleton<BattleHelper>.Instance.ConsumeOrRefuel(delegate (bool b)
+		BattleHelper.Instance.ConsumeOrRefuel(delegate (bool isFueled)
         {
-	        if (b)
+	        if (isFueled)
 	        {
-				MonoSingleton<UILoadingManager>.Instance.Show();
-				string str = "SelectBattle";
-				Application.LoadLevel(str);
+				UILoadingManager.Instance.Show();
+				Application.LoadLevel("SelectBattle");
 	        }
         });
 	}
 	
 	private void GoToOnline()
 	{
-		MonoSingleton<BattleHelper>.Instance.ConsumeOrRefuel(delegate (bool b)
+		BattleHelper.Instance.ConsumeOrRefuel(delegate (bool isFueled)
         {
-	        if (b)
+	        if (isFueled)
 	        {
-				MonoSingleton<UILoadingManager>.Instance.Show();
+				UILoadingManager.Instance.Show();
 				Application.LoadLevel("MultiplayLobby");
 	        }
         });

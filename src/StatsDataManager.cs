@@ -18,20 +18,20 @@ public class StatsDataManager : MonoSingleton<StatsDataManager> {
     public int IncreaseMedal(int value) {
         // Sign of the argument is ignored, so IncreaseMedal(-5) still adds 5.
         if (value < 0) value = Mathf.Abs(value);
-        int medalMoney = GetOnlineMedal();
-        medalMoney+=value;
-        StatsDao.Instance.SetOnlineMedal(medalMoney);
-        return medalMoney;
+        int medal = GetOnlineMedal();
+        medal+=value;
+        StatsDao.Instance.SetOnlineMedal(medal);
+        return medal;
     }
 
     public int DecreaseMedal(int value) {
         if (value < 0) value = Mathf.Abs(value);
-        int medalMoney = GetOnlineMedal();
-        medalMoney-=value;
+        int medal = GetOnlineMedal();
+        medal-=value;
         // Medal count never drops below zero.
-        if (medalMoney < 0) medalMoney = 0;
-        StatsDao.Instance.SetOnlineMedal(medalMoney);
-        return medalMoney;
+        if (medal < 0) medal = 0;
+        StatsDao.Instance.SetOnlineMedal(medal);
+        return medal;
     }    
 
     public int IncreaseTotalBattle() {
@@ -56,23 +56,24 @@ public class StatsDataManager : MonoSingleton<StatsDataManager> {
         return StatsDao.Instance.GetTotalWins();
     }    
 
-    public int CalculateWinRating(int a, int b) {
+    public int CalculateWinRating(int rating, int opponentRating) {
     
-        // Example: a 1000, b 1200 gives 16 + 200*0.04 = 24.
-        return Mathf.Clamp(Mathf.RoundToInt(RATING_K + (b - a) * RATING_Z), MIN_VARIATION, MAX_VARIATION);
+        // Example: rating 1000 against 1200 gives 16 + 200*0.04 = 24.
+        return Mathf.Clamp(Mathf.RoundToInt(RATING_K + (opponentRating - rating) * RATING_Z), MIN_VARIATION, MAX_VARIATION);
     }
     
-    public int CalculateLoseRating(int a, int b) {
+    public int CalculateLoseRating(int rating, int opponentRating) {
     
-        // Loss uses 60% of K and grows with a over b. Example: a 1200, b 1000 gives 9.6 + 8,
-        // rounded to 18.
-        return Mathf.Clamp(Mathf.RoundToInt(RATING_K * 0.6f + (a - b) * RATING_Z), MIN_VARIATION, MAX_VARIATION);
+        // Loss uses 60% of K and grows with the rating over the opponent's. Example: 1200
+        // against 1000 gives 9.6 + 8, rounded to 18.
+        return Mathf.Clamp(Mathf.RoundToInt(RATING_K * 0.6f + (rating - opponentRating) * RATING_Z), MIN_VARIATION, MAX_VARIATION);
     }
     
-    public int CalculateDrawRating(int a, int b) {
+    public int CalculateDrawRating(int rating, int opponentRating) {
     
-        // Draw uses 10% of K; the clamp keeps the result at least 1, even when b is well below a.
-        return Mathf.Clamp(Mathf.RoundToInt(RATING_K * 0.1f + (b - a) * RATING_Z), MIN_VARIATION, MAX_VARIATION);
+        // Draw uses 10% of K; the clamp keeps the result at least 1, even against a much lower
+        // rating.
+        return Mathf.Clamp(Mathf.RoundToInt(RATING_K * 0.1f + (opponentRating - rating) * RATING_Z), MIN_VARIATION, MAX_VARIATION);
     }
         
 }

@@ -5,6 +5,6 @@ public class UICarInfoButton : MonoInstance<UICarInfoButton> {
     /// Toggles whichever info panel instance exists, visible or hidden.
     /// </summary>
     public void ToggleCarInfoPanel() {
-        MonoInstance<UICarInfoPanel>.Instance.TogglePanel();
+        UICarInfoPanel.Instance.TogglePanel();
     }
 }

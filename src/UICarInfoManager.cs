@@ -28,7 +28,7 @@ public class UICarInfoManager : MonoInstance<UICarInfoManager> {
     /// Flips activeSelf, so the panel shows only if its parent objects are also active.
     /// </summary>
     public void ToggleCarInfoPanel() {
-        var showed = MonoInstance<UICarInfoPanel>.instance.gameObject.activeSelf;
-        MonoInstance<UICarInfoPanel>.instance.gameObject.SetActive(!showed);
+        var showed = UICarInfoPanel.instance.gameObject.activeSelf;
+        UICarInfoPanel.instance.gameObject.SetActive(!showed);
     }
 }

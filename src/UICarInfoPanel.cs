@@ -114,13 +114,13 @@ public class UICarInfoPanel : MonoInstance<UICarInfoPanel> {
     /// Static helpers that act on the shared instance rather than on this object.
     /// </summary>
     public static void Open(){
-        UICarInfoPanel pnl = MonoInstance<UICarInfoPanel>.instance;
-        pnl.gameObject.SetActive(true);    
+        UICarInfoPanel panel = instance;
+        panel.gameObject.SetActive(true);    
     }
 
     public static void Close(){
-        UICarInfoPanel pnl = MonoInstance<UICarInfoPanel>.instance;
-        pnl.gameObject.SetActive(false);
+        UICarInfoPanel panel = instance;
+        panel.gameObject.SetActive(false);
     }
 
     public void TogglePanel(){
