@@ -185,8 +185,8 @@ public class BlockBuilder : MonoInstance<BlockBuilder> {
     UIWebviewPanel.OnClosed -= HandleFullscreenPanelClosed;
 
     // Leaving the builder stops any running recording.
-    if (MonoSingleton<EveryplayManager>.HasInstance && MonoSingleton<EveryplayManager>.Instance.IsRecording()) {
-      MonoSingleton<EveryplayManager>.Instance.StopRecording();
+    if (EveryplayManager.HasInstance && EveryplayManager.Instance.IsRecording()) {
+      EveryplayManager.Instance.StopRecording();
     }
   }
 
@@ -228,7 +228,6 @@ public class BlockBuilder : MonoInstance<BlockBuilder> {
       return;
     }
 
-    var tm = sender as TouchScript.TouchManager;
     var numOfTouches = TouchManager.Instance.NumberOfTouches;
     var activeTouches = TouchManager.Instance.ActiveTouches;
 
@@ -278,25 +277,25 @@ public class BlockBuilder : MonoInstance<BlockBuilder> {
     if (UnityEngine.EventSystems.EventSystem.current.currentSelectedGameObject != null) {
       return;
     }
-    if (MonoInstance<BlockHolder>.Instance.IsRotating) {
+    if (BlockHolder.Instance.IsRotating) {
       return;
     }
-    if (MonoInstance<UIInventoryManager>.HasInstance && MonoInstance<UIInventoryManager>.Instance.IsOpened) {
+    if (UIInventoryManager.HasInstance && UIInventoryManager.Instance.IsOpened) {
       return;
     }
-    if (MonoInstance<UIColorPaletteManager>.HasInstance && MonoInstance<UIColorPaletteManager>.Instance.IsOpened) {
+    if (UIColorPaletteManager.HasInstance && UIColorPaletteManager.Instance.IsOpened) {
       return;
     }
-    if (MonoInstance<UIShopManager>.HasInstance && MonoInstance<UIShopManager>.Instance.IsOpened) {
+    if (UIShopManager.HasInstance && UIShopManager.Instance.IsOpened) {
       return;
     }
-    if (MonoInstance<UIOptionPanel>.HasInstance && MonoInstance<UIOptionPanel>.Instance.IsOpened) {
+    if (UIOptionPanel.HasInstance && UIOptionPanel.Instance.IsOpened) {
       return;
     }
-    if (MonoInstance<UIWebviewPanel>.HasInstance && MonoInstance<UIWebviewPanel>.Instance.IsOpened) {
+    if (UIWebviewPanel.HasInstance && UIWebviewPanel.Instance.IsOpened) {
       return;
     }
-    if (MonoSingleton<UIAlertManager>.HasInstance && MonoSingleton<UIAlertManager>.Instance.IsShown) {
+    if (UIAlertManager.HasInstance && UIAlertManager.Instance.IsShown) {
       return;
     }
 
@@ -326,17 +325,17 @@ public class BlockBuilder : MonoInstance<BlockBuilder> {
   private void FindCurrentDirSurfaces() {
     Transform cameraTransform = Camera.main.transform;
     List<Vector3> directions = new List<Vector3>() { Vector3.up, Vector3.down, Vector3.right, Vector3.left, Vector3.forward, Vector3.back };
-    float aTmpUp = Mathf.Infinity;
-    float aTmpRgiht = Mathf.Infinity;
+    float minDistanceUp = Mathf.Infinity;
+    float minDistanceRight = Mathf.Infinity;
     foreach (var dir in directions) {
-      var tmpUp = Vector3.Distance(dir.normalized, cameraTransform.up.normalized);
-      if (tmpUp <= aTmpUp) {
-        aTmpUp = tmpUp;
+      var distanceUp = Vector3.Distance(dir.normalized, cameraTransform.up.normalized);
+      if (distanceUp <= minDistanceUp) {
+        minDistanceUp = distanceUp;
         nearSurfaceAngleUp = dir;
       }
-      var tmpRight = Vector3.Distance(dir.normalized, cameraTransform.right.normalized);
-      if (tmpRight <= aTmpRgiht) {
-        aTmpRgiht = tmpRight;
+      var distanceRight = Vector3.Distance(dir.normalized, cameraTransform.right.normalized);
+      if (distanceRight <= minDistanceRight) {
+        minDistanceRight = distanceRight;
         nearSurfaceAngleRight = dir;
       }
     }
@@ -450,14 +449,14 @@ public class BlockBuilder : MonoInstance<BlockBuilder> {
     newEntity.instanceID = target.GetInstanceID();
     newEntity.blockItem = target.GetComponent<Block>();
     newEntity.position = position;
-    newEntity.unitPosition = MonoSingleton<GridManager>.Instance.WorldToUnit(position);
+    newEntity.unitPosition = GridManager.Instance.WorldToUnit(position);
 
     Transform colliders = target.FindChild("BuildingColliders");
     for (int i = 0; i < colliders.childCount; i++) {
       Transform child = colliders.GetChild(i);
       Vector3 localPosition = MathUtil.TruncateVector3(target.rotation * child.localPosition);
       Vector3 cellPosition = localPosition + MathUtil.TruncateVector3(position);
-      Vector3 unitPosition = MonoSingleton<GridManager>.Instance.WorldToUnit(cellPosition);
+      Vector3 unitPosition = GridManager.Instance.WorldToUnit(cellPosition);
 
       BlockCellEntity cellEntity = new BlockCellEntity();
       cellEntity.position = cellPosition;
@@ -538,12 +537,12 @@ public class BlockBuilder : MonoInstance<BlockBuilder> {
   }
 
   private List<Vector3> GetNeighborPositions(Vector3 p) {
-    List<Vector3> neibors = new List<Vector3>();
+    List<Vector3> neighbors = new List<Vector3>();
     foreach (var dir in ALL_DIRS) {
-      var neibor = MonoSingleton<GridManager>.Instance.WorldToUnit(p + (dir * GridManager.gridLength));
-      neibors.Add(neibor);
+      var neighbor = GridManager.Instance.WorldToUnit(p + (dir * GridManager.gridLength));
+      neighbors.Add(neighbor);
     }
-    return neibors;
+    return neighbors;
   }
 
   /// <summary>
@@ -720,7 +719,7 @@ public class BlockBuilder : MonoInstance<BlockBuilder> {
     UIBuildingManager.Instance.colorButtonSprite.color = color;
     blockColor = color;
 
-    MonoInstance<BlockHolder>.Instance.SetColor(blockColor);
+    BlockHolder.Instance.SetColor(blockColor);
 
     if (targetBlock) {
       SetColor(targetBlock);
@@ -734,9 +733,9 @@ public class BlockBuilder : MonoInstance<BlockBuilder> {
     if (buildMode == BuildMode.MOVE) {
       Color color = BlockHelper.GetColor(target);
       blockColor = color;
-      MonoInstance<BlockHolder>.Instance.SetBlock(target, color);
+      BlockHolder.Instance.SetBlock(target, color);
     } else {
-      MonoInstance<BlockHolder>.Instance.SetBlock(target, blockColor);
+      BlockHolder.Instance.SetBlock(target, blockColor);
     }
   }
 
@@ -749,18 +748,18 @@ public class BlockBuilder : MonoInstance<BlockBuilder> {
   private void HandleBlockRotation() {
     if (buildMode == BuildMode.MOVE && targetBlock) {
       var beforeRotation = targetBlock.rotation;
-      var afterRotation = MonoInstance<BlockHolder>.Instance.GetRotation();
+      var afterRotation = BlockHolder.Instance.GetRotation();
       bool isSucc = RotateBlock(targetBlock, afterRotation);
       if (isSucc) {
-        MonoSingleton<BuilderOperationManager>.Instance.StartGrouping();
-        MonoSingleton<BuilderOperationManager>.Instance.RecordOperationRotate(targetBlock.GetComponent<Block>(), beforeRotation);
-        MonoSingleton<BuilderOperationManager>.Instance.FinishGrouping();
+        BuilderOperationManager.Instance.StartGrouping();
+        BuilderOperationManager.Instance.RecordOperationRotate(targetBlock.GetComponent<Block>(), beforeRotation);
+        BuilderOperationManager.Instance.FinishGrouping();
       }
     }
   }
   private void HandleRotationIndicators() {
     if (targetBlock) {
-      targetBlock.transform.rotation = MonoInstance<BlockHolder>.Instance.GetRotation();
+      targetBlock.transform.rotation = BlockHolder.Instance.GetRotation();
     }
   }
   #endregion
@@ -782,9 +781,8 @@ public class BlockBuilder : MonoInstance<BlockBuilder> {
           SetBlockHolder(targetBlock);
           // Grouping opened here is closed on Ended or Canceled, so the whole drag undoes as one
           // step.
-          MonoSingleton<BuilderOperationManager>.Instance.StartGrouping();
+          BuilderOperationManager.Instance.StartGrouping();
 
-          Vector3 hitPoint = Camera.main.transform.InverseTransformPoint(hitInfo.point);
           Vector3 targetScreen = Camera.main.WorldToScreenPoint(targetBlock.position);
           Vector3 currentTouchPoint = Camera.main.ScreenToWorldPoint(new Vector3(currentTouch.Position.x, currentTouch.Position.y, targetScreen.z));
           currentTouchMovedOffset = targetBlock.position - currentTouchPoint;
@@ -807,7 +805,7 @@ public class BlockBuilder : MonoInstance<BlockBuilder> {
         Vector3 targetBlockScreen = Camera.main.WorldToScreenPoint(targetBlock.position);
         Vector3 targetPositionRaw = Camera.main.ScreenToWorldPoint(new Vector3(currentTouch.Position.x, currentTouch.Position.y, targetBlockScreen.z));
         Vector3 targetPositionOffsetted = targetPositionRaw + currentTouchMovedOffset;
-        Vector3 targetPosition = MonoSingleton<GridManager>.Instance.WorldToGrid(targetPositionOffsetted);
+        Vector3 targetPosition = GridManager.Instance.WorldToGrid(targetPositionOffsetted);
 
         // Coordinates that are zero in the chosen world axis are held at the block's current
         // value, leaving movement only along that axis.
@@ -837,9 +835,9 @@ public class BlockBuilder : MonoInstance<BlockBuilder> {
       // A move is recorded only when the block ends on another position, so a tap without movement
       // leaves no undo step.
       if (isOperating && lastOperationBlockPosition != targetBlock.position) {
-        MonoSingleton<BuilderOperationManager>.Instance.RecordOperationMove(targetBlock.GetComponent<Block>(), lastOperationBlockPosition);
+        BuilderOperationManager.Instance.RecordOperationMove(targetBlock.GetComponent<Block>(), lastOperationBlockPosition);
       }
-      MonoSingleton<BuilderOperationManager>.Instance.FinishGrouping();
+      BuilderOperationManager.Instance.FinishGrouping();
       isOperating = false;
       mouseOrbit.IsActivated = true;
 
@@ -899,8 +897,8 @@ public class BlockBuilder : MonoInstance<BlockBuilder> {
             lastOperationBlockPosition = lastAddedBlock.transform.position;
 
             // record operation
-            MonoSingleton<BuilderOperationManager>.Instance.StartGrouping();
-            MonoSingleton<BuilderOperationManager>.Instance.RecordOperationAdd(lastAddedBlock);
+            BuilderOperationManager.Instance.StartGrouping();
+            BuilderOperationManager.Instance.RecordOperationAdd(lastAddedBlock);
 
             targetBlock = lastAddedBlock.transform;
 
@@ -922,7 +920,7 @@ public class BlockBuilder : MonoInstance<BlockBuilder> {
         Vector3 targetScreen = Camera.main.WorldToScreenPoint(lastAddedBlock.transform.position);
         Vector3 currentTouchPoint = Camera.main.ScreenToWorldPoint(new Vector3(currentTouch.Position.x, currentTouch.Position.y, targetScreen.z));
         Vector3 targetPosRaw = currentTouchPoint + currentTouchMovedOffset;
-        Vector3 targetPos = MonoSingleton<GridManager>.Instance.WorldToGrid(targetPosRaw);
+        Vector3 targetPos = GridManager.Instance.WorldToGrid(targetPosRaw);
 
         // Same single-axis constraint as in DetectMove, anchored on the block added last.
         switch (currentMoveDirection) {
@@ -978,7 +976,7 @@ public class BlockBuilder : MonoInstance<BlockBuilder> {
             targetBlock = lastAddedBlock.transform;
             lastOperationBlockPosition = lastAddedBlock.transform.position;
             // record operation
-            MonoSingleton<BuilderOperationManager>.Instance.RecordOperationAdd(lastAddedBlock);
+            BuilderOperationManager.Instance.RecordOperationAdd(lastAddedBlock);
 
             AudioManager.Instance.Play("PutBlock");
             isSucc = true;
@@ -992,7 +990,7 @@ public class BlockBuilder : MonoInstance<BlockBuilder> {
     }
     else if (currentTouchPhase == TouchPhase.Ended || currentTouchPhase == TouchPhase.Canceled) {
       isOperating = false;
-      MonoSingleton<BuilderOperationManager>.Instance.FinishGrouping();
+      BuilderOperationManager.Instance.FinishGrouping();
       isDirty = true;
 
       CenterizeArtifactPosition();
@@ -1010,7 +1008,7 @@ public class BlockBuilder : MonoInstance<BlockBuilder> {
         var hitInfo = hit.Value;
         if (CanDelete(GetRootTransformByHit(hitInfo))) {
           FindCurrentDirSurfaces();
-          MonoSingleton<BuilderOperationManager>.Instance.StartGrouping();
+          BuilderOperationManager.Instance.StartGrouping();
           lastOperationBlockPosition = hitInfo.transform.position;
           DeleteBlock(GetRootTransformByHit(hitInfo));
           CenterizeArtifactPosition();
@@ -1030,7 +1028,7 @@ public class BlockBuilder : MonoInstance<BlockBuilder> {
         Vector3 targetScreen = Camera.main.WorldToScreenPoint(lastOperationBlockPosition);
         Vector3 currentTouchPoint = Camera.main.ScreenToWorldPoint(new Vector3(currentTouch.Position.x, currentTouch.Position.y, targetScreen.z));
         Vector3 targetPosRaw = currentTouchPoint + currentTouchMovedOffset;
-        Vector3 targetPos = MonoSingleton<GridManager>.Instance.WorldToGrid(targetPosRaw);
+        Vector3 targetPos = GridManager.Instance.WorldToGrid(targetPosRaw);
 
         // Same single-axis constraint, anchored on the last deleted position, since that block no
         // longer exists.
@@ -1064,7 +1062,6 @@ public class BlockBuilder : MonoInstance<BlockBuilder> {
             // The anchor jumps to the current drag target, so the next event only checks cells
             // beyond it.
             lastOperationBlockPosition = targetPos;
-            Block block = target.gameObject.GetComponent<Block>();
             DeleteBlock(target);
             seriesCount++;
             AudioManager.Instance.Play("DeleteBlock");
@@ -1079,7 +1076,7 @@ public class BlockBuilder : MonoInstance<BlockBuilder> {
       isDirty = true;
       isOperating = false;
       CenterizeArtifactPosition();
-      MonoSingleton<BuilderOperationManager>.Instance.FinishGrouping();
+      BuilderOperationManager.Instance.FinishGrouping();
       mouseOrbit.IsActivated = true;
     }
   }
@@ -1108,12 +1105,9 @@ public class BlockBuilder : MonoInstance<BlockBuilder> {
   List<Vector3> FindSpaceBetween(Vector3 p1, Vector3 p2) {
     List<Vector3> results = new List<Vector3>();
     Vector3 delta = p1 - p2;
-    float xDelta;
-    float yDelta;
-    float zDelta = 0.0f;
-    xDelta = (Mathf.Abs(delta.x));
-    yDelta = (Mathf.Abs(delta.y));
-    zDelta = (Mathf.Abs(delta.z));
+    float xDelta = Mathf.Abs(delta.x);
+    float yDelta = Mathf.Abs(delta.y);
+    float zDelta = Mathf.Abs(delta.z);
     if (xDelta != 0) {
       int count = Mathf.FloorToInt(xDelta / BlockHelper.ATOMICITY);
       for (int i = 1; i <= count; i++) {
@@ -1123,7 +1117,7 @@ public class BlockBuilder : MonoInstance<BlockBuilder> {
         } else {
           tmp = p1 + new Vector3(i * BlockHelper.ATOMICITY, 0, 0);
         }
-        tmp = MonoSingleton<GridManager>.Instance.WorldToGrid(tmp);
+        tmp = GridManager.Instance.WorldToGrid(tmp);
         results.Add(tmp);
       }
     } else if (yDelta != 0) {
@@ -1135,7 +1129,7 @@ public class BlockBuilder : MonoInstance<BlockBuilder> {
         } else {
           tmp = p1 + new Vector3(0, i * BlockHelper.ATOMICITY, 0);
         }
-        tmp = MonoSingleton<GridManager>.Instance.WorldToGrid(tmp);
+        tmp = GridManager.Instance.WorldToGrid(tmp);
         results.Add(tmp);
       }
     } else if (zDelta != 0) {
@@ -1147,7 +1141,7 @@ public class BlockBuilder : MonoInstance<BlockBuilder> {
         } else {
           tmp = p1 + new Vector3(0, 0, i * BlockHelper.ATOMICITY);
         }
-        tmp = MonoSingleton<GridManager>.Instance.WorldToGrid(tmp);
+        tmp = GridManager.Instance.WorldToGrid(tmp);
         results.Add(tmp);
       }
     }
@@ -1157,7 +1151,7 @@ public class BlockBuilder : MonoInstance<BlockBuilder> {
 
   bool AddBlock(Vector3 buildPos) {
     bool isSucc = false;
-    Quaternion rotation = MonoInstance<BlockHolder>.Instance.GetRotation();
+    Quaternion rotation = BlockHolder.Instance.GetRotation();
     Transform block = (Transform)Instantiate(ItemBlock, buildPos, rotation);
     SetColor(block);
     // The block is parented before validation and the entity is added before IsValidSize, because
@@ -1190,19 +1184,19 @@ public class BlockBuilder : MonoInstance<BlockBuilder> {
     Vector3 beforeRawPosition = MathUtil.TruncateVector3(hit.collider.transform.position);
     Vector3 normalizedNormal = MathUtil.TruncateVector3(hit.normal.normalized);
     Vector3 planePos = MathUtil.TruncateVector3(beforeRawPosition + (normalizedNormal * BlockHelper.ATOMICITY));
-    planePos = MonoSingleton<GridManager>.Instance.WorldToGrid(planePos);
+    planePos = GridManager.Instance.WorldToGrid(planePos);
 
 
-    Vector3 RaycastHitNormal = hit.normal.normalized;
+    Vector3 hitNormal = hit.normal.normalized;
 
 
-    Quaternion rotation = MonoInstance<BlockHolder>.Instance.GetRotation();
+    Quaternion rotation = BlockHolder.Instance.GetRotation();
     Transform block = (Transform)Instantiate(ItemBlock, planePos, rotation);
     SetColor(block);
     block.parent = Artifact.transform;
 
     // Calculate buildPos
-    Vector3? buildPos = FindBuildPosition(block, RaycastHitNormal, planePos);
+    Vector3? buildPos = FindBuildPosition(block, hitNormal, planePos);
     if (buildPos != null) {
       block.position = MathUtil.TruncateVector3(buildPos.Value);
     }
@@ -1238,7 +1232,7 @@ public class BlockBuilder : MonoInstance<BlockBuilder> {
     bool isSucc = false;
     Vector3 buildPos = operation.position;
     Quaternion rotation = operation.rotation;
-    Block itemBlock = MonoInstance<BlockSet>.Instance.GetOneById(operation.blockId);
+    Block itemBlock = BlockSet.Instance.GetOneById(operation.blockId);
     Transform block = (Transform)Instantiate(itemBlock.transform, buildPos, rotation);
     BlockHelper.SetColor(block, operation.color);
     block.parent = Artifact.transform;
@@ -1311,7 +1305,7 @@ public class BlockBuilder : MonoInstance<BlockBuilder> {
   }
 
   Transform FindBlockByPosition(Vector3 position) {
-    Vector3 unitPosition = MonoSingleton<GridManager>.Instance.WorldToUnit(position);
+    Vector3 unitPosition = GridManager.Instance.WorldToUnit(position);
     if (!blockCells.ContainsKey(unitPosition)) {
       return null;
     }
@@ -1329,8 +1323,8 @@ public class BlockBuilder : MonoInstance<BlockBuilder> {
     Vector3 beforeRawPosition = MathUtil.TruncateVector3(hit.collider.transform.position);
     Vector3 normalizedNormal = MathUtil.TruncateVector3(hit.normal.normalized);
     Vector3 planePos = MathUtil.TruncateVector3(beforeRawPosition + (normalizedNormal * BlockHelper.ATOMICITY));
-    Vector3 RaycastHitNormal = hit.normal.normalized;
-    Vector3 offset = CalculateBuildPositionOffset(target, RaycastHitNormal);
+    Vector3 hitNormal = hit.normal.normalized;
+    Vector3 offset = CalculateBuildPositionOffset(target, hitNormal);
     planePos += offset;
 
     Vector3 beforePosition = target.position;
@@ -1438,7 +1432,7 @@ public class BlockBuilder : MonoInstance<BlockBuilder> {
     if (block) {
       RestoreItem(block);
       // ここのblockはまだ消されていないので、記録できる
-      MonoSingleton<BuilderOperationManager>.Instance.RecordOperationDelete(block);
+      BuilderOperationManager.Instance.RecordOperationDelete(block);
       RemoveBlockEntity(root.GetInstanceID());
       // DestroyImmediate removes the child at once, so the Artifact child scan in CanDelete and
       // later lookups in the same drag no longer see this block.
@@ -1471,7 +1465,7 @@ public class BlockBuilder : MonoInstance<BlockBuilder> {
       Vector3 localPosition = MathUtil.TruncateVector3(target.rotation * child.localPosition);
       Vector3 cellPosition = localPosition + MathUtil.TruncateVector3(position);
 
-      Vector3 unitPosition = MonoSingleton<GridManager>.Instance.WorldToUnit(cellPosition);
+      Vector3 unitPosition = GridManager.Instance.WorldToUnit(cellPosition);
 
       if (IsAllUnitsAvailable(unitPosition)) {
         count++;
@@ -1575,7 +1569,7 @@ public class BlockBuilder : MonoInstance<BlockBuilder> {
   /// The artifact must fit the grid world size on each axis separately.
   /// </summary>
   bool IsValidSize() {
-    Vector3 limit = MonoSingleton<GridManager>.Instance.WorldSize;
+    Vector3 limit = GridManager.Instance.WorldSize;
     Vector3 size = CalculateArtifactSize();
     if (limit.x >= size.x && limit.y >= size.y && limit.z >= size.z) {
       return true;
@@ -1708,11 +1702,11 @@ public class BlockBuilder : MonoInstance<BlockBuilder> {
         var hitInfo = hit.Value;
         targetBlock = GetRootTransformByHit(hitInfo);
         Color before = BlockHelper.GetColor(targetBlock);
-        MonoSingleton<BuilderOperationManager>.Instance.StartGrouping();
+        BuilderOperationManager.Instance.StartGrouping();
         // A block that already has the chosen colour gets no change and no undo record.
         if (before != blockColor) {
           SetColor(targetBlock);
-          MonoSingleton<BuilderOperationManager>.Instance.RecordOperationColor(targetBlock.GetComponent<Block>(), before);
+          BuilderOperationManager.Instance.RecordOperationColor(targetBlock.GetComponent<Block>(), before);
           AudioManager.Instance.Play("PutBlock");
         }
         // Later drag targets are measured from this block, and the anchor moves to each block that
@@ -1727,7 +1721,7 @@ public class BlockBuilder : MonoInstance<BlockBuilder> {
         Vector3 targetScreen = Camera.main.WorldToScreenPoint(lastOperationBlockPosition);
         Vector3 currentTouchPoint = Camera.main.ScreenToWorldPoint(new Vector3(currentTouch.Position.x, currentTouch.Position.y, targetScreen.z));
         Vector3 targetPosRaw = currentTouchPoint + currentTouchMovedOffset;
-        Vector3 targetPos = MonoSingleton<GridManager>.Instance.WorldToGrid(targetPosRaw);
+        Vector3 targetPos = GridManager.Instance.WorldToGrid(targetPosRaw);
 
         switch (currentMoveDirection) {
         case MOVE_DIRECTION.RIGHT:
@@ -1755,7 +1749,7 @@ public class BlockBuilder : MonoInstance<BlockBuilder> {
             lastOperationBlockPosition = targetBlock.position;
             if (before != blockColor) {
               SetColor(targetBlock);
-              MonoSingleton<BuilderOperationManager>.Instance.RecordOperationColor(targetBlock.GetComponent<Block>(), before);
+              BuilderOperationManager.Instance.RecordOperationColor(targetBlock.GetComponent<Block>(), before);
               AudioManager.Instance.Play("PutBlock");
             }
           }
@@ -1764,7 +1758,7 @@ public class BlockBuilder : MonoInstance<BlockBuilder> {
     }
     else if (currentTouchPhase == TouchPhase.Ended || currentTouchPhase == TouchPhase.Canceled) {
       isOperating = false;
-      MonoSingleton<BuilderOperationManager>.Instance.FinishGrouping();
+      BuilderOperationManager.Instance.FinishGrouping();
       mouseOrbit.IsActivated = true;
       ResetTargetBlock();
     }
@@ -1903,7 +1897,7 @@ public class BlockBuilder : MonoInstance<BlockBuilder> {
   public void OnClickSaveButton() {
     AudioManager.Instance.Play("Click");
     var message = LocalizationHelper.__("CONFIRM_TO_SAVE");
-    MonoSingleton<UIAlertManager>.Instance.Create(message, () => {
+    UIAlertManager.Instance.Create(message, () => {
       // OK
       if (SaveArtifact()) {
         ShowError("SAVED");
@@ -1919,7 +1913,7 @@ public class BlockBuilder : MonoInstance<BlockBuilder> {
 
   public void OnClickTryRunButton() {
     AudioManager.Instance.Play("Click");
-    MonoSingleton<UILoadingManager>.Instance.Show();
+    UILoadingManager.Instance.Show();
     GoToTryRun();
   }
 
@@ -1929,25 +1923,24 @@ public class BlockBuilder : MonoInstance<BlockBuilder> {
   public void OnClickBackButton() {
     AudioManager.Instance.Play("Click");
     var message = LocalizationHelper.__("SAVE_AND_EXIT");
-    MonoSingleton<UIAlertManager>.Instance.Create(message, () => {
+    UIAlertManager.Instance.Create(message, () => {
       // OK
       if (!InventoryCartDataManager.Instance.CanPayExpenses()) {
-        MonoSingleton<UIAlertManager>.Instance.Create(LocalizationHelper.__("NO_MONEY"));
+        UIAlertManager.Instance.Create(LocalizationHelper.__("NO_MONEY"));
         return;
       }
       _GameSaveLoad.Instance.SaveBinary();
-      MonoSingleton<UILoadingManager>.Instance.Show();
+      UILoadingManager.Instance.Show();
       GoToMenu();
     }, () => {
       // Cancel
-      MonoSingleton<UILoadingManager>.Instance.Show();
+      UILoadingManager.Instance.Show();
       GoToMenu();
     }, true);
   }
 
   public void OnClickBuildingButton() {
     GameObject target = UnityEngine.EventSystems.EventSystem.current.currentSelectedGameObject;
-    Button targetButton = target.GetComponent<Button>();
 
     switch (target.name) {
     case "AddButton":
@@ -1974,17 +1967,17 @@ public class BlockBuilder : MonoInstance<BlockBuilder> {
       break;
     // Undo and redo are ignored while an operation series is still open.
     case "UndoButton":
-      if (MonoSingleton<BuilderOperationManager>.Instance.IsOperating) {
+      if (BuilderOperationManager.Instance.IsOperating) {
         return;
       }
-      MonoSingleton<BuilderOperationManager>.Instance.PerformUndo();
+      BuilderOperationManager.Instance.PerformUndo();
       AudioManager.Instance.Play("UndoBlock");
       break;
     case "RedoButton":
-      if (MonoSingleton<BuilderOperationManager>.Instance.IsOperating) {
+      if (BuilderOperationManager.Instance.IsOperating) {
         return;
       }
-      MonoSingleton<BuilderOperationManager>.Instance.PerformRedo();
+      BuilderOperationManager.Instance.PerformRedo();
       AudioManager.Instance.Play("UndoBlock");
       break;
     }
@@ -2008,32 +2001,32 @@ public class BlockBuilder : MonoInstance<BlockBuilder> {
   #region Other Event Handlers
   void HandleInventoryOpened () {
     mouseOrbit.IsActivated = false;
-    MonoInstance<BlockHolder>.Instance.gameObject.SetActive(false);
+    BlockHolder.Instance.gameObject.SetActive(false);
   }
 
   void HandleInventoryClosed () {
     mouseOrbit.IsActivated = true;
-    MonoInstance<BlockHolder>.Instance.gameObject.SetActive(true);
+    BlockHolder.Instance.gameObject.SetActive(true);
   }
 
   void HandleColorPaletteOpened () {
     mouseOrbit.IsActivated = false;
-    MonoInstance<BlockHolder>.Instance.gameObject.SetActive(false);
+    BlockHolder.Instance.gameObject.SetActive(false);
   }
 
   void HandleColorPaletteClosed () {
     mouseOrbit.IsActivated = true;
-    MonoInstance<BlockHolder>.Instance.gameObject.SetActive(true);
+    BlockHolder.Instance.gameObject.SetActive(true);
   }
 
   void HandleShopPanelOpened () {
     mouseOrbit.IsActivated = false;
-    MonoInstance<BlockHolder>.Instance.gameObject.SetActive(false);
+    BlockHolder.Instance.gameObject.SetActive(false);
   }
 
   void HandleShopPanelClosed () {
     mouseOrbit.IsActivated = true;
-    MonoInstance<BlockHolder>.Instance.gameObject.SetActive(true);
+    BlockHolder.Instance.gameObject.SetActive(true);
   }
 
   /// <summary>
@@ -2042,12 +2035,12 @@ public class BlockBuilder : MonoInstance<BlockBuilder> {
   /// </summary>
   void HandleFullscreenPanelOpened () {
     mouseOrbit.IsActivated = false;
-    MonoInstance<BlockHolder>.Instance.gameObject.SetActive(false);
+    BlockHolder.Instance.gameObject.SetActive(false);
   }
 
   void HandleFullscreenPanelClosed () {
     mouseOrbit.IsActivated = true;
-    MonoInstance<BlockHolder>.Instance.gameObject.SetActive(true);
+    BlockHolder.Instance.gameObject.SetActive(true);
   }
   #endregion
 }

@@ -88,7 +88,6 @@ public class BlockHelper
 
 		foreach(Transform child in colliders)
 		{
-			Vector3 localPosition = child.localPosition;
 			Vector3 rotatedPosition = target.rotation * child.localPosition;
 			maxX = Mathf.Max(rotatedPosition.x, maxX);
 			maxY = Mathf.Max(rotatedPosition.y, maxY);
@@ -111,7 +110,7 @@ public class BlockHelper
 	/// </summary>
 	public static Vector3 GetCenter(Transform target)
 	{
-		float sizeX = 0, sizeY = 0, sizeZ = 0;
+		float centerX = 0, centerY = 0, centerZ = 0;
 
 		float maxX = float.MinValue;
 		float maxY = float.MinValue;
@@ -132,7 +131,6 @@ public class BlockHelper
 
 		foreach(Transform child in colliders)
 		{
-			Vector3 localPosition = child.localPosition;
 			Vector3 rotatedPosition = target.rotation * child.localPosition;
 			maxX = MathUtil.Max(rotatedPosition.x + atom, maxX);
 			maxY = MathUtil.Max(rotatedPosition.y + atom, maxY);
@@ -141,17 +139,15 @@ public class BlockHelper
 			minY = MathUtil.Min(rotatedPosition.y - atom, minY);
 			minZ = MathUtil.Min(rotatedPosition.z - atom, minZ);
 		}
-		// Adding max and min and then halving gives the midpoint, not a size, despite the variable
-		// names.
-		sizeX = maxX + minX;
-		sizeY = maxY + minY;
-		sizeZ = maxZ + minZ;
+		centerX = maxX + minX;
+		centerY = maxY + minY;
+		centerZ = maxZ + minZ;
 
-		sizeX /= 2f;
-		sizeY /= 2f;
-		sizeZ /= 2f;
+		centerX /= 2f;
+		centerY /= 2f;
+		centerZ /= 2f;
 
-		return MathUtil.TruncateVector3(new Vector3(sizeX, sizeY, sizeZ));
+		return MathUtil.TruncateVector3(new Vector3(centerX, centerY, centerZ));
 	}
 
 	/// <summary>
@@ -167,17 +163,11 @@ public class BlockHelper
 			return Vector3.zero;
 		}
 
-		Vector3 result = Vector3.zero;
-		int count = 0;
 		Bounds bounds = new Bounds(Vector3.zero, Vector3.zero);
 		foreach(Transform child in colliders)
 		{
-			result += child.localPosition;
-			count ++;
 			bounds.Encapsulate(child.localPosition);
 		}
-
-		Vector3 boundsCenter = result / (float) count;
 
 		return bounds.center;
 	}

@@ -66,7 +66,7 @@ public class BlockHolder : MonoInstance<BlockHolder> {
 
 	void Start () 
 	{
-		builder = MonoInstance<BlockBuilder>.Instance;
+		builder = BlockBuilder.Instance;
 		if (!builder)
 		{
 			throw new Exception ("Must set BlockBuilder");
@@ -103,7 +103,7 @@ public class BlockHolder : MonoInstance<BlockHolder> {
 	{
 	}
 	
-	public void SetBlock(Transform b)
+	public void SetBlock(Transform blockPrefab)
 	{
 		if(block)
 		{
@@ -112,8 +112,7 @@ public class BlockHolder : MonoInstance<BlockHolder> {
 			DestroyImmediate(block.gameObject);
 			block = null;
 		}
-		Transform block_prefab = (Transform)Instantiate(b, new Vector3(0, 0, 0), b.rotation);
-		block = block_prefab;
+		block = (Transform)Instantiate(blockPrefab, new Vector3(0, 0, 0), blockPrefab.rotation);
 
 		blockNameText.text = LocalizationHelper.__(block.GetComponent<Block>().displayName);
 
@@ -150,9 +149,9 @@ public class BlockHolder : MonoInstance<BlockHolder> {
 		}
 	}
 
-	public void SetBlock(Transform b, Color color)
+	public void SetBlock(Transform blockPrefab, Color color)
 	{
-		SetBlock(b);
+		SetBlock(blockPrefab);
 		SetColor(color);
 	}
 	
@@ -167,9 +166,7 @@ public class BlockHolder : MonoInstance<BlockHolder> {
 	{
 		BoxCollider blockCollider = block.GetComponent<BoxCollider> ();
 		Vector3 blockSizes = blockCollider.size;
-		float maxSize = 0;
-		maxSize = Mathf.Max (new float[]{blockSizes.x, blockSizes.y, blockSizes.z});
-		float longestSize = blockCollider.size.magnitude;
+		float maxSize = Mathf.Max (new float[]{blockSizes.x, blockSizes.y, blockSizes.z});
 
 		BoxCollider holderCollider = GetComponent<BoxCollider>();
 		holderCollider.size = new Vector3 (maxSize, maxSize, maxSize);
@@ -359,8 +356,6 @@ public class BlockHolder : MonoInstance<BlockHolder> {
 
 		if(gesture.ActiveTouches.Count == 1)
 		{
-			Transform guiCam = GUICamera.transform;
-
 			float factorX = deltaPosition.x * rotativeSensitivityX;
 			float factorY = deltaPosition.y * rotativeSensitivityY;
 
@@ -387,9 +382,7 @@ public class BlockHolder : MonoInstance<BlockHolder> {
 
 	private void HandlePanCompleted (object sender, System.EventArgs e)
 	{
-		Quaternion snap = Quaternion.identity;
-		snap = GetSnappedRotation ();
-
+		Quaternion snap = GetSnappedRotation ();
 
 		block.rotation = snap;
 		
@@ -433,17 +426,17 @@ public class BlockHolder : MonoInstance<BlockHolder> {
 	
 	private Quaternion GetSnappedRotation ()
 	{
-		List<float> bodyWeaponFixedDegrees = new List<float>{-180f, 0f, 180f};
-		List<float> tyre = new List<float>{-270f, -180f, -90f, 0f, 90f, 180f, 270f};
+		List<float> halfTurnDegrees = new List<float>{-180f, 0f, 180f};
+		List<float> quarterTurnDegrees = new List<float>{-270f, -180f, -90f, 0f, 90f, 180f, 270f};
 
 		// Tyres snap to the half-turn set. Every other type uses the quarter-turn set.
 		if (block.GetComponent<Block>().type == Block.BlockType.TYRE)
 		{
-			return CalculateSnappedRotation (bodyWeaponFixedDegrees);
+			return CalculateSnappedRotation (halfTurnDegrees);
 		}
 		else
 		{
-			return CalculateSnappedRotation (tyre);
+			return CalculateSnappedRotation (quarterTurnDegrees);
 		}
 	}
 		

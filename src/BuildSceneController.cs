@@ -5,7 +5,7 @@ public class BuildSceneController: MonoBehaviour {
 	/// Hides the loading overlay once the build scene has started.
 	/// </summary>
 	void Start() {
-		MonoSingleton<UILoadingManager>.Instance.Hide();
+		UILoadingManager.Instance.Hide();
 	}
 
 	void Update() {

@@ -158,7 +158,7 @@ public class InventoryCartDataManager : MonoSingleton<InventoryCartDataManager> 
       int id = entry.Key;
       int qty = entry.Value;
 
-      Block block = MonoInstance<BlockSet>.Instance.GetOneById(id);
+      Block block = BlockSet.Instance.GetOneById(id);
       // Gem price takes priority, so a block priced in both is charged only in gems. Example:
       // costGem 3, qty 4 adds 12 gems.
       if (block.costGem > 0) {

@@ -41,13 +41,13 @@ public class UIBuildingManager : MonoInstance<UIBuildingManager> {
     private void Start () {
         // Events only report later changes, so the starting button state is read from the current
         // history counts.
-        if (MonoSingleton<BuilderOperationManager>.Instance.UndoOperationCount > 0) {
+        if (BuilderOperationManager.Instance.UndoOperationCount > 0) {
             undoButton.interactable = true;
         } else {
             undoButton.interactable = false;
         }
 
-        if (MonoSingleton<BuilderOperationManager>.Instance.RedoOperationCount > 0) {
+        if (BuilderOperationManager.Instance.RedoOperationCount > 0) {
             redoButton.interactable = true;
         } else {
             redoButton.interactable = false;
@@ -70,11 +70,11 @@ public class UIBuildingManager : MonoInstance<UIBuildingManager> {
     /// </summary>
     public static void ResetButtons(){
         UnityEngine.UI.Button[] buttons = new UnityEngine.UI.Button[]{ 
-            MonoInstance<UIBuildingManager>.instance.addButton, 
-            MonoInstance<UIBuildingManager>.instance.deleteButton, 
-            MonoInstance<UIBuildingManager>.instance.selectButton,
-            MonoInstance<UIBuildingManager>.instance.inventoryButton,
-            MonoInstance<UIBuildingManager>.instance.colorButton
+            instance.addButton, 
+            instance.deleteButton, 
+            instance.selectButton,
+            instance.inventoryButton,
+            instance.colorButton
         };
 
         foreach(UnityEngine.UI.Button button in buttons){

@@ -29,7 +29,7 @@ public class UICartExpensesPanel : MonoInstance<UICartExpensesPanel> {
     // Use this for initialization
     private void Start () {
         // Loads the current totals because CartChanged only reports later changes.
-        var expenses = MonoSingleton<InventoryCartDataManager>.Instance.GetExpenses();
+        var expenses = InventoryCartDataManager.Instance.GetExpenses();
         this.Money = expenses.money;
         this.Gem = expenses.gem;
     }
@@ -39,7 +39,7 @@ public class UICartExpensesPanel : MonoInstance<UICartExpensesPanel> {
     }
 
     private void OnEnable(){
-        MonoSingleton<InventoryCartDataManager>.Instance.CartChanged += HandleCartChanged;
+        InventoryCartDataManager.Instance.CartChanged += HandleCartChanged;
     }
 
     /// <summary>
@@ -47,8 +47,8 @@ public class UICartExpensesPanel : MonoInstance<UICartExpensesPanel> {
     /// already gone.
     /// </summary>
     private void OnDisable(){
-        if(MonoSingleton<InventoryCartDataManager>.HasInstance){
-            MonoSingleton<InventoryCartDataManager>.Instance.CartChanged -= HandleCartChanged;
+        if(InventoryCartDataManager.HasInstance){
+            InventoryCartDataManager.Instance.CartChanged -= HandleCartChanged;
         }
     }
 

@@ -37,12 +37,9 @@ public class UIColorPaletteItem : UnityEngine.MonoBehaviour {
     /// palette.
     /// </summary>
     public void OnClickItem(){
-        UnityEngine.GameObject thisObject = this.gameObject;
-        UnityEngine.Color color = thisObject.GetComponent<UIColorPaletteItem>().Color;
-
-        MonoInstance<BlockBuilder>.Instance.SelectColor(color);
-        MonoInstance<UIColorPickerManager>.Instance.SetSliderValuesByColor(color);
+        BlockBuilder.Instance.SelectColor(color);
+        UIColorPickerManager.Instance.SetSliderValuesByColor(color);
         
-        MonoInstance<UIColorPaletteManager>.Instance.Close();
+        UIColorPaletteManager.Instance.Close();
     }
 }

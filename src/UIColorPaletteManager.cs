@@ -49,17 +49,15 @@ public class UIColorPaletteManager : MonoInstance<UIColorPaletteManager> {
         }
 
         var rValues = new System.Collections.Generic.List<float>(){ 0, 0.5f, 1 };
-        var gValues = new System.Collections.Generic.List<float>(){ 0, 0.5f, 0.75f, 1 };
         var colors = new System.Collections.Generic.List<UnityEngine.Color>(){
             new UnityEngine.Color(0.56f,0.443f,0.31f,1),
             new UnityEngine.Color(0.56f,0.57f,0.58f,1)            
         };
-        // Three levels per channel give 27 colours from black to white; gValues is never read
-        // here.
+        // Three levels per channel give 27 colours from black to white.
         foreach(var r in rValues){
-            foreach(var b in rValues){
-                foreach(var g in rValues){
-                    var col = new UnityEngine.Color(r,b,g,1);
+            foreach(var g in rValues){
+                foreach(var b in rValues){
+                    var col = new UnityEngine.Color(r,g,b,1);
                     this.Add(col);
                 }
             }
@@ -71,7 +69,7 @@ public class UIColorPaletteManager : MonoInstance<UIColorPaletteManager> {
             this.Add(col);
         }
 
-        foreach(var mat in MonoInstance<ColorSet>.Instance.GetAll()){            
+        foreach(var mat in ColorSet.Instance.GetAll()){            
             this.Add(mat);
         }
 

@@ -35,7 +35,7 @@ public class UIColorPickerManager : MonoInstance<UIColorPickerManager> {
     public void HandleClickPreviewImage() {
         var color = previewImage.color;
         // Saves the previewed colour and places it at the front of the stored list.
-        MonoSingleton<UIColorStorePanel>.Instance.AddItem(color, true, true);
+        UIColorStorePanel.Instance.AddItem(color, true, true);
     }
 
     public void SetSliderValuesByColor(UnityEngine.Color color) {

@@ -22,7 +22,7 @@ public class UIColorStorePanel : MonoSingleton<UIColorStorePanel> {
 
         // Stored colours are added with save set to false so that loading them does not write them
         // back.
-        var savedColors = MonoSingleton<ColorStoreDataManager>.Instance.GetAll(maxItemCount);
+        var savedColors = ColorStoreDataManager.Instance.GetAll(maxItemCount);
         foreach(var col in savedColors){
             AddItem(col, false);
         }
@@ -41,14 +41,13 @@ public class UIColorStorePanel : MonoSingleton<UIColorStorePanel> {
         }
 
         if(save){
-            MonoSingleton<ColorStoreDataManager>.Instance.Add(color);
+            ColorStoreDataManager.Instance.Add(color);
         }
 
         // A click moves the item to the front; the index is read at click time because items
         // change position.
         item.GetComponent<UnityEngine.UI.Button>().onClick.AddListener(() => {
         	int itemIndex = item.transform.GetSiblingIndex();             
-            UnityEngine.Color _color = item.GetComponent<UIColorPaletteItem>().Color;
             this.MoveItemFirst(itemIndex);
         });
 
@@ -64,6 +63,6 @@ public class UIColorStorePanel : MonoSingleton<UIColorStorePanel> {
     /// </summary>
     public void MoveItemFirst(int index){
         this.list.transform.GetChild(index).SetAsFirstSibling() ;
-        MonoSingleton<ColorStoreDataManager>.Instance.MoveFirst(index);
+        ColorStoreDataManager.Instance.MoveFirst(index);
     }
 }

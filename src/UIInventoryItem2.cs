@@ -236,8 +236,7 @@ public class UIInventoryItem2 : TableViewCell<UIInventoryItemData>
 		UnitSize = itemData.unitSize;
 
 		// The as-cast gives null when the asset is missing or is not a Texture2D.
-		Texture2D thumbnailTex = Resources.Load("BlockThumbnails/" + itemData.block.name) as Texture2D;
-		Thumbnail = thumbnailTex;
+		Thumbnail = Resources.Load("BlockThumbnails/" + itemData.block.name) as Texture2D;
 	}
 
 }

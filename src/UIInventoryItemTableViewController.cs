@@ -9,12 +9,7 @@ public class UIInventoryItemTableViewController : TableViewController<UIInventor
 {
 	protected override float CellHeightAtIndex(int index)
 	{
-		// Every row has the same height, whatever the index.
-		if (index >= 0 && index <= (tableData.Count - 1))
-		{
-		}
-		
-		// Fixed row height, in the table's layout units.
+		// Every row has the same height, whatever the index, in the table's layout units.
 		return 175.0f;
 	}
 	

@@ -76,7 +76,7 @@ public class UIInventoryManager : MonoInstance<UIInventoryManager>
 	{
 		RectTransform[] panelList = new RectTransform[] {bodyPanel, weaponPanel, tirePanel, miscPanel};
 
-		// cleanup linked-object for chiild-inventory-item and cell-object
+		// cleanup linked-object for child-inventory-item and cell-object
 		foreach (RectTransform panel in panelList)
 		{
 			// Destroy is deferred to the end of the frame, so the children are still there while
@@ -139,27 +139,21 @@ public class UIInventoryManager : MonoInstance<UIInventoryManager>
 	void AddBlock(Block block, RectTransform listPanel, UIInventoryItemTableViewController tableView)
 	{
 		// 店舗アイテムの情報をセットアップ
-		string displayName = block.displayName;
-		var blockType = block.type;
-		Transform transform = block.gameObject.transform;
-
 		UIInventoryItemData item = new UIInventoryItemData();
 		// The name goes through the __ extension before display.
-		item.displayName = displayName.__();
-		item.block = transform;
+		item.displayName = block.displayName.__();
+		item.block = block.transform;
 		item.costMoney = block.costMoney;
 		item.costGem = block.costGem;
 		item.requiredMedal = block.requiredMedal;
 		
-		Vector3 unitSize = block.GetUnitSize();
-		item.unitSize = unitSize;
+		item.unitSize = block.GetUnitSize();
 		
 		item.parameter = block.GetParametersString();
 		
 		item.description = string.Empty;
 		
-		var quantity = InventoryItemStockDataManager.Instance.Get(block);
-		item.quantity = quantity;
+		item.quantity = InventoryItemStockDataManager.Instance.Get(block);
 
 		// Rows are added in BlockSet order, and each AddBlock call adds one, so a part listed
 		// twice shows twice.
@@ -229,12 +223,12 @@ public class UIInventoryManager : MonoInstance<UIInventoryManager>
 	public void DisableAll()
 	{
 		// Re-enables every tab button and hides every panel's parent.
-		Button[] tabbuttons = new Button[] {bodyTab, weaponTab, tireTab, miscTab};
+		Button[] tabButtons = new Button[] {bodyTab, weaponTab, tireTab, miscTab};
 		RectTransform[] panels = new RectTransform[] { bodyPanel, weaponPanel, tirePanel, miscPanel};
 		
-		foreach (Button tabbutton in tabbuttons)
+		foreach (Button tabButton in tabButtons)
 		{
-			tabbutton.interactable = true;
+			tabButton.interactable = true;
 		}
 		
 		foreach (RectTransform panel in panels)

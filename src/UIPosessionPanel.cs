@@ -9,13 +9,13 @@ public class UIPosessionPanel : MonoInstance<UIPosessionPanel>
     /// Shop open and close both play the click sound after switching the shop.
     /// </summary>
     public void OpenShop() {
-        MonoInstance<UIShopManager>.Instance.Open();
+        UIShopManager.Instance.Open();
         
         AudioManager.Instance.Play("Click");
     }
 
     public void CloseShop() {
-        MonoInstance<UIShopManager>.Instance.Close();
+        UIShopManager.Instance.Close();
 
         AudioManager.Instance.Play("Click");
     }

@@ -21,17 +21,17 @@ public class WeaponOwnershipDao : AbstractDao<WeaponOwnershipDao>
         base.Awake();
     }
 
-	public bool Has(string carName)
+	public bool Has(string weaponName)
 	{
-		string key = GenKey(carName);
-		bool hasCar = PlayerPrefs.GetBool(key, false);
+		string key = GenKey(weaponName);
+		bool hasWeapon = PlayerPrefs.GetBool(key, false);
         
-        return hasCar;
+        return hasWeapon;
 	}
 
-	public void Buy(string carName)
+	public void Buy(string weaponName)
 	{
-		string key = GenKey(carName);
+		string key = GenKey(weaponName);
 		PlayerPrefs.SetBool(key, true);
 		PlayerPrefs.Flush();
 	}
@@ -39,15 +39,15 @@ public class WeaponOwnershipDao : AbstractDao<WeaponOwnershipDao>
 	/// <summary>
 	/// Stores false rather than deleting, so Has reports false exactly as for a name never bought.
 	/// </summary>
-	public void Remove(string carName)
+	public void Remove(string weaponName)
 	{
-		string key = GenKey(carName);
+		string key = GenKey(weaponName);
 		PlayerPrefs.SetBool(key, false);
 		PlayerPrefs.Flush();
 	}
 	
-	private string GenKey(string carName) 
+	private string GenKey(string weaponName) 
 	{
-	    return KeyPrefix + carName;
+	    return KeyPrefix + weaponName;
 	}
 }
