@@ -7,7 +7,7 @@ using PreviewLabs;
 /// </summary>
 public class GemDao : AbstractDao<GemDao> {
 
-    public const string MoneyKey = "Gem";
+    public const string GemKey = "Gem";
 
     override protected void Awake() {
         base.Awake();
@@ -24,33 +24,33 @@ public class GemDao : AbstractDao<GemDao> {
 
     public long Get()
     {
-        return PreviewLabs.PlayerPrefs.GetLong(MoneyKey, 0);
+        return PreviewLabs.PlayerPrefs.GetLong(GemKey, 0);
     }
 
     public long Increase(long value)
     {
-        long money = PreviewLabs.PlayerPrefs.GetLong(MoneyKey, 0);
+        long gem = PreviewLabs.PlayerPrefs.GetLong(GemKey, 0);
         // No overflow or sign check; a negative value lowers the balance.
-        money += value;
-        PreviewLabs.PlayerPrefs.SetLong(MoneyKey, money);
+        gem += value;
+        PreviewLabs.PlayerPrefs.SetLong(GemKey, gem);
         PreviewLabs.PlayerPrefs.Flush();
-        return money;
+        return gem;
     }
 
     public long Consume(long value)
     {
-        long money = PreviewLabs.PlayerPrefs.GetLong(MoneyKey, 0);
+        long gem = PreviewLabs.PlayerPrefs.GetLong(GemKey, 0);
         // A balance exactly equal to value may be spent down to zero.
-        if (money >= value) {
-            money -= value;
-            PreviewLabs.PlayerPrefs.SetLong(MoneyKey, money);
+        if (gem >= value) {
+            gem -= value;
+            PreviewLabs.PlayerPrefs.SetLong(GemKey, gem);
             PreviewLabs.PlayerPrefs.Flush();
         } else {
             // Throws instead of returning when funds are short, so callers must check Get first or
             // catch.
             throw new UnityException("Can't consume because of lacking of money");
         }
-        return money;
+        return gem;
     }
 
 }

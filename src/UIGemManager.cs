@@ -27,7 +27,7 @@ public class UIGemManager : MonoInstance<UIGemManager> {
 
 	void OnDisable() {
 		// The HasInstance check keeps OnDisable from creating the manager again during shutdown.
-		if (GemDataManager.HasInstance == true) {
+		if (GemDataManager.HasInstance) {
 			GemDataManager.Instance.AmountChanged -= HandleAmountChanged;
 		}
 	}
