@@ -21,10 +21,7 @@ public class CraftDataForm
     private const string PARAM_TOUGHNESS = "toughness";
     private const string PARAM_THRUST = "thrust";
     private const string PARAM_OUTPUT = "output";
-    /// <summary>
-    /// The field name sent to the server is "cost_money"; only the constant's name is misspelt.
-    /// </summary>
-    private const string PARAM_COST_MOENY = "cost_money";
+    private const string PARAM_COST_MONEY = "cost_money";
     private const string PARAM_COST_GOLD = "cost_gold";
     private const string PARAM_NUMBER_OF_BLOCKS = "number_of_blocks";
     private const string PARAM_USERNAME = "username";
@@ -206,7 +203,7 @@ public class CraftDataForm
         // Design bytes and the JPEG thumbnail go in as binary parts.
         form.AddBinaryData(PARAM_CONTENT, content);
         form.AddBinaryData(PARAM_THUMBNAIL, thumbnailTexture.EncodeToJPG());
-        form.AddField(PARAM_COST_MOENY, costMoney);
+        form.AddField(PARAM_COST_MONEY, costMoney);
         form.AddField(PARAM_COST_GOLD, costGold);
         form.AddField(PARAM_NUMBER_OF_BLOCKS, numberOfBlocks);
         form.AddField(PARAM_UDID, udid);

@@ -133,7 +133,7 @@ public class UIGalleryItemPanel : TableViewCell<CraftDataItem> {
 						return;
 					}
 
-					int guid = 0;
+					int id = 0;
 					CarEntity carEntity = new CarEntity();
 
 					carEntity.data = www.bytes;
@@ -141,8 +141,8 @@ public class UIGalleryItemPanel : TableViewCell<CraftDataItem> {
 
 					// The slot is filled before currency is consumed, and the download count and
 					// analytics are sent last, after the response has been ignored.
-					BuildDataDataManager.Instance.Add(carEntity, out guid);
-					carEntity.id = guid;
+					BuildDataDataManager.Instance.Add(carEntity, out id);
+					carEntity.id = id;
 
 					MoneyDataManager.Instance.Consume(item.costMoney);
 					GemDataManager.Instance.Consume(item.costGold);
@@ -158,7 +158,7 @@ public class UIGalleryItemPanel : TableViewCell<CraftDataItem> {
 			} else {
 				// 재화가 부족합니다. 상점으로 이동 할까요?
 				UIAlertManager.Instance.__("NO_MONEY_AND_OPEN_SHOP", () => {
-					MonoInstance<UIShopManager>.Instance.Open();
+					UIShopManager.Instance.Open();
 				});
 			}
 		}, () => {

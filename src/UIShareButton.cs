@@ -7,7 +7,7 @@ public class UIShareButton : MonoInstance<UIShareButton>
     /// Opens the share menu.
     /// </summary>
     public void OpenPanel(){
-        MonoInstance<UIShareMenuPanel>.Instance.Open();
+        UIShareMenuPanel.Instance.Open();
 
         AudioManager.Instance.Play("Click");
     }

@@ -23,7 +23,7 @@ public class UIShareMenuPanel : UIPanelInstance<UIShareMenuPanel>
         AudioManager.Instance.Play("Click");
 
         if (Application.internetReachability == NetworkReachability.NotReachable) { 
-            MonoSingleton<UIAlertManager>.Instance.__("NO_INTERNET_CONNECTION");
+            UIAlertManager.Instance.__("NO_INTERNET_CONNECTION");
             return;
         }
 
@@ -34,40 +34,40 @@ public class UIShareMenuPanel : UIPanelInstance<UIShareMenuPanel>
     IEnumerator WaitAndOpen()
     {
         // Switches to the player's own cars before reading the current car entity.
-        if (MonoInstance<MenuController>.Instance.Mode != MenuController.SelectMode.MINE) {
-            MonoInstance<MenuController>.Instance.GoToModeMine();
+        if (MenuController.Instance.Mode != MenuController.SelectMode.MINE) {
+            MenuController.Instance.GoToModeMine();
         }
         // A zero-second wait defers the rest by one frame, giving the mode switch time to take
         // effect before the car is read.
         yield return new WaitForSeconds(0.0f);
-        var entity = MonoInstance<MenuController>.Instance.CurrentCarEntity();
-        var parameter = MonoInstance<MenuController>.Instance.CurrentCarParameter;
+        var entity = MenuController.Instance.CurrentCarEntity();
+        var parameter = MenuController.Instance.CurrentCarParameter;
         var form = new CraftDataForm();
         // The form is filled from both the entity and its parameters before the share panel gets
         // it.
         form.Populate(entity);   
         form.Populate(parameter);
 
-        MonoInstance<UISharePanel>.Instance.OpenWithDefault(form);
+        UISharePanel.Instance.OpenWithDefault(form);
 
         Close();
     }
 
     public void OnClickGalleryButton(){
         if (Application.internetReachability == NetworkReachability.NotReachable) { 
-            MonoSingleton<UIAlertManager>.Instance.__("NO_INTERNET_CONNECTION");
+            UIAlertManager.Instance.__("NO_INTERNET_CONNECTION");
             return;
         }
 
-        // No reachability check here; the URL opens in the external browser.
         Close();
 
-        MonoInstance<UIGalleryPanel>.Instance.Open();
+        UIGalleryPanel.Instance.Open();
 
         AudioManager.Instance.Play("Click");
     }
 
     public void OnClickWebGalleryButton(){
+        // No reachability check here; the URL opens in the external browser.
         Close();
 
         string url = "http://battlecarcraft.example/";
@@ -78,22 +78,22 @@ public class UIShareMenuPanel : UIPanelInstance<UIShareMenuPanel>
 
     public void OnClickDownloadButton(){
         if (Application.internetReachability == NetworkReachability.NotReachable) { 
-            MonoSingleton<UIAlertManager>.Instance.__("NO_INTERNET_CONNECTION");
+            UIAlertManager.Instance.__("NO_INTERNET_CONNECTION");
             return;
         }
-        MonoSingleton<UIInputPanelManager>.Instance.Create(LocalizationHelper.__("INPUT_CRAFT_ID"), (string str) => {
+        UIInputPanelManager.Instance.Create(LocalizationHelper.__("INPUT_CRAFT_ID"), (string str) => {
             // Trimmed so an input of only spaces counts as empty.
             var id = str.Trim();
             if (string.IsNullOrEmpty(id)) {
-                MonoSingleton<UIAlertManager>.Instance.__("INPUT_VALID_ID");
+                UIAlertManager.Instance.__("INPUT_VALID_ID");
                 return;
             }
-            MonoSingleton<CraftService>.Instance.GetNewCraftDataOneById(id, (CraftService.CraftDataOneResponse response) => {
+            CraftService.Instance.GetNewCraftDataOneById(id, (CraftService.CraftDataOneResponse response) => {
                 if (response.IsSuccess) {
                     DownloadItem(response.Item);           
                 }
                 else {
-                    MonoSingleton<UIAlertManager>.Instance.__("INPUT_VALID_ID");
+                    UIAlertManager.Instance.__("INPUT_VALID_ID");
                     return;
                 }
             });
@@ -111,38 +111,38 @@ public class UIShareMenuPanel : UIPanelInstance<UIShareMenuPanel>
 
         // Checks run cheapest and local first: free slot, app version, sale flag, deletion flag,
         // all before any cost is shown.
-        if (!MonoSingleton<BuildDataDataManager>.Instance.HasEmptySlot()) {
-            MonoSingleton<UIAlertManager>.Instance.__("REACHED_MAX_SLOT");
+        if (!BuildDataDataManager.Instance.HasEmptySlot()) {
+            UIAlertManager.Instance.__("REACHED_MAX_SLOT");
             return;
         }
         var currentVersion = new System.Version(CurrentBundleVersion.version);
         // Builds from a newer app version are refused. Example: current 1.2.0 against item 1.3.0
         // compares below zero, so NEED_TO_UPDATE is shown.
         if (currentVersion.CompareTo(new System.Version(item.appVersion)) < 0) {
-            MonoSingleton<UIAlertManager>.Instance.__("NEED_TO_UPDATE");
+            UIAlertManager.Instance.__("NEED_TO_UPDATE");
             return;
         }
         if (!item.isSale) {
-            MonoSingleton<UIAlertManager>.Instance.__("UNAVAILABLE_FOR_DOWNLOAD");
+            UIAlertManager.Instance.__("UNAVAILABLE_FOR_DOWNLOAD");
             return;
         }
         if (item.isDeleted) {
-            MonoSingleton<UIAlertManager>.Instance.__("UNAVAILABLE_FOR_DOWNLOAD");
+            UIAlertManager.Instance.__("UNAVAILABLE_FOR_DOWNLOAD");
             return;
         }
 
-        MonoSingleton<UIAlertManager>.Instance.Create(
+        UIAlertManager.Instance.Create(
             LocalizationHelper.Format("DOWNLOAD_AND_BUILD_FOR", item.costMoney, item.costGold), () => {
                 // Both balances must cover the cost; the balances are read when the player
                 // confirms, not when the dialog opens.
-                if (MonoSingleton<MoneyDataManager>.Instance.Has(item.costMoney) 
-                    && MonoSingleton<GemDataManager>.Instance.Has(item.costGold)) {
+                if (MoneyDataManager.Instance.Has(item.costMoney) 
+                    && GemDataManager.Instance.Has(item.costGold)) {
 
                     // Currency is consumed only after a download without an error and after the
                     // build is stored, so a failed download costs nothing.
-                    MonoSingleton<WWWManager>.Instance.RequestGet(item.contentUrl, (www) => {
+                    WWWManager.Instance.RequestGet(item.contentUrl, (www) => {
                         if (!string.IsNullOrEmpty(www.error)) {
-                            MonoSingleton<UIAlertManager>.Instance.__("FAILED_TO_DOWNLOAD");
+                            UIAlertManager.Instance.__("FAILED_TO_DOWNLOAD");
                             return;
                         }
                         var index = 0;
@@ -151,24 +151,24 @@ public class UIShareMenuPanel : UIPanelInstance<UIShareMenuPanel>
                         entity.name = item.title;    
                         // The slot index comes back through the out parameter and becomes the
                         // entity id.
-                        MonoSingleton<BuildDataDataManager>.Instance.Add(entity, out index);
+                        BuildDataDataManager.Instance.Add(entity, out index);
                         entity.id = index;
                         
-                        MonoSingleton<MoneyDataManager>.Instance.Consume(item.costMoney);
-                        MonoSingleton<GemDataManager>.Instance.Consume(item.costGold);
+                        MoneyDataManager.Instance.Consume(item.costMoney);
+                        GemDataManager.Instance.Consume(item.costGold);
                         AudioManager.Instance.Play("Purchase");
-                        MonoSingleton<UIAlertManager>.Instance.__("DOWNLOAD_SUCCESS");
+                        UIAlertManager.Instance.__("DOWNLOAD_SUCCESS");
 
                         var udid = PreviewLabs.PlayerPrefs.GetGuid();
                         // Server bookkeeping and analytics run after the local purchase, and their
                         // result is ignored.
-                        MonoSingleton<CraftService>.Instance.AddDownloadCraft(udid, item, (response) => {});
+                        CraftService.Instance.AddDownloadCraft(udid, item, (response) => {});
                         GoogleAnalyticsTracker.LogEvent("Gallery", "Download", item.title + ":" + item.id, 0);
                     }); 
                 }
                 else {
-                    MonoSingleton<UIAlertManager>.Instance.__("NO_MONEY_AND_OPEN_SHOP", () => {
-                        MonoInstance<UIShopManager>.Instance.Open();
+                    UIAlertManager.Instance.__("NO_MONEY_AND_OPEN_SHOP", () => {
+                        UIShopManager.Instance.Open();
                     }); 
                 }
             }, () => {});

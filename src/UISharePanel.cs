@@ -126,20 +126,20 @@ public class UISharePanel : UIPanelInstance<UISharePanel>
 
             // Passed as a localisation key; ShowAlertMessage localises it.
             ShowAlertMessage("UPLOADING");
-            MonoSingleton<CraftService>.Instance.AddCraftData(this.form, (CraftService.CraftDataAddResponse response) => {
+            CraftService.Instance.AddCraftData(this.form, (CraftService.CraftDataAddResponse response) => {
                 if (response.IsSuccess) {
                     this.Close();
-                    MonoSingleton<UIAlertManager>.Instance.__("CRAFTDATA_ADD_SUCCESS");
+                    UIAlertManager.Instance.__("CRAFTDATA_ADD_SUCCESS");
                 }
                 else {
-                    MonoSingleton<UIAlertManager>.Instance.__("CRAFTDATA_ADD_FAILED");
+                    UIAlertManager.Instance.__("CRAFTDATA_ADD_FAILED");
                 }
                 isUploading = false;
                 ShowAlertMessage(string.Empty);
             });  
         }
         else {
-            MonoSingleton<UIAlertManager>.Instance.__("CRAFTDATA_VALIDATION_ERROR");
+            UIAlertManager.Instance.__("CRAFTDATA_VALIDATION_ERROR");
         }
     }
 
