@@ -62,21 +62,21 @@ public class CloudDataManager : MonoSingleton<CloudDataManager>
 
     void OnEnable()
     {
-        iCloudManager.OnCloudInitAction += OnCloundInitAction;
+        iCloudManager.OnCloudInitAction += OnCloudInitAction;
         iCloudManager.OnCloudDocumentRetrieved += HandleCloudDocumentRetrieved;
         iCloudManager.OnCloudDocumentSaved += HandleCloudDocumentSaved;
     }
 
     void OnDisable()
     {
-        iCloudManager.OnCloudInitAction -= OnCloundInitAction;
+        iCloudManager.OnCloudInitAction -= OnCloudInitAction;
         iCloudManager.OnCloudDocumentRetrieved -= HandleCloudDocumentRetrieved;
         iCloudManager.OnCloudDocumentSaved -= HandleCloudDocumentSaved;
     }
 
     void HandleCloudDocumentRetrieved(ISN_Result result, string content)
     {
-        HandleCloudDocumentRetried(new iCloudDocumentResult(result.IsSucceeded, result.IsSucceeded ? new iCloudDocument(ARCHIVED_SAVEDATA_FILENAME, content) : null));
+        HandleCloudDocumentRetrieved(new iCloudDocumentResult(result.IsSucceeded, result.IsSucceeded ? new iCloudDocument(ARCHIVED_SAVEDATA_FILENAME, content) : null));
     }
 
     void HandleCloudDocumentSaved(ISN_Result result)
@@ -92,7 +92,7 @@ public class CloudDataManager : MonoSingleton<CloudDataManager>
     /// Sets isAvailable only on success; a failed init leaves IsAvailable false for the rest of the
     /// session.
     /// </summary>
-    private void OnCloundInitAction(ISN_Result result)
+    private void OnCloudInitAction(ISN_Result result)
     {
         if (result.IsSucceeded) {
             isAvailable = true;
@@ -108,13 +108,13 @@ public class CloudDataManager : MonoSingleton<CloudDataManager>
     {
         // Declared before assignment so the lambda can unsubscribe itself after the first reply,
         // making each request a one-shot listener.
-        Action<iCloudData> CloudDataReceivedAction = null;
-        CloudDataReceivedAction = (iCloudData cloudData) =>
+        Action<iCloudData> cloudDataReceivedAction = null;
+        cloudDataReceivedAction = (iCloudData cloudData) =>
         {
-            iCloudManager.OnCloudDataReceivedAction -= CloudDataReceivedAction;
+            iCloudManager.OnCloudDataReceivedAction -= cloudDataReceivedAction;
             callback(cloudData.stringValue);
         };
-        iCloudManager.OnCloudDataReceivedAction += CloudDataReceivedAction;
+        iCloudManager.OnCloudDataReceivedAction += cloudDataReceivedAction;
         iCloudManager.Instance.requestDataForKey(key);
     }
 
@@ -206,13 +206,13 @@ public class CloudDataManager : MonoSingleton<CloudDataManager>
     }
 
     //  ファイル達の取得完了した
-    void HandleCloudDocumentRetried (iCloudDocumentResult cloudDocumentResult)
+    void HandleCloudDocumentRetrieved (iCloudDocumentResult cloudDocumentResult)
     {
         if (cloudDocumentResult.IsSucceeded) {
             this.newContent = cloudDocumentResult.Document.Content;
             // An empty document gives FAIL without trying to unzip.
             if (this.newContent.Length > 0) {
-                string secureFilename = "pp_dordevo_2.txt";
+                string secureFilename = PreviewLabs.PlayerPrefs.SecureFileName;
                 Dictionary<string, byte[]> contents = ZipUtil.UnzipFromBytes(this.newContent);
                 if (contents.ContainsKey(secureFilename)) {
                     byte[] content = contents[secureFilename];
@@ -254,9 +254,9 @@ public class CloudDataManager : MonoSingleton<CloudDataManager>
         Reset();
     }
 
-    void HandleCloudDocumentSaved (iCloudDocumentResult cloudDocmentResult)
+    void HandleCloudDocumentSaved (iCloudDocumentResult cloudDocumentResult)
     {
-        if (cloudDocmentResult.IsSucceeded) {
+        if (cloudDocumentResult.IsSucceeded) {
             // After a successful upload the local guid is pushed to the cloud, so a later
             // LoadDocuments on this device sees LATEST.
             guid = PreviewLabs.PlayerPrefs.GetGuid();

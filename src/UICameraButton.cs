@@ -34,7 +34,7 @@ public class UICameraButton : MonoInstance<UICameraButton> {
         }
 
         recorder.Take((tex) => {
-            string shareText = $" http://m.games.example/battlecarcraft #battlecarcraft";
+            string shareText = " http://m.games.example/battlecarcraft #battlecarcraft";
             AndroidSocialGate.StartShareIntent("Share Result", shareText, tex);
 
             // The canvas is restored only inside the capture callback, so it stays hidden until

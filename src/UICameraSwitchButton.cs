@@ -13,12 +13,12 @@ public class UICameraSwitchButton : UnityEngine.MonoBehaviour {
     public void OnClick() {
         isOrbit = !isOrbit;
 
-        var smf = UnityEngine.Camera.main.GetComponent<CarSmoothFollow>();
-        if(smf){
+        var smoothFollow = UnityEngine.Camera.main.GetComponent<CarSmoothFollow>();
+        if(smoothFollow){
             if(isOrbit){
-                smf.enabled = false;
+                smoothFollow.enabled = false;
             } else {
-                smf.enabled = true;
+                smoothFollow.enabled = true;
             }
         }
 

@@ -15,14 +15,14 @@ public class UIGooglePlusButton : MonoBehaviour {
 	public void OnClick() {
 		// When connected, disconnecting needs the player's confirmation; when not connected, it
 		// connects at once.
-		if (SA_Singleton<GooglePlayConnection>.Instance.IsConnected == true) {
-			MonoSingleton<UIAlertManager>.Instance.__("CONFIRM_DISCONNECT", () => {
-				SA_Singleton<GooglePlayConnection>.Instance.Disconnect();
+		if (GooglePlayConnection.Instance.IsConnected == true) {
+			UIAlertManager.Instance.__("CONFIRM_DISCONNECT", () => {
+				GooglePlayConnection.Instance.Disconnect();
 			}, () => {
 				
 			});
 		} else {
-			SA_Singleton<GooglePlayConnection>.Instance.Connect();
+			GooglePlayConnection.Instance.Connect();
 		}
 	}
 }

@@ -5,12 +5,12 @@ using UnityEngine;
 /// </summary>
 public class UIOptionButton : MonoInstance<UIOptionButton> {
 	public void OpenOptionPanel() {
-		MonoInstance<UIOptionPanel>.Instance.Open();
+		UIOptionPanel.Instance.Open();
 		AudioManager.Instance.Play ("Click");
 	}
 	
 	public void CloseOptionPanel() {
-		MonoInstance<UIOptionPanel>.Instance.Close();
+		UIOptionPanel.Instance.Close();
 		AudioManager.Instance.Play ("Click");
 	}
 }

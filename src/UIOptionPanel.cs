@@ -71,7 +71,7 @@ public class UIOptionPanel : MonoInstance<UIOptionPanel>
 
         string url = "http://m.studio.example/help/battlecarcraft";
 
-        MonoSingleton<WebviewManager>.Instance.OpenUrl(url);
+        WebviewManager.Instance.OpenUrl(url);
     }
 
     public void HandleTwitterButtonClicked() {
@@ -97,10 +97,10 @@ public class UIOptionPanel : MonoInstance<UIOptionPanel>
 
         // Authentication is started only when not already done, and the leaderboard is shown right
         // after without waiting for it to finish.
-        if (!MonoSingleton<GameCentersManager>.Instance.IsAuthenticated) {
-            MonoSingleton<GameCentersManager>.Instance.Init();
+        if (!GameCentersManager.Instance.IsAuthenticated) {
+            GameCentersManager.Instance.Init();
         }
-        MonoSingleton<GameCentersManager>.Instance.ShowLeaderBoards();
+        GameCentersManager.Instance.ShowLeaderBoards();
     }
 
     public void HandleReviewButtonClicked() {
@@ -112,16 +112,15 @@ public class UIOptionPanel : MonoInstance<UIOptionPanel>
     public void HandleMoreGamesClicked(){
         AudioManager.Instance.Play("Click");
         Close();
-        string url = "http://m.studio.example/";
-        url = "http://m.studio.example/android/apps";
-        MonoSingleton<WebviewManager>.Instance.OpenUrl(url);
+        string url = "http://m.studio.example/android/apps";
+        WebviewManager.Instance.OpenUrl(url);
     }
 
     public void HandleInfoPageClicked(){
         AudioManager.Instance.Play("Click");
         Close();
         string url = "http://m.studio.example/battlecarcraft/info";
-        MonoSingleton<WebviewManager>.Instance.OpenUrl(url);
+        WebviewManager.Instance.OpenUrl(url);
     }
 
     public void HandleEveryplayClicked(){
@@ -133,7 +132,7 @@ public class UIOptionPanel : MonoInstance<UIOptionPanel>
     public void HandleiCloudClicked(){
         AudioManager.Instance.Play("Click");
 
-        MonoInstance<UIiCloudPanel>.Instance.Open();
+        UIiCloudPanel.Instance.Open();
     }
 
     public void HandleGalleryClicked(){
@@ -147,32 +146,32 @@ public class UIOptionPanel : MonoInstance<UIOptionPanel>
         AudioManager.Instance.Play("Click");
 
         // Codes without the prefix are rejected locally and never reach the server.
-        MonoSingleton<UIInputPanelManager>.Instance.Create(LocalizationHelper.__("INPUT_CODE_IF_YOU_HAVE"), (string str) => {
+        UIInputPanelManager.Instance.Create(LocalizationHelper.__("INPUT_CODE_IF_YOU_HAVE"), (string str) => {
             var udid = PreviewLabs.PlayerPrefs.GetGuid();
 
             if (str.StartsWith(SECRET_REWARD_CODE_PREFIX)) {
                 // Example: "sr_abc" becomes "abc".
                 var secretCode = str.Remove(0, SECRET_REWARD_CODE_PREFIX.Length);
 
-                MonoSingleton<CraftService>.Instance.ReceiveSecretReward(udid, secretCode, (response) => {
+                CraftService.Instance.ReceiveSecretReward(udid, secretCode, (response) => {
                     if (response.IsSuccess) {
                         // Money and gold are credited only on a successful server response; a
                         // failure leaves both balances unchanged.
-                        MonoSingleton<MoneyDataManager>.Instance.Increase(response.MoneyAmount);
-                        MonoSingleton<GemDataManager>.Instance.Increase(response.GoldAmount);
+                        MoneyDataManager.Instance.Increase(response.MoneyAmount);
+                        GemDataManager.Instance.Increase(response.GoldAmount);
 
-                        MonoSingleton<UIAlertManager>.Instance.Create(
+                        UIAlertManager.Instance.Create(
                             LocalizationHelper.Format("RECEIVED_MONEY_AND_GOLD", 
                                                       response.MoneyAmount, 
                                                       response.GoldAmount));
                     }
                     else {
-                        MonoSingleton<UIAlertManager>.Instance.__("INVALID_CODE");
+                        UIAlertManager.Instance.__("INVALID_CODE");
                     }
                 });
             }
             else {
-                MonoSingleton<UIAlertManager>.Instance.__("INVALID_CODE");
+                UIAlertManager.Instance.__("INVALID_CODE");
             }
 
         }, () => {});

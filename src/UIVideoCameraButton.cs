@@ -33,8 +33,8 @@ public class UIVideoCameraButton : MonoBehaviour {
 
 	}
 
-	void ChangeButtonState(bool b) {
-		if (b) {
+	void ChangeButtonState(bool recording) {
+		if (recording) {
 			recText.gameObject.SetActive (true);
 			text.gameObject.SetActive (false);
 		} else {
@@ -65,9 +65,9 @@ public class UIVideoCameraButton : MonoBehaviour {
 	}
 
 
-	public void HandleReadyForRecording(bool b) {
+	public void HandleReadyForRecording(bool isReady) {
 		// enable record button
-		if (b) {
+		if (isReady) {
 			button.enabled = true;
 		}
 	}

@@ -72,7 +72,7 @@ public class UIiCloudPanel : MonoInstance<UIiCloudPanel> {
 
 		AudioManager.Instance.Play ("Click");
 		
-		if (ISN_Singleton<iCloudManager>.Instance.CheckCloudAvailability ()) {
+		if (iCloudManager.Instance.CheckCloudAvailability ()) {
 			UIAlertManager.Instance.__ ("CONFIRM_TO_CLOUD_SAVE", () => {
 				if (CloudDataManager.Instance.SaveDocuments ()) {
 					isOperating = true;
@@ -100,7 +100,7 @@ public class UIiCloudPanel : MonoInstance<UIiCloudPanel> {
 			return;
 		}
 
-		if (ISN_Singleton<iCloudManager>.Instance.CheckCloudAvailability ()) {
+		if (iCloudManager.Instance.CheckCloudAvailability ()) {
 			UIAlertManager.Instance.__ ("CONFIRM_TO_CLOUD_SYNC", () => {
 				if (CloudDataManager.Instance.LoadDocuments ()) {
 					isOperating = true;
