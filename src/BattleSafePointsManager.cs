@@ -18,11 +18,11 @@ public class BattleSafePointsManager : MonoInstance<BattleSafePointsManager> {
 
         // プレイヤー
         var players = GameObject.FindGameObjectsWithTag("Player");
-        transforms.AddRange(System.Linq.Enumerable.ToList(players.Select(g => g.transform)));
+        transforms.AddRange(players.Select(g => g.transform).ToList());
 
         // 敵
         var enemies = GameObject.FindGameObjectsWithTag("Enemy");
-        transforms.AddRange(System.Linq.Enumerable.ToList(enemies.Select(g => g.transform)));
+        transforms.AddRange(enemies.Select(g => g.transform).ToList());
     }
 
     /// <summary>
@@ -37,7 +37,6 @@ public class BattleSafePointsManager : MonoInstance<BattleSafePointsManager> {
         float blankSpace = 10f; // 空きスペース
 
         var sortable = this.GetAllPoints()
-            .Select(p => p)
             .OrderBy(p => (p - target.position).magnitude)
             .ToList();
 

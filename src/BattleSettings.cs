@@ -46,7 +46,7 @@ public class BattleSettings : MonoSingleton<BattleSettings>
 	{
 		// Only the registered singleton survives scene loads; any later copy destroys its whole
 		// GameObject.
-		if (MonoSingleton<BattleSettings>.Instance == this)
+		if (BattleSettings.Instance == this)
 		{
 			DontDestroyOnLoad(this);
 		}

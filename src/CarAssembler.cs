@@ -24,27 +24,27 @@ public class CarAssembler
 
 		// Body親を作成
 		GameObject go = GameObject.Instantiate(target) as GameObject;
-		CarManager entity = car.AddComponent<CarManager>();
+		CarManager carManager = car.AddComponent<CarManager>();
 		Transform body = go.transform;
 		body.name = CarBodyName;
 
 		// CarManager情報
 		Transform carTransform = car.transform;
 
-		entity.bodyRoot = body;
+		carManager.bodyRoot = body;
 
 		// パラメータ
 		CarParameter param = CalculateCarParameter(body);
-		entity.parameter = param;
+		carManager.parameter = param;
 		float mass = param.Weight;
 		Vector3 size = param.Size;
 		Vector3 center = param.Center;
 		
 		// 物理パラメータ
-		entity.mass = mass;
-		entity.size = size;
+		carManager.mass = mass;
+		carManager.size = size;
 		// The body is re-centred below, so the car's own center is always the origin.
-		entity.center = Vector3.zero;
+		carManager.center = Vector3.zero;
 		foreach (Transform child in body) {
 			// Shifts every block so the bounding-box middle of the design sits at the body's
 			// origin. The center of mass, the wheel split and the colliders below are all measured
@@ -53,7 +53,7 @@ public class CarAssembler
 		}
 		
 		float heightUnder = CalculateHeightUnder(body);
-		entity.heightUnder = heightUnder;
+		carManager.heightUnder = heightUnder;
 
 		// クルマの機能を追加
 		Rigidbody rigidbody = carTransform.gameObject.AddComponent<Rigidbody>();
@@ -77,7 +77,7 @@ public class CarAssembler
 			Transform minimapPlayerMarker = Object.Instantiate(minimapPlayerMarkerPrefab) as Transform;
 			minimapPlayerMarker.localScale = size;
 			minimapPlayerMarker.SetParent(car.transform, false);
-			minimapPlayerMarker.localPosition = entity.center;
+			minimapPlayerMarker.localPosition = carManager.center;
 		} else {
 			car.tag = "Enemy";
 			car.layer = LayerMask.NameToLayer("Enemy");
@@ -93,7 +93,7 @@ public class CarAssembler
 			Transform minimapEnemyMarker = Object.Instantiate(minimapEnemyMarkerPrefab) as Transform;
 			minimapEnemyMarker.localScale = size;
 			minimapEnemyMarker.SetParent(car.transform, false);
-			minimapEnemyMarker.localPosition = entity.center;
+			minimapEnemyMarker.localPosition = carManager.center;
 		}
 
 		// Runs after the enemy layer is applied. The false argument is passed on to
@@ -109,14 +109,14 @@ public class CarAssembler
 			Resources.Load(carAudioPrefabPath, typeof(GameObject)), 
 			Vector3.zero, Quaternion.identity) as GameObject;
 		carSound.transform.SetParent(car.transform);
-		carSound.transform.localPosition = entity.center;
+		carSound.transform.localPosition = carManager.center;
 
 		CrashController cc = car.AddComponent<CrashController>();
 		cc.car = controller;
 		cc.sound = carSound.GetComponent<CarAudio>();
 
 
-		entity.carAudio = carSound.GetComponent<CarAudio>();
+		carManager.carAudio = carSound.GetComponent<CarAudio>();
 
 		// Measured while the body is not yet parented to the car, from the world positions of each
 		// block's BuildingColliders cells. Those cells must still exist here, since they are
@@ -125,20 +125,19 @@ public class CarAssembler
 
 		// 車種情報作成
 		// 重心
-		GameObject c1 = new GameObject();
-		c1.name = CenterOfCarName;
-		c1.transform.parent = carTransform;
-		Vector3 center1 = Vector3.zero;
-		c1.transform.localPosition = Vector3.zero;
-		entity.centerOfCar = c1.transform;
+		GameObject centerOfCarObject = new GameObject();
+		centerOfCarObject.name = CenterOfCarName;
+		centerOfCarObject.transform.parent = carTransform;
+		centerOfCarObject.transform.localPosition = Vector3.zero;
+		carManager.centerOfCar = centerOfCarObject.transform;
 		
 		// 真の重心
-		GameObject c2 = new GameObject();
-		c2.name = CenterOfMassName;
-		c2.transform.parent = carTransform;
-		c2.transform.localPosition = centerOfMass;
-		entity.centerOfMass = centerOfMass;
-		entity.centerOfMassObject = c2.transform;
+		GameObject centerOfMassObject = new GameObject();
+		centerOfMassObject.name = CenterOfMassName;
+		centerOfMassObject.transform.parent = carTransform;
+		centerOfMassObject.transform.localPosition = centerOfMass;
+		carManager.centerOfMass = centerOfMass;
+		carManager.centerOfMassObject = centerOfMassObject.transform;
 		
 		
 		// Parenting happens only after both centers are measured. The later bounding-box center
@@ -163,7 +162,6 @@ public class CarAssembler
 		// The tyre itself moves under WheelRoot so it is not merged into the body mesh.
 		foreach (Transform foothold in footholds) {
 			Block block = foothold.GetComponent<Block>();
-			Vector3 unitSize = block.GetUnitSize();
 			Vector3 blockSize = block.GetSize();
 			Vector3 wheelSize = blockSize;
 			wheelSize.y = BlockHelper.ATOMICITY * 1.0f;
@@ -182,14 +180,14 @@ public class CarAssembler
 
 
 		// 装飾ブロックをまとめる
-		GameObject body2 = new GameObject("Accessories");
-		body2.name = "AccesoriesRoot";
-		body2.transform.SetParent(car.transform, false);
+		GameObject accessoryRoot = new GameObject("Accessories");
+		accessoryRoot.name = "AccesoriesRoot";
+		accessoryRoot.transform.SetParent(car.transform, false);
 
-		List<Transform> accesories = FindAccessories(body);
+		List<Transform> accessories = FindAccessories(body);
 		// Accessories are merged into mesh chunks and their block objects destroyed (keepBlock
 		// false), so nothing may refer to them afterwards.
-		ConvertBlockChunks(accesories, "AccessoryChunk", body2.transform, false);
+		ConvertBlockChunks(accessories, "AccessoryChunk", accessoryRoot.transform, false);
 
 		// Uses the tyres already moved under WheelRoot. Which side a wheel lands on depends on
 		// bodyCenter from above.
@@ -225,15 +223,13 @@ public class CarAssembler
 			{
 			}
 			
-			entity.AddWeaponLauncher(launcher);
+			carManager.AddWeaponLauncher(launcher);
 			launcher.OnActive = true;
 			
-			Vector3 unitSize2 = block.GetUnitSize();
-			Vector3 blockSize2 = block.GetSize();
-			Vector3 wheelSize2 = blockSize2;
+			Vector3 weaponSize = block.GetSize();
 			GameObject cube = GameObject.CreatePrimitive(PrimitiveType.Cube);
 			cube.transform.SetParent(body);
-			cube.transform.localScale = wheelSize2;			
+			cube.transform.localScale = weaponSize;			
 			cube.transform.localPosition = block.GetCenter() + weaponObject.localPosition;
 			cube.transform.localRotation = weaponObject.localRotation;
 
@@ -279,7 +275,7 @@ public class CarAssembler
 		rigidbody.mass = mass;
 		rigidbody.centerOfMass = centerOfMass;
 		
-		entity.SetupAll();
+		carManager.SetupAll();
 
 		return car;
 	}
@@ -384,7 +380,7 @@ public class CarAssembler
 		
 		Vector3[] newVertices = new Vector3[vertices.Count];
 		Vector2[] newUVs = new Vector2[uvs.Count];
-		Color32[] neColors = new Color32[colors.Count];
+		Color32[] newColors = new Color32[colors.Count];
 		int[] newTriangles = new int[triangles.Count];
 		
 		float blockSize = BlockHelper.ATOMICITY;
@@ -409,7 +405,7 @@ public class CarAssembler
 		float aoPower = 0.2f;
 
 		PicaVoxel.MeshGenerator.GenerateGreedy(vertices, uvs, colors, triangles,
-		                                       ref newVertices, ref newUVs, ref neColors, ref newTriangles, 
+		                                       ref newVertices, ref newUVs, ref newColors, ref newTriangles, 
 		                                       ref voxels,
 		                                       blockSize,
 		                                       threshold,
@@ -428,7 +424,7 @@ public class CarAssembler
 		
 		Mesh newMesh = new Mesh();
 		newMesh.vertices = newVertices;
-		newMesh.colors32 = neColors;
+		newMesh.colors32 = newColors;
 		newMesh.triangles = newTriangles;
 		newMesh.uv = newUVs;
 		
@@ -523,19 +519,19 @@ public class CarAssembler
 		
 		List<int>[,,] vertexGrid = new List<int>[maxBucketX, maxBucketY, maxBucketZ];
 		for (int i = 0; i < vertices.Length; i++) {
-			int grindX = Mathf.FloorToInt((vertices[i].x - vertexMin.x) / bucketStep);
-			int grindY = Mathf.FloorToInt((vertices[i].y - vertexMin.y) / bucketStep);
-			int grindZ = Mathf.FloorToInt((vertices[i].z - vertexMin.z) / bucketStep);
-			if (vertexGrid[grindX, grindY, grindZ] == null) {
-				vertexGrid[grindX, grindY, grindZ] = new List<int>();
+			int gridX = Mathf.FloorToInt((vertices[i].x - vertexMin.x) / bucketStep);
+			int gridY = Mathf.FloorToInt((vertices[i].y - vertexMin.y) / bucketStep);
+			int gridZ = Mathf.FloorToInt((vertices[i].z - vertexMin.z) / bucketStep);
+			if (vertexGrid[gridX, gridY, gridZ] == null) {
+				vertexGrid[gridX, gridY, gridZ] = new List<int>();
 			}
 			bool duplicate = false;
-			for (int j = 0; j < vertexGrid[grindX, grindY, grindZ].Count; j++) {
-				Vector3 diff = newVertices[vertexGrid[grindX, grindY, grindZ][j]] - vertices[i];
+			for (int j = 0; j < vertexGrid[gridX, gridY, gridZ].Count; j++) {
+				Vector3 diff = newVertices[vertexGrid[gridX, gridY, gridZ][j]] - vertices[i];
 				// Compared against the squared distance. A weld radius r therefore needs threshold
 				// = r*r.
 				if (Vector3.SqrMagnitude(diff) < threshold) {
-					map[i] = vertexGrid[grindX, grindY, grindZ][j];
+					map[i] = vertexGrid[gridX, gridY, gridZ][j];
 					duplicate = true;
 					break;
 				}
@@ -544,7 +540,7 @@ public class CarAssembler
 				continue;
 			}
 			newVertices [newVertexCount] = vertices [i];
-			vertexGrid[grindX, grindY, grindZ].Add(newVertexCount);
+			vertexGrid[gridX, gridY, gridZ].Add(newVertexCount);
 			map[i] = newVertexCount;
 			newVertexCount++;
 		}
@@ -760,8 +756,6 @@ public class CarAssembler
 			total.Weight += block.weight;
 			total.Defense += block.defense;
 			
-			Vector3 position = child.localPosition;
-			
 			if (block.type == Block.BlockType.WEAPON) {
 				total.Offense += block.model.GetComponent<WeaponLauncher>().Offense;
 				total.NumOfWeapon++;
@@ -809,9 +803,6 @@ public class CarAssembler
 			total.Weight += block.weight;
 			total.Defense += block.defense;
 			
-			Vector3 position = blockEntity.position;
-			
-			
 			if (block.type == Block.BlockType.WEAPON) {
 				total.Offense += block.model.GetComponent<WeaponLauncher>().Offense;
 				total.NumOfWeapon++;
@@ -853,9 +844,8 @@ public class CarAssembler
 		int numOfTyre = 0;
 		List<SerializedCar> serialized = BlockStore.DeserializeFromBinary(binary);
 		List<Block> blockPrefabs = BlockStore.GetAllBlockPrefabs();
-		foreach (SerializedCar aSerialized in serialized)
+		foreach (SerializedCar serializedCar in serialized)
 		{
-			SerializedCar serializedCar = aSerialized;
 			// Looks up the prefab by id. Unknown ids, and id 0, are logged and skipped, so they
 			// add nothing to any stat.
 			Block block  = blockPrefabs.Where(b => b.id == serializedCar.id).FirstOrDefault();
@@ -867,8 +857,6 @@ public class CarAssembler
 			
 			total.Weight += block.weight;
 			total.Defense += block.defense;
-			
-			Vector3 position = serializedCar.p;
 			
 			if (block.type == Block.BlockType.WEAPON) {
 				total.Offense += block.model.GetComponent<WeaponLauncher>().Offense;
@@ -918,9 +906,8 @@ public class CarAssembler
 		
 		List<SerializedCar> serialized = BlockStore.DeserializeWithDecomporessionFromByteArray(bytes);
 		List<Block> blockPrefabs = BlockStore.GetAllBlockPrefabs();
-		foreach (SerializedCar aSerialized in serialized)
+		foreach (SerializedCar serializedCar in serialized)
 		{
-			SerializedCar serializedCar = aSerialized;
 			Block block  = blockPrefabs.Where(b => b.id == serializedCar.id).FirstOrDefault();
 			if (block == null || block.id == 0)
 			{
@@ -930,8 +917,6 @@ public class CarAssembler
 			
 			param.Weight += block.weight;
 			param.Defense += block.defense;
-			
-			Vector3 position = serializedCar.p;
 			
 			if (block.type == Block.BlockType.WEAPON) {
 				param.Offense += block.model.GetComponent<WeaponLauncher>().Offense;
@@ -976,19 +961,19 @@ public class CarAssembler
 		int tier = 0;
 		
 		// Weight 0 divides by zero here. The float result then goes through FloorToInt.
-		int SC1 = Mathf.FloorToInt(param.Output / param.Weight / 3 ) + Mathf.FloorToInt(param.Thrust / param.Weight / 3);
-		SC1 = Mathf.Min(SC1, 2);
+		int speedScore = Mathf.FloorToInt(param.Output / param.Weight / 3 ) + Mathf.FloorToInt(param.Thrust / param.Weight / 3);
+		speedScore = Mathf.Min(speedScore, 2);
 		
-		int SC2 = Mathf.FloorToInt(param.Offense / 200);
-		SC2 = Mathf.Min(SC2, 6);
+		int offenseScore = Mathf.FloorToInt(param.Offense / 200);
+		offenseScore = Mathf.Min(offenseScore, 6);
 		
-		int SC3 = Mathf.FloorToInt(param.Toughness / 500);
-		SC3 = Mathf.Min(SC3, 6);
+		int toughnessScore = Mathf.FloorToInt(param.Toughness / 500);
+		toughnessScore = Mathf.Min(toughnessScore, 6);
 		
-		int SC4 = Mathf.FloorToInt(param.Defense / 300);
-		SC4 = Mathf.Min(SC4, 6);
+		int defenseScore = Mathf.FloorToInt(param.Defense / 300);
+		defenseScore = Mathf.Min(defenseScore, 6);
 		
-		int score = SC1 + SC2 + SC3 + SC4;
+		int score = speedScore + offenseScore + toughnessScore + defenseScore;
 		
 		tier = score;
 		
@@ -1020,8 +1005,6 @@ public class CarAssembler
 		
 		foreach (Transform child in target)
 		{
-			// pos is computed but not used; the size comes from world positions only.
-			Vector3 pos = target.rotation * child.localPosition;
 			Transform buildingColliders = child.FindChild("BuildingColliders");
 			foreach (Transform coll in buildingColliders)
 			{
@@ -1372,14 +1355,14 @@ public class CarAssembler
 			}
 		}
 		
-		float size_x = maximumX - minimumX;
-		float size_y = maximumY - minimumY;
-		float size_z = maximumZ - minimumZ;
+		float sizeX = maximumX - minimumX;
+		float sizeY = maximumY - minimumY;
+		float sizeZ = maximumZ - minimumZ;
 		
 		// 下に凸のような形の重心が求められないのでcollider全体の重心ではない
-		centerX = maximumX - size_x / 2;
-		centerY = maximumY - size_y / 2;
-		centerZ = maximumZ - size_z / 2;
+		centerX = maximumX - sizeX / 2;
+		centerY = maximumY - sizeY / 2;
+		centerZ = maximumZ - sizeZ / 2;
 		
 		return MathUtil.TruncateVector3(new Vector3(centerX, centerY, centerZ));
 	}
@@ -1417,14 +1400,14 @@ public class CarAssembler
 			}
 		}
 		
-		float size_x = maximumX - minimumX;
-		float size_y = maximumY - minimumY;
-		float size_z = maximumZ - minimumZ;
+		float sizeX = maximumX - minimumX;
+		float sizeY = maximumY - minimumY;
+		float sizeZ = maximumZ - minimumZ;
 		
 		// 下に凸のような形の重心が求められないのでcollider全体の重心ではない
-		centerX = maximumX - size_x / 2;
-		centerY = maximumY - size_y / 2;
-		centerZ = maximumZ - size_z / 2;
+		centerX = maximumX - sizeX / 2;
+		centerY = maximumY - sizeY / 2;
+		centerZ = maximumZ - sizeZ / 2;
 		
 		return MathUtil.TruncateVector3(new Vector3(centerX, centerY, centerZ));
 	}
@@ -1472,14 +1455,14 @@ public class CarAssembler
 			}
 		}
 		
-		float size_x = maximumX - minimumX;
-		float size_y = maximumY - minimumY;
-		float size_z = maximumZ - minimumZ;
+		float sizeX = maximumX - minimumX;
+		float sizeY = maximumY - minimumY;
+		float sizeZ = maximumZ - minimumZ;
 		
 		// 下に凸のような形の重心が求められないのでcollider全体の重心ではない
-		centerX = maximumX - size_x / 2;
-		centerY = maximumY - size_y / 2;
-		centerZ = maximumZ - size_z / 2;
+		centerX = maximumX - sizeX / 2;
+		centerY = maximumY - sizeY / 2;
+		centerZ = maximumZ - sizeZ / 2;
 		
 		return MathUtil.TruncateVector3(new Vector3(centerX, centerY, centerZ));
 	}
@@ -1660,10 +1643,10 @@ public class CarAssembler
 			{
 				foreach (Transform subChipObject in chipObject)
 				{
-					Renderer subChipRendered = subChipObject.GetComponent<Renderer>();
-					if (subChipRendered != null && subChipRendered.material && subChipRendered.material.HasProperty("_LineWidth"))
+					Renderer subChipRenderer = subChipObject.GetComponent<Renderer>();
+					if (subChipRenderer != null && subChipRenderer.material && subChipRenderer.material.HasProperty("_LineWidth"))
 					{
-						subChipRendered.material.SetFloat( "_LineWidth", 0);
+						subChipRenderer.material.SetFloat( "_LineWidth", 0);
 					}
 				}
 			}

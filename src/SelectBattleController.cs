@@ -10,10 +10,10 @@ public class SelectBattleController : MonoBehaviour
 
     void Start()
     {
-        var basicPanel = MonoInstance<UIBattleLevelListContainer>.Instance.levelPanels[0];
+        var basicPanel = UIBattleLevelListContainer.Instance.levelPanels[0];
         HandleLevelListChanged(basicPanel.GetComponent<UIBattleLevelListPanel>());
 
-        UpdateTerrain(MonoSingleton<BattleSettings>.Instance.battleField, MonoSingleton<BattleSettings>.Instance.sceneLevel);
+        UpdateTerrain(BattleSettings.Instance.battleField, BattleSettings.Instance.sceneLevel);
 
         GoogleAnalyticsTracker.TrackAppviewByLevelName(string.Empty);
         Resources.UnloadUnusedAssets();
@@ -30,29 +30,29 @@ public class SelectBattleController : MonoBehaviour
     void OnEnable()
     {
         UIBattleLevelItemPanel.Clicked += HandleLevelItemClicked;
-        if (MonoInstance<UIBattleLevelListContainer>.HasInstance)
+        if (UIBattleLevelListContainer.HasInstance)
         {
-            MonoInstance<UIBattleLevelListContainer>.Instance.OnLevelListChanged += HandleLevelListChanged;
+            UIBattleLevelListContainer.Instance.OnLevelListChanged += HandleLevelListChanged;
         }
     }
 
     void OnDisable()
     {
-        if (MonoInstance<UIBattleLevelListContainer>.HasInstance)
+        if (UIBattleLevelListContainer.HasInstance)
         {
-            MonoInstance<UIBattleLevelListContainer>.Instance.OnLevelListChanged -= HandleLevelListChanged;
+            UIBattleLevelListContainer.Instance.OnLevelListChanged -= HandleLevelListChanged;
         }
         UIBattleLevelItemPanel.Clicked -= HandleLevelItemClicked;
     }
 
     void HandleLevelItemClicked(BattleSceneConfig.Field field, BattleSceneConfig.Mission mission, BattleSceneConfig.Tier tier, int level)
     {
-        var settings = MonoSingleton<BattleSettings>.Instance;
+        var settings = BattleSettings.Instance;
         settings.battleField = field;
         settings.mission = mission;
         settings.tier = tier;
         settings.sceneLevel = level;
-        settings.enemyTemplates = new List<CarTemplate>(MonoSingleton<BattleCampaignSettings>.Instance.campaigns[level].enemies);
+        settings.enemyTemplates = new List<CarTemplate>(BattleCampaignSettings.Instance.campaigns[level].enemies);
         UpdateTerrain(field, level);
     }
 
@@ -64,25 +64,25 @@ public class SelectBattleController : MonoBehaviour
     {
         foreach (var terrain in battleTerrains)
         {
-            var cname = field.ToString();
-            if (terrain.name.Equals(cname))
+            var fieldName = field.ToString();
+            if (terrain.name.Equals(fieldName))
             {
-                var tempCameraPosition = terrain.transform.FindChild(CameraPosition);
-                Camera.main.transform.position = tempCameraPosition.position;
+                var cameraPosition = terrain.transform.FindChild(CameraPosition);
+                Camera.main.transform.position = cameraPosition.position;
             }
         }
     }
 
     void GoToBattle()
     {
-        MonoSingleton<BattleHelper>.Instance.ConsumeOrRefuel(b =>
+        BattleHelper.Instance.ConsumeOrRefuel(isFueled =>
         {
-            if (b)
+            if (isFueled)
             {
-                MonoSingleton<FuelDataManager>.Instance.Consume(1);
+                FuelDataManager.Instance.Consume(BattleHelper.FUEL_CONSUMPTION);
 
-                MonoSingleton<UILoadingManager>.Instance.Show();
-                var dest = BattleSceneConfigExtension.TerrainName(MonoSingleton<BattleSettings>.Instance.battleField);
+                UILoadingManager.Instance.Show();
+                var dest = BattleSceneConfigExtension.TerrainName(BattleSettings.Instance.battleField);
                 Application.LoadLevel(dest);
             }
         });
@@ -96,7 +96,7 @@ public class SelectBattleController : MonoBehaviour
     public void HandleBackButtonClicked()
     {
         AudioManager.Instance.Play("Click");
-        MonoSingleton<UILoadingManager>.Instance.Show();
+        UILoadingManager.Instance.Show();
         GoToMenu();
     }
 
