@@ -356,8 +356,8 @@ public class MultiplayBattleManager : MonoSingleton<MultiplayBattleManager>
         MultiplayManager.OnLocalPlayerLeftRoom -= HandleLocalPlayerLeftRoom;
     }   
     private void OnDestroy(){
-        if(MonoSingleton<MultiplayManager>.HasInstance){
-            Destroy(MonoSingleton<MultiplayManager>.Instance.gameObject);
+        if(MultiplayManager.HasInstance){
+            Destroy(MultiplayManager.Instance.gameObject);
         }
     }
     public void Init(){
@@ -402,7 +402,7 @@ public class MultiplayBattleManager : MonoSingleton<MultiplayBattleManager>
 
         MultiplayMessageProtocol.DataFormat sendData = new MultiplayMessageProtocol.DataFormat((int)MultiplayMessageHeaderEvent.CoinToss,coinNumber);
         sendData.Timestamp = timestamp;
-        MonoSingleton<MultiplayManager>.Instance.SendReliableDataToAll(sendData);
+        MultiplayManager.Instance.SendReliableDataToAll(sendData);
         localPlayerData.coinTossTimeStamp = sendData.Timestamp;
         return coinNumber;
     }
@@ -431,26 +431,25 @@ public class MultiplayBattleManager : MonoSingleton<MultiplayBattleManager>
         MultiplayManager.Instance.SendReliableDataToAll(sendData);
     }
     private void SendPlayerData(){
-        int maxPositionStackLength = MAX_POSITION_STACK_LENGTH;
+        int fragmentSize = MAX_POSITION_STACK_LENGTH;
         localPlayerData.receivedBuildData = true;
 
         byte[] sendData = BattleSettings.Instance.playerCarEntity.data;
 
-        int frags = Mathf.FloorToInt(sendData.Length / maxPositionStackLength);
+        int frags = Mathf.FloorToInt(sendData.Length / fragmentSize);
         
-        if(sendData.Length % maxPositionStackLength != 0){
+        if(sendData.Length % fragmentSize != 0){
             frags++;
         }
         
         for (int i=0;i<frags;i++){
-            int sourceIndex = i * maxPositionStackLength;
+            int sourceIndex = i * fragmentSize;
             int remain = sendData.Length - sourceIndex;
-            int restrictedSize = Mathf.Min(remain,maxPositionStackLength);
-            int destinationIndex = sourceIndex;
-            byte[] tmp = new byte[restrictedSize];
+            int restrictedSize = Mathf.Min(remain,fragmentSize);
+            byte[] fragment = new byte[restrictedSize];
         
-            Array.Copy(sendData,destinationIndex,tmp,0,restrictedSize);
-            MultiplayMessageProtocol.DataFormat dataSegment = new MultiplayMessageProtocol.DataFormat((int)MultiplayMessageHeaderEvent.SendPlayerData,tmp);
+            Array.Copy(sendData,sourceIndex,fragment,0,restrictedSize);
+            MultiplayMessageProtocol.DataFormat dataSegment = new MultiplayMessageProtocol.DataFormat((int)MultiplayMessageHeaderEvent.SendPlayerData,fragment);
                        
             dataSegment.FlagmentSize = frags;
             dataSegment.FlagmentSequence = i + 1;
@@ -621,16 +620,16 @@ public class MultiplayBattleManager : MonoSingleton<MultiplayBattleManager>
             {
                 MultiplayMessageBodyTypeRigidboyTransform body = (MultiplayMessageBodyTypeRigidboyTransform)BinarySerializer.Deserialize(receiveData.Body);
 
-                PlayerTransform transform = new PlayerTransform();
-                transform.position = body.p;
-                transform.rotation = body.r;
-                transform.velocity = body.v;
-                transform.angularVelocity = body.av;
-                transform.inputAxis = body.ia;
-                transform.status = body.st;
-                transform.hp = body.hp;
-                transform.timestamp = receiveData.Timestamp;
-                OnPlayerTransformReceived(participant.PlayerId,transform);
+                PlayerTransform playerTransform = new PlayerTransform();
+                playerTransform.position = body.p;
+                playerTransform.rotation = body.r;
+                playerTransform.velocity = body.v;
+                playerTransform.angularVelocity = body.av;
+                playerTransform.inputAxis = body.ia;
+                playerTransform.status = body.st;
+                playerTransform.hp = body.hp;
+                playerTransform.timestamp = receiveData.Timestamp;
+                OnPlayerTransformReceived(participant.PlayerId,playerTransform);
             }
             break;
             case MultiplayMessageHeaderEvent.OpenFireMachinegun:

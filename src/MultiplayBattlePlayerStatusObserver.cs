@@ -21,7 +21,7 @@ public class MultiplayBattlePlayerStatusObserver : MonoBehaviour {
     void Update()
     {
         if (IsActive) {
-            var currentTime = MonoSingleton<MultiplayBattleManager>.Instance.CommonDateTime.Ticks;
+            var currentTime = MultiplayBattleManager.Instance.CommonDateTime.Ticks;
             // The tick difference is converted to float; 1 s equals 10,000,000 ticks, so float
             // precision is lost on large gaps.
             float elapsedTime = currentTime - lastTime;

@@ -29,7 +29,7 @@ public class MultiplayBattlePlayer_Fake : MonoBehaviour {
             if (isMatchOwner) {
                 return DateTime.UtcNow.AddSeconds(clockTimeOffSec);
             } else {
-                return MonoSingleton<MultiplayBattleManager>.Instance.CommonDateTime;
+                return MultiplayBattleManager.Instance.CommonDateTime;
             }
         }
     }
@@ -64,12 +64,12 @@ public class MultiplayBattlePlayer_Fake : MonoBehaviour {
                 isFinished = true;
                 SendFinish();
             } else if (damageManager.IsDead) {
-                winnerPlayerId = MonoSingleton<MultiplayBattleManager>.Instance.LocalPlayerInfo.PlayerId;
+                winnerPlayerId = MultiplayBattleManager.Instance.LocalPlayerInfo.PlayerId;
                 isFinished = true;
                 SendFinish();
-            } else if (MonoInstance<BattleSceneController>.Instance.RemainingTime <= 0f) {
+            } else if (BattleSceneController.Instance.RemainingTime <= 0f) {
                 // timeouted.
-                winnerPlayerId = MonoInstance<BattleSceneController>.Instance.GetWinnerPlayerId();
+                winnerPlayerId = BattleSceneController.Instance.GetWinnerPlayerId();
                 isFinished = true;
                 SendFinish();
             }
@@ -78,7 +78,7 @@ public class MultiplayBattlePlayer_Fake : MonoBehaviour {
         // Sends a transform every frame, and each send starts its own delayed coroutine, so
         // updates can arrive out of order.
         if (isInBattle && !isFinished) {
-            SendPlayerTranform();
+            SendPlayerTransform();
         }
     }
 
@@ -165,39 +165,39 @@ public class MultiplayBattlePlayer_Fake : MonoBehaviour {
         var fluctuation = UnityEngine.Random.value * 1.0f;
         yield return new WaitForSeconds(fluctuation);
 
-        MonoSingleton<MultiplayFakeClient>.Instance.SendReliableDataToAll(PlayerId, dataFormat);
+        MultiplayFakeClient.Instance.SendReliableDataToAll(PlayerId, dataFormat);
     }
 
     private void DoCoinToss()
     {
-        var coinTossValue = MonoSingleton<MultiplayBattleManager>.Instance.GetRandomValue();
+        var coinTossValue = MultiplayBattleManager.Instance.GetRandomValue();
         // On a tie the fake player is not owner, so the other side should take ownership on equal
         // values.
         if (coinTossValue > localPlayerCoinTossValue) {
             isMatchOwner = true;
         }
         Debug.Log("FakePlayer:" + PlayerId + " did CoinTss" + coinTossValue);
-        var dataFormat = new MultiplayMessageProtocol.DataFormat(1, coinTossValue);
+        var dataFormat = new MultiplayMessageProtocol.DataFormat((int)MultiplayMessageHeaderEvent.CoinToss, coinTossValue);
         dataFormat.Timestamp = WrongDateTime.Ticks;
         SendData(dataFormat);
     }
 
     private void SendCarName() {
         // Always uses the first build entry; this throws if the list is empty.
-        var car = MonoSingleton<BuildDataDataManager>.Instance.GetAll()[0];
+        var car = BuildDataDataManager.Instance.GetAll()[0];
         var carName = car.name;
-        var dataFormat = new MultiplayMessageProtocol.DataFormat(5, carName);
+        var dataFormat = new MultiplayMessageProtocol.DataFormat((int)MultiplayMessageHeaderEvent.SendCarName, carName);
         dataFormat.Timestamp = WrongDateTime.Ticks;
         SendData(dataFormat);
     }
 
     private void SendPlayerRating()
     {
-        var onlineMedal = MonoSingleton<StatsDataManager>.Instance.GetOnlineMedal();
+        var onlineMedal = StatsDataManager.Instance.GetOnlineMedal();
         // Rating is a random fraction of the player's own medal count, e.g. 0.42 × 300 gives about
         // 126 before truncation.
         var rating = MathUtil.TruncateInt((UnityEngine.Random.value * onlineMedal), 1);
-        var dataFormat = new MultiplayMessageProtocol.DataFormat(4, rating);
+        var dataFormat = new MultiplayMessageProtocol.DataFormat((int)MultiplayMessageHeaderEvent.SendPlayerRating, rating);
         dataFormat.Timestamp = WrongDateTime.Ticks;
         SendData(dataFormat);
     }
@@ -205,9 +205,9 @@ public class MultiplayBattlePlayer_Fake : MonoBehaviour {
     private void SendBuildData()
     {
         Debug.Log("FakePlayer:" + PlayerId + " sent player data");
-        var car = MonoSingleton<BuildDataDataManager>.Instance.GetAll()[0];
+        var car = BuildDataDataManager.Instance.GetAll()[0];
         var buildData = car.data;
-        var dataFormat = new MultiplayMessageProtocol.DataFormat(6, buildData);
+        var dataFormat = new MultiplayMessageProtocol.DataFormat((int)MultiplayMessageHeaderEvent.SendPlayerData, buildData);
         dataFormat.Timestamp = WrongDateTime.Ticks;
         SendData(dataFormat);
     }
@@ -215,19 +215,17 @@ public class MultiplayBattlePlayer_Fake : MonoBehaviour {
     private void SelectStage()
     {
         var fields = BattleSceneConfig.GetAllFields();
-        var selecteedIndex = UnityEngine.Random.Range(0, fields.Count);
-        var fieldConfig = fields[selecteedIndex];
-        var stage = fieldConfig;
-        var dataFormat = new MultiplayMessageProtocol.DataFormat(3, stage);
+        var selectedIndex = UnityEngine.Random.Range(0, fields.Count);
+        var stage = fields[selectedIndex];
+        var dataFormat = new MultiplayMessageProtocol.DataFormat((int)MultiplayMessageHeaderEvent.SelectStage, stage);
         dataFormat.Timestamp = WrongDateTime.Ticks;
         SendData(dataFormat);
     }
 
     private void SendReady()
     {
-        var dummy = true;
         Debug.Log("FakePlayer:" + PlayerId + " ready");
-        var dataFormat = new MultiplayMessageProtocol.DataFormat(8, dummy);
+        var dataFormat = new MultiplayMessageProtocol.DataFormat((int)MultiplayMessageHeaderEvent.ReadyToStart, true);
         dataFormat.Timestamp = WrongDateTime.Ticks;
         SendData(dataFormat);
     }
@@ -238,12 +236,12 @@ public class MultiplayBattlePlayer_Fake : MonoBehaviour {
         // delayed message to arrive.
         var startTimestamp = WrongDateTime.AddSeconds(5.0f).Ticks;
         Debug.Log("FakePlayer:" + PlayerId + " send startIn");
-        var dataFormat = new MultiplayMessageProtocol.DataFormat(9, startTimestamp);
+        var dataFormat = new MultiplayMessageProtocol.DataFormat((int)MultiplayMessageHeaderEvent.StartIn, startTimestamp);
         dataFormat.Timestamp = WrongDateTime.Ticks;
         SendData(dataFormat);
     }
 
-    private void SendPlayerTranform()
+    private void SendPlayerTransform()
     {
         if (PlayerTransform == null) {
             return;
@@ -253,14 +251,14 @@ public class MultiplayBattlePlayer_Fake : MonoBehaviour {
         // Reports the machine gun as always firing, so the peer shoots continuously for this car.
         FlagsUtil.Set(ref allStatus, MultiplayBattleManager.PlayerStatus.FiringMachinegun);
         var body = new MultiplayMessageBodyTypeRigidboyTransform(PlayerTransform, Vector2.zero, (int)allStatus, playerHP);
-        var dataFormat = new MultiplayMessageProtocol.DataFormat(11, (IMultiplayMessageBodyType)body);
+        var dataFormat = new MultiplayMessageProtocol.DataFormat((int)MultiplayMessageHeaderEvent.PlayerTransform, (IMultiplayMessageBodyType)body);
         dataFormat.Timestamp = WrongDateTime.Ticks;
         SendData(dataFormat);
     }
 
     private void SendFinish()
     {
-        var dataFormat = new MultiplayMessageProtocol.DataFormat(21, winnerPlayerId);
+        var dataFormat = new MultiplayMessageProtocol.DataFormat((int)MultiplayMessageHeaderEvent.Finish, winnerPlayerId);
         dataFormat.Timestamp = WrongDateTime.Ticks;
         SendData(dataFormat);
     }
@@ -285,7 +283,7 @@ public class MultiplayBattlePlayer_Fake : MonoBehaviour {
             return;
         }
         isExit = true;
-        var dataFormat = new MultiplayMessageProtocol.DataFormat(22);
+        var dataFormat = new MultiplayMessageProtocol.DataFormat((int)MultiplayMessageHeaderEvent.ExitRoom);
         dataFormat.Timestamp = WrongDateTime.Ticks;
         SendData(dataFormat);
     }

@@ -16,7 +16,7 @@ public class MultiplayDamageManager : DamageManager {
     protected new void Start()
     {
         base.Start();
-        lastTime = MonoSingleton<MultiplayBattleManager>.Instance.CommonDateTime.Ticks;
+        lastTime = MultiplayBattleManager.Instance.CommonDateTime.Ticks;
     }
 
     // Update is called once per frame
@@ -33,14 +33,13 @@ public class MultiplayDamageManager : DamageManager {
 
     public override int ApplyDamageAtPoint(int damage, Vector3 point)
     {
-        int appliedDamage = 0;
         // Damage is worked out for every car, so callers always get the amount even when the car
         // is not tagged "Player".
-        appliedDamage = base.CalculateDamageAtPoint(damage, point);
+        int appliedDamage = base.CalculateDamageAtPoint(damage, point);
         OnAppliedDamage(appliedDamage);
 
         if (transform.tag == "Player") {
-            if (MonoSingleton<MultiplayBattleManager>.HasInstance) {
+            if (MultiplayBattleManager.HasInstance) {
                 base.ApplyDamage(appliedDamage);
             }
         }

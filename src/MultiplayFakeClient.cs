@@ -17,7 +17,7 @@ public class MultiplayFakeClient : MonoSingleton<MultiplayFakeClient> {
     void Awake()
     {
         // Only the first instance survives scene loads; any duplicate destroys its own GameObject.
-        if (MonoSingleton<MultiplayFakeClient>.Instance == this) {
+        if (MultiplayFakeClient.Instance == this) {
             DontDestroyOnLoad(this);
         } else {
             Destroy(gameObject);
@@ -30,7 +30,7 @@ public class MultiplayFakeClient : MonoSingleton<MultiplayFakeClient> {
 
     public void SendReliableDataToAll(string senderId, byte[] data)
     {
-        MonoSingleton<MultiplayManager>.Instance.HandleSentDataReceived_Fake(senderId, data);
+        MultiplayManager.Instance.HandleSentDataReceived_Fake(senderId, data);
     }
 
     public void SendReliableDataToAll(string senderId, MultiplayMessageProtocol.DataFormat dataFormat)

@@ -21,21 +21,21 @@ public class MultiplayLobbyController : MonoBehaviour
         Resources.UnloadUnusedAssets();
         isReady = false;
 
-        if (MonoSingleton<BattleSettings>.HasInstance)
+        if (BattleSettings.HasInstance)
         {
-            var playerCar = MonoSingleton<BattleSettings>.Instance.playerCarEntity;
+            var playerCar = BattleSettings.Instance.playerCarEntity;
             if (playerCar != null)
             {
-                carNameText.text = playerCar.name.ToString();
+                carNameText.text = playerCar.name;
                 isReady = true;
             }    
         }
 
-        MonoSingleton<BattleSettings>.Instance.isMultiplay = true;
-        MonoSingleton<MultiplayManager>.Instance.Connect();
+        BattleSettings.Instance.isMultiplay = true;
+        MultiplayManager.Instance.Connect();
 
-        MonoSingleton<MultiplayBattleManager>.Instance.Init();
-        DontDestroyOnLoad(MonoSingleton<MultiplayBattleManager>.Instance);
+        MultiplayBattleManager.Instance.Init();
+        DontDestroyOnLoad(MultiplayBattleManager.Instance);
 
         GoogleAnalyticsTracker.TrackAppviewByLevelName(string.Empty);
     }
@@ -93,7 +93,7 @@ public class MultiplayLobbyController : MonoBehaviour
     {
         // Alert Message
         Log("Match Failed");
-        MonoSingleton<UIAlertManager>.Instance.__("MULTIPLAY_MATCH_FAILED");
+        UIAlertManager.Instance.__("MULTIPLAY_MATCH_FAILED");
     }
 
     void HandleMatchStarted(List<GameCentersManager.PlayerInfo> participants)
@@ -101,9 +101,9 @@ public class MultiplayLobbyController : MonoBehaviour
         inProcess = true;
         Debug.Log("LobbyMatchStarted");
 
-        if (MonoSingleton<BattleSettings>.Instance.IsFreeRoom == false)
+        if (BattleSettings.Instance.IsFreeRoom == false)
         {
-            MonoSingleton<FuelDataManager>.Instance.Consume(1);
+            FuelDataManager.Instance.Consume(BattleHelper.FUEL_CONSUMPTION);
         }
     }
 
@@ -145,11 +145,11 @@ public class MultiplayLobbyController : MonoBehaviour
     {
         if (Application.internetReachability == NetworkReachability.NotReachable)
         {
-            MonoSingleton<UIAlertManager>.Instance.__("NO_INTERNET_CONNECTION");
+            UIAlertManager.Instance.__("NO_INTERNET_CONNECTION");
             return;
         }
 
-        int onlineMedalCount = MonoSingleton<StatsDataManager>.Instance.GetOnlineMedal();
+        int onlineMedalCount = StatsDataManager.Instance.GetOnlineMedal();
         int minPlayerNum = 2;
         int maxPlayerNum = 2;
 
@@ -160,27 +160,27 @@ public class MultiplayLobbyController : MonoBehaviour
 
         AudioManager.Instance.Play("Click");
 
-        if (!MonoSingleton<GameCentersManager>.Instance.IsAuthenticated)
+        if (!GameCentersManager.Instance.IsAuthenticated)
         {
-            MonoSingleton<UIAlertManager>.Instance.__("NEED_TO_LOGIN_PLAYGAMESERVICE");
+            UIAlertManager.Instance.__("NEED_TO_LOGIN_PLAYGAMESERVICE");
             return;
         }
 
-        MonoSingleton<BattleHelper>.Instance.ConsumeOrRefuel(b =>
+        BattleHelper.Instance.ConsumeOrRefuel(isFueled =>
         {
-            if (b)
+            if (isFueled)
             {
-                MonoSingleton<BattleSettings>.Instance.SetMultiplayRoomGroup(playerGroup);
-                MonoSingleton<StoreVersionChecker>.Instance.IsLatest(CurrentBundleVersion.version, isLatest =>
+                BattleSettings.Instance.SetMultiplayRoomGroup(playerGroup);
+                StoreVersionChecker.Instance.IsLatest(CurrentBundleVersion.version, isLatest =>
                 {
                     if (isLatest)
                     {
-                        MonoSingleton<MultiplayManager>.Instance.JoinRTMLobby(minPlayerNum, maxPlayerNum, playerGroup, playerAttributes);
+                        MultiplayManager.Instance.JoinRTMLobby(minPlayerNum, maxPlayerNum, playerGroup, playerAttributes);
                     }
                     else
                     {
-                        MonoSingleton<UIAlertManager>.Instance.__("NEWVERSION_AVAILABLE", () => {
-                            MonoSingleton<StoreVersionChecker>.Instance.OpenStore();
+                        UIAlertManager.Instance.__("NEWVERSION_AVAILABLE", () => {
+                            StoreVersionChecker.Instance.OpenStore();
                         });
                     }
                 });
@@ -192,7 +192,7 @@ public class MultiplayLobbyController : MonoBehaviour
     {
         if (Application.internetReachability == NetworkReachability.NotReachable)
         {
-            MonoSingleton<UIAlertManager>.Instance.__("NO_INTERNET_CONNECTION");
+            UIAlertManager.Instance.__("NO_INTERNET_CONNECTION");
             return;
         }
 
@@ -207,27 +207,27 @@ public class MultiplayLobbyController : MonoBehaviour
 
         AudioManager.Instance.Play("Click");
 
-        if (!MonoSingleton<GameCentersManager>.Instance.IsAuthenticated)
+        if (!GameCentersManager.Instance.IsAuthenticated)
         {
-            MonoSingleton<UIAlertManager>.Instance.__("NEED_TO_LOGIN_PLAYGAMESERVICE");
+            UIAlertManager.Instance.__("NEED_TO_LOGIN_PLAYGAMESERVICE");
             return;
         }
 
-        MonoSingleton<BattleHelper>.Instance.ConsumeOrRefuel(b =>
+        BattleHelper.Instance.ConsumeOrRefuel(isFueled =>
         {
-            if (b)
+            if (isFueled)
             {
-                MonoSingleton<BattleSettings>.Instance.SetMultiplayRoomGroup(playerGroup);
-                MonoSingleton<StoreVersionChecker>.Instance.IsLatest(CurrentBundleVersion.version, isLatest =>
+                BattleSettings.Instance.SetMultiplayRoomGroup(playerGroup);
+                StoreVersionChecker.Instance.IsLatest(CurrentBundleVersion.version, isLatest =>
                 {
                     if (isLatest)
                     {
-                        MonoSingleton<MultiplayManager>.Instance.JoinRTMLobby(minPlayerNum, maxPlayerNum, playerGroup, playerAttributes);
+                        MultiplayManager.Instance.JoinRTMLobby(minPlayerNum, maxPlayerNum, playerGroup, playerAttributes);
                     }
                     else
                     {
-                        MonoSingleton<UIAlertManager>.Instance.__("NEWVERSION_AVAILABLE", () => {
-                            MonoSingleton<StoreVersionChecker>.Instance.OpenStore();
+                        UIAlertManager.Instance.__("NEWVERSION_AVAILABLE", () => {
+                            StoreVersionChecker.Instance.OpenStore();
                         });
                     }
                 });
@@ -240,7 +240,7 @@ public class MultiplayLobbyController : MonoBehaviour
     {
         if (Application.internetReachability == NetworkReachability.NotReachable)
         {
-            MonoSingleton<UIAlertManager>.Instance.__("NO_INTERNET_CONNECTION");
+            UIAlertManager.Instance.__("NO_INTERNET_CONNECTION");
             return;
         }
 
@@ -255,23 +255,23 @@ public class MultiplayLobbyController : MonoBehaviour
 
         AudioManager.Instance.Play("Click");
 
-        if (!MonoSingleton<GameCentersManager>.Instance.IsAuthenticated)
+        if (!GameCentersManager.Instance.IsAuthenticated)
         {
-            MonoSingleton<UIAlertManager>.Instance.__("NEED_TO_LOGIN_PLAYGAMESERVICE");
+            UIAlertManager.Instance.__("NEED_TO_LOGIN_PLAYGAMESERVICE");
             return;
         }
 
-        MonoSingleton<BattleSettings>.Instance.SetMultiplayRoomGroup(playerGroup);
-        MonoSingleton<StoreVersionChecker>.Instance.IsLatest(CurrentBundleVersion.version, isLatest =>
+        BattleSettings.Instance.SetMultiplayRoomGroup(playerGroup);
+        StoreVersionChecker.Instance.IsLatest(CurrentBundleVersion.version, isLatest =>
         {
             if (isLatest)
             {
-                MonoSingleton<MultiplayManager>.Instance.JoinRTMLobby(minPlayerNum, maxPlayerNum, playerGroup, playerAttributes);
+                MultiplayManager.Instance.JoinRTMLobby(minPlayerNum, maxPlayerNum, playerGroup, playerAttributes);
             }
             else
             {
-                MonoSingleton<UIAlertManager>.Instance.__("NEWVERSION_AVAILABLE", () => {
-                    MonoSingleton<StoreVersionChecker>.Instance.OpenStore();
+                UIAlertManager.Instance.__("NEWVERSION_AVAILABLE", () => {
+                    StoreVersionChecker.Instance.OpenStore();
                 });
             }
         });
@@ -282,7 +282,7 @@ public class MultiplayLobbyController : MonoBehaviour
     {
         if (Application.internetReachability == NetworkReachability.NotReachable)
         {
-            MonoSingleton<UIAlertManager>.Instance.__("NO_INTERNET_CONNECTION");
+            UIAlertManager.Instance.__("NO_INTERNET_CONNECTION");
             return;
         }
 
@@ -297,27 +297,27 @@ public class MultiplayLobbyController : MonoBehaviour
 
         AudioManager.Instance.Play("Click");
 
-        if (!MonoSingleton<GameCentersManager>.Instance.IsAuthenticated)
+        if (!GameCentersManager.Instance.IsAuthenticated)
         {
-            MonoSingleton<UIAlertManager>.Instance.__("NEED_TO_LOGIN_PLAYGAMESERVICE");
+            UIAlertManager.Instance.__("NEED_TO_LOGIN_PLAYGAMESERVICE");
             return;
         }
 
-        MonoSingleton<BattleHelper>.Instance.ConsumeOrRefuel(b =>
+        BattleHelper.Instance.ConsumeOrRefuel(isFueled =>
         {
-            if (b)
+            if (isFueled)
             {
-                MonoSingleton<BattleSettings>.Instance.SetMultiplayRoomGroup(playerGroup);
-                MonoSingleton<StoreVersionChecker>.Instance.IsLatest(CurrentBundleVersion.version, isLatest =>
+                BattleSettings.Instance.SetMultiplayRoomGroup(playerGroup);
+                StoreVersionChecker.Instance.IsLatest(CurrentBundleVersion.version, isLatest =>
                 {
                     if (isLatest)
                     {
-                        MonoSingleton<MultiplayManager>.Instance.JoinRTMLobby(minPlayerNum, maxPlayerNum, playerGroup, playerAttributes);
+                        MultiplayManager.Instance.JoinRTMLobby(minPlayerNum, maxPlayerNum, playerGroup, playerAttributes);
                     }
                     else
                     {
-                        MonoSingleton<UIAlertManager>.Instance.__("NEWVERSION_AVAILABLE", () => {
-                            MonoSingleton<StoreVersionChecker>.Instance.OpenStore();
+                        UIAlertManager.Instance.__("NEWVERSION_AVAILABLE", () => {
+                            StoreVersionChecker.Instance.OpenStore();
                         });
                     }
                 });
@@ -330,8 +330,8 @@ public class MultiplayLobbyController : MonoBehaviour
     {
         AudioManager.Instance.Play("Click");
 
-        MonoSingleton<UILoadingManager>.Instance.Show();
-        MonoSingleton<MultiplayBattleManager>.DestroyInstance();
+        UILoadingManager.Instance.Show();
+        MultiplayBattleManager.DestroyInstance();
         Application.LoadLevel("Menu");
     }
 
@@ -341,14 +341,14 @@ public class MultiplayLobbyController : MonoBehaviour
 
         if (field.IsValid())
         {
-            MonoSingleton<UILoadingManager>.Instance.Show();
+            UILoadingManager.Instance.Show();
             destTerrainName = BattleSceneConfigExtension.TerrainName(field);
             Application.LoadLevel(destTerrainName);
         }
         else
         {
             Debug.Log("Invalid sceneName:" + field.ToString());
-            MonoSingleton<UIAlertManager>.Instance.__("MULTIPLAY_MATCH_FAILED");
+            UIAlertManager.Instance.__("MULTIPLAY_MATCH_FAILED");
         }
     }
 }

@@ -1,6 +1,5 @@
 /// <summary>
-/// What a multiplay message is about. The numbers are part of the protocol: the fake opponent
-/// writes them by hand.
+/// What a multiplay message is about. The numbers are part of the protocol.
 /// </summary>
 public enum MultiplayMessageHeaderEvent
 {

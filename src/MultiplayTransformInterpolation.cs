@@ -71,7 +71,7 @@ public class MultiplayTransformInterpolation : MonoBehaviour {
 
     private Vector3 ExpectCurrentPosition()
     {
-        var currentTime = MonoSingleton<MultiplayBattleManager>.Instance.CommonDateTime.Ticks;
+        var currentTime = MultiplayBattleManager.Instance.CommonDateTime.Ticks;
         long elapsedTime = currentTime - lastTime;
         // elapsedTime is not used yet; the position returned is the last sample, with no
         // extrapolation.
@@ -91,7 +91,7 @@ public class MultiplayTransformInterpolation : MonoBehaviour {
             lastUpdateTime = 0f;
             isDirty = false;
 
-            var currentTime = MonoSingleton<MultiplayBattleManager>.Instance.CommonDateTime.Ticks;
+            var currentTime = MultiplayBattleManager.Instance.CommonDateTime.Ticks;
             // Ticks divided by 100,000 give units of 10 ms, e.g. 2,500,000 ticks equals 25.
             long elapsedTime = (currentTime - lastTime) / (100 * 1000);
 

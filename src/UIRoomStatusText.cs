@@ -15,10 +15,10 @@ public class UIRoomStatusText : MonoBehaviour
 	// Update is called once per frame
 	void Update () {
         // Skips the update when no MultiplayManager exists yet, so the text keeps its last value.
-        if (MonoSingleton<MultiplayManager>.HasInstance
+        if (MultiplayManager.HasInstance
             && statusText != null 
             && statusText.enabled) {
-            statusText.text = MonoSingleton<MultiplayManager>.Instance.roomStatusMessage;
+            statusText.text = MultiplayManager.Instance.roomStatusMessage;
         }
 	}
 }
