@@ -13,7 +13,7 @@ public class TestPosessionDAO : MonoBehaviour {
 	void Start () {
 		// Start runs before the first OnGUI, so every button below can assume the table exists;
 		// CreateTable is called on every launch.
-		dao = AbstractSqliteDAO<PosessionDAO>.GetInstance();	
+		dao = PosessionDAO.GetInstance();	
 		dao.CreateTable();
 	}
 	

@@ -19,7 +19,7 @@ public class TestPostCraft : MonoBehaviour {
 	void Start () {
 		// The entity is read once at start; OnGUI reads its name every frame, so slot 0 must hold
 		// a build.
-		entity = MonoSingleton<BuildDataDataManager>.Instance.Get(0);
+		entity = BuildDataDataManager.Instance.Get(0);
 	}
 	
 	/// <summary>
@@ -69,7 +69,7 @@ public class TestPostCraft : MonoBehaviour {
 			};
 
 			//送信完了したら、レスポンスをメッセージで表示する
-			MonoSingleton<WWWManager>.Instance.RequestPost(
+			WWWManager.Instance.RequestPost(
 				TestPostCraft.URL,
 				data,
 				binaryData,
@@ -78,7 +78,7 @@ public class TestPostCraft : MonoBehaviour {
 				(WWW www) => {
 					// The response is shown as the header text followed by the whole body,
 					// replacing the previous response.
-					this.responseText = MonoSingleton<WWWManager>.Instance.ResponseHeader(www);
+					this.responseText = WWWManager.Instance.ResponseHeader(www);
 					this.responseText +=  www.text;
 				}
 			);

@@ -43,12 +43,12 @@ public class TestRatingMedal : MonoBehaviour {
 		foreach (int rating in ratings) {
 			// Offsets run both above and below the player so the table shows how the gain changes
 			// with the rating gap.
-			int winMedal = MonoSingleton<StatsDataManager>.Instance.CalculateWinRating(medal, medal + rating);
+			int winMedal = StatsDataManager.Instance.CalculateWinRating(medal, medal + rating);
 			GUILayout.Label("Win " + rating.ToString("D4") + " -> " + winMedal.ToString("D4"));
 		}
 
 		foreach (int rating in ratings) {
-			int loseMedal = MonoSingleton<StatsDataManager>.Instance.CalculateLoseRating(medal, medal + rating);
+			int loseMedal = StatsDataManager.Instance.CalculateLoseRating(medal, medal + rating);
 			// The lose value is negated only for display, so it prints with the same sign
 			// convention as the win column.
 			GUILayout.Label("Los " + rating.ToString("D4") + " -> " + (-loseMedal).ToString("D4"));

@@ -44,8 +44,7 @@ public class TestRotatedChildPosition : MonoBehaviour {
 		for (int i=0; i<parentTransform.childCount; i++) {
 			Transform child = parentTransform.GetChild(i);
 			
-			// Only the local position is recorded; the world position is computed but not used.
-			Vector3 pos = MathUtil.TruncateVector3(child.position, 1000);
+			// Only the local position is recorded.
 			Vector3 localPos = MathUtil.TruncateVector3(child.localPosition, 1000);
 			
 			positions.Add(localPos);

@@ -81,7 +81,7 @@ public class TestSalesHistoryRegister : MonoBehaviour {
 		string username = "YOUR_AUTH_USERNAME";
 		string password = "YOUR_AUTH_PASSWORD";
 		
-		MonoSingleton<WWWManager>.Instance.RequestPost(
+		WWWManager.Instance.RequestPost(
 			url,
 			data,
 			username, 

@@ -12,7 +12,7 @@ public class TestSaveSerializedByteArray : MonoBehaviour {
 	void OnGUI () {
 		if (GUILayout.Button("Convert & Save")) {
 
-			CarEntity car = MonoSingleton<BuildDataDataManager>.Instance.Get(0);
+			CarEntity car = BuildDataDataManager.Instance.Get(0);
 		
 			// The same build is decoded twice, first from the stored data and then from the file's
 			// bytes, so the two counts can be compared.

@@ -37,7 +37,7 @@ public class TestWeapons : MonoBehaviour
 		if(instance == null)
 		{
 			// load all weapon parts
-			blockWeapons = MonoInstance<BlockSet>.Instance.weapons;
+			blockWeapons = BlockSet.Instance.weapons;
 			instance = this;
 		}
 	}
@@ -108,7 +108,7 @@ public class TestWeapons : MonoBehaviour
 		float firePowerPerMin = launcher.FirePower * ratePerMin;
 		float knockPerMin = 0f;
 		// One gem is weighted as 10000 money, so 500 money plus 1 gem gives 10500.
-		float price = (float)(block.costMoney + block.costGem * 10000);
+		float price = block.costMoney + block.costGem * 10000;
 		float moneyPerMin = firePowerPerMin * 2f;
 		// Positive when the price exceeds twice the per-minute fire power.
 		float diffPower = price - moneyPerMin;
@@ -145,7 +145,7 @@ public class TestWeapons : MonoBehaviour
 		float distance = (r / 2f) + 4f;
 		distance = Mathf.Clamp(distance, 1f, 20f);
 		
-		// caac camera hight
+		// calc camera height
 		// from center to more
 		float height = (manager.centerOfCar.position.y + manager.size.y) / 2f;
 		height = Mathf.Clamp(height, 1.2f, 7f);
@@ -187,12 +187,12 @@ public class TestWeapons : MonoBehaviour
 		float terrainHeight = Terrain.activeTerrain.SampleHeight(pos);
 
 		// car original size
-		float mesh_half_y = car.GetComponent<CarManager>().size.y;
+		float meshHalfY = car.GetComponent<CarManager>().size.y;
 		// car center offset
-		float center_y = car.GetComponent<CarManager>().centerOfCar.localPosition.y;
+		float centerY = car.GetComponent<CarManager>().centerOfCar.localPosition.y;
 					
 		// calc car position
-		float y = mesh_half_y - center_y + terrainHeight;
+		float y = meshHalfY - centerY + terrainHeight;
 
 		var rigidbody = car.GetComponent<Rigidbody>();
 		Vector3 placePos = new Vector3(pos.x, y, pos.z);
@@ -206,13 +206,13 @@ public class TestWeapons : MonoBehaviour
 
 	private void CreatePlayerByName(string carName)
 	{
-		var txt = MonoInstance<BuildTemplatesMaster>.Instance.GetOneByName(carName);
+		var txt = BuildTemplatesMaster.Instance.GetOneByName(carName);
 		var data = BlockStore.LoadBinaryFromTextAsset(txt);
 		GameObject go = new GameObject();
-		BlockStore.MakeObject(data, go.transform, MonoInstance<BlockSet>.Instance);
-		var assembe = CarAssembler.Assemble(go, true, false);
-		assembe.name = "Player" + carName;
-		playerCar = assembe;
+		BlockStore.MakeObject(data, go.transform, BlockSet.Instance);
+		var assembled = CarAssembler.Assemble(go, true, false);
+		assembled.name = "Player" + carName;
+		playerCar = assembled;
 		// go only holds the raw blocks while the car is assembled. The assembled car is kept in
 		// playerCar.
 		Destroy(go);
@@ -268,10 +268,10 @@ public class TestWeapons : MonoBehaviour
 		}
 
 		GameObject go = new GameObject();
-		BlockStore.MakeObject(blocks, go.transform, MonoInstance<BlockSet>.Instance);
-		var assembe = CarAssembler.Assemble(go, true, false);
-		assembe.name = "Player" + block.name;
-		playerCar = assembe;
+		BlockStore.MakeObject(blocks, go.transform, BlockSet.Instance);
+		var assembled = CarAssembler.Assemble(go, true, false);
+		assembled.name = "Player" + block.name;
+		playerCar = assembled;
 		Destroy(go);
 	}
 
@@ -283,13 +283,13 @@ public class TestWeapons : MonoBehaviour
 
 	private void CreateOpponentByName(string carName)
 	{
-		var txt = MonoInstance<BuildTemplatesMaster>.Instance.GetOneByName(carName);
+		var txt = BuildTemplatesMaster.Instance.GetOneByName(carName);
 		var data = BlockStore.LoadByteArrayFromTextAsset(txt);
 		GameObject go = new GameObject();
-		BlockStore.MakeObject(data, go.transform, MonoInstance<BlockSet>.Instance);
-		var assembe = CarAssembler.Assemble(go, false, false);
-		assembe.name = "Opponent" + carName;
-		opponentCar = assembe;
+		BlockStore.MakeObject(data, go.transform, BlockSet.Instance);
+		var assembled = CarAssembler.Assemble(go, false, false);
+		assembled.name = "Opponent" + carName;
+		opponentCar = assembled;
 		Destroy(go);
 	}
 
@@ -298,10 +298,10 @@ public class TestWeapons : MonoBehaviour
 		// car original size
 		float half = car.GetComponent<CarManager>().size.y;
 		// car center offset
-		float center_y = car.GetComponent<CarManager>().centerOfCar.localPosition.y;
+		float centerY = car.GetComponent<CarManager>().centerOfCar.localPosition.y;
 					
 		// calc car position
-		float y = half - Mathf.Abs(center_y);
+		float y = half - Mathf.Abs(centerY);
 
 		car.position = new Vector3(0f, y, 100f) + pos;
 		car.rotation = Quaternion.identity;

@@ -89,7 +89,7 @@ public class TestZipSaveData : MonoBehaviour
 	{
 		List<string> names = new List<string>();
 		string main = PreviewLabs.PlayerPrefs.SecureFileName;
-		List<string> dataFiles = MonoSingleton<BuildDataDataManager>.Instance.GetAllDataFileNames();
+		List<string> dataFiles = BuildDataDataManager.Instance.GetAllDataFileNames();
 		// The main save file comes first, then every build data file.
 		names.Add(main);
 		names.AddRange(dataFiles);
