@@ -62,17 +62,17 @@ public class BattleSceneController : MonoInstance<BattleSceneController>
 
     void Start()
     {
-        BattleSettings settings = MonoSingleton<BattleSettings>.Instance;
+        BattleSettings settings = BattleSettings.Instance;
         artifact = GameObject.Find("Artifact");
         if (IsTryRun)
         {
             playerCar = CarAssembler.Assemble(artifact, true, false);
             artifact.SetActive(false);
-            Place(playerCar, MonoInstance<BattleStartPositions>.Instance.positions[0]);
+            Place(playerCar, BattleStartPositions.Instance.positions[0]);
             SetupCamera(playerCar.GetComponent<CarManager>());
             return;
         }
-        playerCar = MakeCar(settings.playerCarEntity.data, true, settings.isMultiplay, MonoInstance<BattleStartPositions>.Instance.positions[0]);
+        playerCar = MakeCar(settings.playerCarEntity.data, true, settings.isMultiplay, BattleStartPositions.Instance.positions[0]);
         playerCar.name = settings.playerCarEntity.name;
         AddLabel(playerCar, false);
 
@@ -83,7 +83,7 @@ public class BattleSceneController : MonoInstance<BattleSceneController>
         }
         else
         {
-            List<Transform> positions = MonoInstance<BattleEnemyPositions>.Instance.positions;
+            List<Transform> positions = BattleEnemyPositions.Instance.positions;
             for (int i = 0; i < settings.enemyTemplates.Count; i++)
             {
                 CarTemplate template = settings.enemyTemplates[i];
@@ -95,10 +95,10 @@ public class BattleSceneController : MonoInstance<BattleSceneController>
         }
 
         SetupCamera(playerCar.GetComponent<CarManager>());
-        MonoInstance<UIPlayerHealthBar>.Instance.GetComponent<UIHealthValueListener>().Listen(playerCar.GetComponent<DamageManager>());
-        if (MonoInstance<MapCameraManager>.HasInstance)
+        UIPlayerHealthBar.Instance.GetComponent<UIHealthValueListener>().Listen(playerCar.GetComponent<DamageManager>());
+        if (MapCameraManager.HasInstance)
         {
-            MonoInstance<MapCameraManager>.Instance.Target = playerCar.transform;
+            MapCameraManager.Instance.Target = playerCar.transform;
         }
         GoogleAnalyticsTracker.TrackAppviewByLevelName(string.Empty);
     }
@@ -125,12 +125,12 @@ public class BattleSceneController : MonoInstance<BattleSceneController>
     /// </summary>
     IEnumerator StartMultiplay()
     {
-        MultiplayBattleManager battle = MonoSingleton<MultiplayBattleManager>.Instance;
+        MultiplayBattleManager battle = MultiplayBattleManager.Instance;
         while (!battle.IsStartPositionsDetermined)
         {
             yield return null;
         }
-        List<Transform> positions = MonoInstance<BattleStartPositions>.Instance.positions;
+        List<Transform> positions = BattleStartPositions.Instance.positions;
         Dictionary<string, int> startPositions = battle.StartPositionsByCoinTossNumber;
         Place(playerCar, positions[startPositions[battle.LocalPlayerInfo.PlayerId] % positions.Count]);
         foreach (KeyValuePair<string, byte[]> participant in battle.AllBuildData)
@@ -142,7 +142,7 @@ public class BattleSceneController : MonoInstance<BattleSceneController>
             opponent.AddComponent<MultiplayBattlePlayerStatusObserver>().IsActive = true;
             enemyCars.Add(opponent);
             AddLabel(opponent, true);
-            MultiplayBattlePlayer_Fake fake = MonoSingleton<MultiplayManager>.Instance.Opponent;
+            MultiplayBattlePlayer_Fake fake = MultiplayManager.Instance.Opponent;
             if (fake != null && fake.PlayerId == participant.Key)
             {
                 fake.PlayerTransform = opponent.transform;
@@ -157,7 +157,7 @@ public class BattleSceneController : MonoInstance<BattleSceneController>
     /// </summary>
     void HandleStartIn(long startTimeTicks)
     {
-        long wait = startTimeTicks - MonoSingleton<MultiplayBattleManager>.Instance.CommonDateTime.Ticks;
+        long wait = startTimeTicks - MultiplayBattleManager.Instance.CommonDateTime.Ticks;
         StartCoroutine(StartBattle(Mathf.Max(wait / (float)System.TimeSpan.TicksPerSecond, 0f)));
     }
 
@@ -187,7 +187,7 @@ public class BattleSceneController : MonoInstance<BattleSceneController>
 
     void UpdateMultiplay()
     {
-        MultiplayBattleManager battle = MonoSingleton<MultiplayBattleManager>.Instance;
+        MultiplayBattleManager battle = MultiplayBattleManager.Instance;
         PlayerCarController controller = playerCar.GetComponent<PlayerCarController>();
         int status = (int)MultiplayBattleManager.PlayerStatus.None;
         if (controller.IsFiringMachinegun) status |= (int)MultiplayBattleManager.PlayerStatus.FiringMachinegun;
@@ -220,13 +220,13 @@ public class BattleSceneController : MonoInstance<BattleSceneController>
             return;
         }
         isFinished = true;
-        MultiplayBattleManager battle = MonoSingleton<MultiplayBattleManager>.Instance;
-        StatsDataManager stats = MonoSingleton<StatsDataManager>.Instance;
+        MultiplayBattleManager battle = MultiplayBattleManager.Instance;
+        StatsDataManager stats = StatsDataManager.Instance;
         bool isWin = winnerPlayerId == battle.LocalPlayerInfo.PlayerId;
         bool isDraw = string.IsNullOrEmpty(winnerPlayerId);
         int rating = stats.GetOnlineMedal();
         int opponentRating = battle.AllRatings.Count > 0 ? battle.AllRatings.Values.Max() : rating;
-        if (!MonoSingleton<BattleSettings>.Instance.IsFreeRoom)
+        if (!BattleSettings.Instance.IsFreeRoom)
         {
             if (isWin)
             {
@@ -258,7 +258,7 @@ public class BattleSceneController : MonoInstance<BattleSceneController>
     {
         if (!isFinished && Opponent(playerId) != null)
         {
-            HandleFinish(playerCar.GetComponent<DamageManager>().IsDead ? playerId : MonoSingleton<MultiplayBattleManager>.Instance.LocalPlayerInfo.PlayerId);
+            HandleFinish(playerCar.GetComponent<DamageManager>().IsDead ? playerId : MultiplayBattleManager.Instance.LocalPlayerInfo.PlayerId);
         }
     }
 
@@ -268,7 +268,7 @@ public class BattleSceneController : MonoInstance<BattleSceneController>
     public GameObject MakeCar(byte[] data, bool isPlayable, bool isMultiplay, Transform position)
     {
         GameObject blocks = new GameObject("Blocks");
-        BlockStore.MakeObject(BlockStore.DeserializeWithDecomporessionFromByteArray(data), blocks.transform, MonoInstance<BlockSet>.Instance);
+        BlockStore.MakeObject(BlockStore.DeserializeWithDecomporessionFromByteArray(data), blocks.transform, BlockSet.Instance);
         GameObject car = CarAssembler.Assemble(blocks, isPlayable, isMultiplay);
         DestroyImmediate(blocks);
         Place(car, position);
@@ -310,7 +310,7 @@ public class BattleSceneController : MonoInstance<BattleSceneController>
         }
         AudioManager.Instance.Play("Click");
         artifact.SetActive(true);
-        MonoSingleton<UILoadingManager>.Instance.Show();
+        UILoadingManager.Instance.Show();
         Application.LoadLevel("Build");
     }
 
@@ -342,7 +342,7 @@ public class BattleSceneController : MonoInstance<BattleSceneController>
         {
             return;
         }
-        bool isMultiplay = MonoSingleton<BattleSettings>.Instance.isMultiplay;
+        bool isMultiplay = BattleSettings.Instance.isMultiplay;
         if (isMultiplay && !isStarted)
         {
             return;
@@ -385,8 +385,8 @@ public class BattleSceneController : MonoInstance<BattleSceneController>
     /// </summary>
     public string GetWinnerPlayerId()
     {
-        MultiplayBattleManager battle = MonoSingleton<MultiplayBattleManager>.Instance;
-        MultiplayBattlePlayer_Fake opponent = MonoSingleton<MultiplayManager>.Instance.Opponent;
+        MultiplayBattleManager battle = MultiplayBattleManager.Instance;
+        MultiplayBattlePlayer_Fake opponent = MultiplayManager.Instance.Opponent;
         DamageManager other = opponent != null && opponent.PlayerTransform != null ? opponent.PlayerTransform.GetComponent<DamageManager>() : null;
         float otherShare = other != null && other.MaxHP > 0 ? (float)other.HP / other.MaxHP : 0f;
         float share = PlayerShare();
@@ -404,12 +404,12 @@ public class BattleSceneController : MonoInstance<BattleSceneController>
     void Finish(bool isWin)
     {
         isFinished = true;
-        BattleSettings settings = MonoSingleton<BattleSettings>.Instance;
+        BattleSettings settings = BattleSettings.Instance;
         if (isWin)
         {
             int stars = Mathf.Clamp(Mathf.CeilToInt(PlayerShare() * 3f), 1, 3);
-            MonoSingleton<BattleResultDataManager>.Instance.SetStar(settings.mission, settings.tier, settings.sceneLevel, stars);
-            MonoSingleton<MoneyDataManager>.Instance.Increase(RewardMoney(settings));
+            BattleResultDataManager.Instance.SetStar(settings.mission, settings.tier, settings.sceneLevel, stars);
+            MoneyDataManager.Instance.Increase(RewardMoney(settings));
             AudioManager.Instance.Play("Win");
         }
         else
@@ -422,19 +422,19 @@ public class BattleSceneController : MonoInstance<BattleSceneController>
 
     long RewardMoney(BattleSettings settings)
     {
-        var campaigns = MonoSingleton<BattleCampaignSettings>.Instance.campaigns;
+        var campaigns = BattleCampaignSettings.Instance.campaigns;
         return campaigns != null && settings.sceneLevel >= 0 && settings.sceneLevel < campaigns.Count ? campaigns[settings.sceneLevel].rewardMoney : 0;
     }
 
     IEnumerator GoToMenu()
     {
         yield return new WaitForSeconds(resultTime);
-        if (MonoSingleton<BattleSettings>.Instance.isMultiplay)
+        if (BattleSettings.Instance.isMultiplay)
         {
-            MonoSingleton<MultiplayBattleManager>.Instance.ExitRoom();
-            MonoSingleton<MultiplayBattleManager>.DestroyInstance();
+            MultiplayBattleManager.Instance.ExitRoom();
+            MultiplayBattleManager.DestroyInstance();
         }
-        MonoSingleton<UILoadingManager>.Instance.Show();
+        UILoadingManager.Instance.Show();
         Application.LoadLevel("Menu");
     }
 }

@@ -52,7 +52,7 @@ public static class BlockStore
 
     public static List<Block> GetAllBlockPrefabs()
     {
-        return MonoInstance<BlockSet>.Instance.GetAll();
+        return BlockSet.Instance.GetAll();
     }
 
     /// <summary>
@@ -60,7 +60,7 @@ public static class BlockStore
     /// </summary>
     public static Block GetOneBlockPrefabById(int id)
     {
-        return MonoInstance<BlockSet>.Instance.GetOneById(id);
+        return BlockSet.Instance.GetOneById(id);
     }
 
     public static List<SerializedCar> DeserializeFromBinary(string base64)

@@ -11,7 +11,7 @@ public class BuildSettings : MonoSingleton<BuildSettings>
 
     void Awake()
     {
-        if (MonoSingleton<BuildSettings>.Instance == this)
+        if (BuildSettings.Instance == this)
         {
             DontDestroyOnLoad(this);
         }

@@ -147,7 +147,7 @@ public class BuilderOperationManager : MonoSingleton<BuilderOperationManager>
 
     void Undo(Operation operation)
     {
-        BlockBuilder builder = MonoInstance<BlockBuilder>.Instance;
+        BlockBuilder builder = BlockBuilder.Instance;
         BuilderOperationBlock block = operation.block;
         switch (operation.kind)
         {
@@ -171,7 +171,7 @@ public class BuilderOperationManager : MonoSingleton<BuilderOperationManager>
 
     void Redo(Operation operation)
     {
-        BlockBuilder builder = MonoInstance<BlockBuilder>.Instance;
+        BlockBuilder builder = BlockBuilder.Instance;
         BuilderOperationBlock block = operation.block;
         switch (operation.kind)
         {

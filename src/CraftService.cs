@@ -111,12 +111,12 @@ public class CraftService : MonoSingleton<CraftService>
 
     void Get<T>(string path, Action<T> callback) where T : Response, new()
     {
-        MonoSingleton<WWWManager>.Instance.RequestGet(BaseUrl + path, www => callback(Read<T>(www)));
+        WWWManager.Instance.RequestGet(BaseUrl + path, www => callback(Read<T>(www)));
     }
 
     void Post<T>(string path, Dictionary<string, string> fields, Action<T> callback) where T : Response, new()
     {
-        MonoSingleton<WWWManager>.Instance.RequestPost(BaseUrl + path, fields, AUTH_USERNAME, AUTH_PASSWORD, www => callback(Read<T>(www)));
+        WWWManager.Instance.RequestPost(BaseUrl + path, fields, AUTH_USERNAME, AUTH_PASSWORD, www => callback(Read<T>(www)));
     }
 
     void Send<T>(WWW www, Action<T> callback) where T : Response, new()

@@ -31,7 +31,7 @@ public class MultiplayManager : MonoSingleton<MultiplayManager>
 
     public void Connect()
     {
-        MonoSingleton<MultiplayFakeClient>.Instance.Init();
+        MultiplayFakeClient.Instance.Init();
         roomStatusMessage = "Connected";
         OnConnectionSuccess(true);
     }
@@ -77,8 +77,8 @@ public class MultiplayManager : MonoSingleton<MultiplayManager>
         {
             return;
         }
-        MonoSingleton<MultiplayFakeClient>.Instance.HandleSentDataReceived(
-            MonoSingleton<GameCentersManager>.Instance.LocalPlayerInfo, opponentInfo, BinarySerializer.Serialize(data));
+        MultiplayFakeClient.Instance.HandleSentDataReceived(
+            GameCentersManager.Instance.LocalPlayerInfo, opponentInfo, BinarySerializer.Serialize(data));
     }
 
     public void SendUnreliableDataToAll(MultiplayMessageProtocol.DataFormat data)

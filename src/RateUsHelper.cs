@@ -5,7 +5,7 @@ public static class RateUsHelper
 {
     public static bool CanShow()
     {
-        return !MonoSingleton<AppStatusDataManager>.Instance.DidReviewInCurrentVersion();
+        return !AppStatusDataManager.Instance.DidReviewInCurrentVersion();
     }
 
     public static void Show()
@@ -15,7 +15,7 @@ public static class RateUsHelper
 
     public static void OpenReview()
     {
-        MonoSingleton<AppStatusDataManager>.Instance.SetCurrentReviewVersion();
+        AppStatusDataManager.Instance.SetCurrentReviewVersion();
         AppStore.OpenReviewPage(CurrentBundleVersion.bundleIdentifier);
     }
 }

@@ -24,7 +24,7 @@ public class WebviewManager : MonoSingleton<WebviewManager>
         }
         webView.LoadURL(url);
         webView.SetVisibility(true);
-        MonoInstance<UIWebviewPanel>.Instance.Open();
+        UIWebviewPanel.Instance.Open();
     }
 
     void HandleBrowserButtonClicked(UIWebviewPanel.BrowserButton button)
@@ -46,7 +46,7 @@ public class WebviewManager : MonoSingleton<WebviewManager>
             break;
         case UIWebviewPanel.BrowserButton.CLOSE:
             webView.SetVisibility(false);
-            MonoInstance<UIWebviewPanel>.Instance.Close();
+            UIWebviewPanel.Instance.Close();
             break;
         }
     }

@@ -27,7 +27,7 @@ public class _GameSaveLoad : MonoSingleton<_GameSaveLoad>
 
     public List<Transform> MakeObject(Transform parent)
     {
-        return BlockStore.MakeObject(carEntity.items, parent, MonoInstance<BlockSet>.Instance);
+        return BlockStore.MakeObject(carEntity.items, parent, BlockSet.Instance);
     }
 
     /// <summary>
@@ -47,7 +47,7 @@ public class _GameSaveLoad : MonoSingleton<_GameSaveLoad>
         if (isNew)
         {
             int id;
-            if (MonoSingleton<BuildDataDataManager>.Instance.Add(carEntity, out id))
+            if (BuildDataDataManager.Instance.Add(carEntity, out id))
             {
                 carEntity.id = id;
                 isNew = false;
@@ -55,10 +55,10 @@ public class _GameSaveLoad : MonoSingleton<_GameSaveLoad>
         }
         else
         {
-            MonoSingleton<BuildDataDataManager>.Instance.Set(carEntity);
+            BuildDataDataManager.Instance.Set(carEntity);
         }
 
-        MonoSingleton<InventoryCartDataManager>.Instance.PayExpenses();
-        MonoSingleton<InventoryItemStockDataManager>.Instance.Flush();
+        InventoryCartDataManager.Instance.PayExpenses();
+        InventoryItemStockDataManager.Instance.Flush();
     }
 }

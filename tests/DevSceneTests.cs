@@ -32,7 +32,7 @@ public class DevSceneTests
     {
         using (var game = Scene("TestPosessionDAO"))
         {
-            var dao = AbstractSqliteDAO<PosessionDAO>.GetInstance();
+            var dao = PosessionDAO.GetInstance();
             game.Do("click Insert");
             var before = dao.GetMyPosession();
             game.Do("click ObtainMoney");
